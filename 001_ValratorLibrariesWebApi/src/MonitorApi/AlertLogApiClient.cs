@@ -1,0 +1,28 @@
+using System;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace Valrator.Libraries.WebApi.MonitorApi
+{
+    /// <summary>
+    /// Uses NTLM with the given credentials. Neither call takes a cancellation token.
+    /// </summary>
+    public class AlertLogApiClient : BasicWebApiClient
+    {
+        public AlertLogApiClient(Uri apiUri, NetworkCredential credentials) : base(apiUri, "NTLM", credentials, null)
+        {
+        }
+
+        public Task<HttpResponseMessage> GetAlertLog()
+        {
+            return HttpClient.GetAsync("api/alertLog");
+        }
+
+        public Task<HttpResponseMessage> DownloadLog()
+        {
+            // Returns the log download from api/alertLog/download.
+            return HttpClient.GetAsync("api/alertLog/download");
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Newtonsoft.Json;
+using Valrator.Libraries.Core.Settings;
+using System;
+
+namespace Valrator.Libraries.WebApi.MonitorApi
+{
+    /// <summary>
+    /// Agent settings plus ping and registration data. The constructor copies from an existing
+    /// settings object through the base.
+    /// </summary>
+    [JsonObject]
+    public class GetAgentSettingsDto : MonitorAgentSettings
+    {
+        public GetAgentSettingsDto(MonitorAgentSettings settings) : base(settings)
+        {
+        }
+
+        /// <summary>
+        /// Always means the key must be present, but the nullable type still allows an explicit
+        /// null.
+        /// </summary>
+        [JsonProperty("pingTimestamp", Required = Required.Always)]
+        public DateTime? PingTimestamp { get; set; }
+
+        [JsonProperty("registrationTargetUri", Required = Required.Always)]
+        public string RegistrationTargetUri { get; set; }
+    }
+}

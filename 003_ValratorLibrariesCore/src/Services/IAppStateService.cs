@@ -1,0 +1,11 @@
+using Valrator.Libraries.Model;
+
+namespace Valrator.Libraries.Core.Services
+{
+	public interface IAppStateService : IServiceModelBase
+	{
+		AppState AppState { get; }
+
+		void SetAppState(AppState appState);
+	}
+}

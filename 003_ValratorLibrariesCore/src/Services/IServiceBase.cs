@@ -1,0 +1,10 @@
+using System;
+using Microsoft.Extensions.Logging;
+
+namespace Valrator.Libraries.Core.Services
+{
+    public interface IServiceBase: IDisposable
+    {
+	    bool IsDisposed { get; }
+    }
+}
