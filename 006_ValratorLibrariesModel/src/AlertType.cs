@@ -545,7 +545,8 @@ namespace Valrator.Libraries.Model
 				VmsVideoLoss.Clone(),
 				WarrantyExpiration.Clone(),
 				ApplianceDefenseExpiration.Clone(),
-				PoeOverload.Clone()
+				PoeOverload.Clone(),
+				SnmpDeviceOffline.Clone()
 			};
 		}
 		

@@ -13,6 +13,10 @@ namespace Valrator.Libraries.Model
         Rebuilding,
         Expansion,
         Missing,
+        // A controller state that is neither degraded nor broken, such as a degraded Intel
+        // volume, and a state the controller does not name (e.g. an array being transformed).
+        Error,
+        Unknown,
     }
 
     public enum RaidArrayType
@@ -29,7 +33,9 @@ namespace Valrator.Libraries.Model
         Raid6 = 6,
         Raid10 = 10,
         Raid50 = 50,
-        Jbod = 99
+        Jbod = 99,
+        // A RAID level the controller reports that none of the above names.
+        Unknown = -1
     }
 
     public enum RecordingServerStatus : int
@@ -41,6 +47,9 @@ namespace Valrator.Libraries.Model
         StorageError = 4,
         Disconnected = 5,
         Disabled = 6,
+        Warning = 7,
+        NotMonitored = 8,
+        Unknown = 9,
     }
 
     /// <summary>
@@ -77,7 +86,10 @@ namespace Valrator.Libraries.Model
         None,
         MPro,
         Mango,
-        Peach
+        Peach,
+        BlackBox,
+        Managed,
+        Unmanaged
     }
 
     public enum UnitStatus : int
@@ -89,7 +101,10 @@ namespace Valrator.Libraries.Model
         Online,         // Normal
         Warning,        // Voltage or temperature = WARNING, possible data loss
         Error,          // Voltage or Temperature  = ERROR, possible data corruption
-        Offline
+        Offline,
+        Standby,        // Reporting to the cloud is disabled
+        SinkApiOutdated, // The SinkApi is unavailable or refuses this client's version
+        ReportError     // Reporting settings changed; set until the agent reloads with them
     }
 
     public enum UnitType : int
@@ -100,8 +115,36 @@ namespace Valrator.Libraries.Model
         Core,
         Core2G,
         Dell,
-        ServerSwitchIQ2G
-
+        ServerSwitchIQ2G,
+        APS7,
+        ATxTowerWorkstation,
+        Abraham,
+        AgentDefender,
+        Air,
+        Custom,
+        EndpointDefender,
+        FlexAppliance3,
+        Kiosk,
+        Later_2020_Hardened,
+        Later_2021_Hardened,
+        Later_2023,
+        Later_2024_Hardened,
+        Later_2025_Hardened,
+        Lincoln,
+        MediaBlackBox,
+        MediaPCAppliance,
+        MilestoneAD,
+        MilestoneNAS,
+        MilestoneRSM,
+        MilestoneTower,
+        Original_2020_Hardened,
+        Peach,
+        PoeAdapter,
+        SdCore17,
+        Server,
+        Test,
+        camera_dell,
+        nvr_dell,
     }
 
     /// <summary>
@@ -182,6 +225,7 @@ namespace Valrator.Libraries.Model
         InvalidCredentials = 2,
         Error = 3,
         Disconnected = 4,
+        Warning = 5,
     }
 
     public enum VmsServiceType : int

@@ -566,8 +566,8 @@ namespace Valrator.Libraries.Model
 			sb.AppendLine($"{"Serial number:",-32}{SerialNumber}");
 			sb.AppendLine($"{"Type:",-32}{Type}");
 
-			// Undefined is the enum's "no switch" value and is left out of the summary.
-			if(SwitchType != SwitchType.Undefined)
+			// None is the enum's "no switch" value and is left out of the summary.
+			if(SwitchType != SwitchType.None)
 			{
 				sb.AppendLine($"{"Switch Type:",-32}{SwitchType}");
 			}

@@ -540,9 +540,9 @@ namespace Valrator.Libraries.Monitoring.Integration
                 return;
 
             if (ConnectionStatus == ClientConnectionStatus.Connected)
-                vmsService.Status = VmsServiceStatus.Good;
+                vmsService.Status = VmsServiceStatus.Online;
             else if (ConnectionStatus == ClientConnectionStatus.InvalidCredentials)
-                vmsService.Status = VmsServiceStatus.Bad;
+                vmsService.Status = VmsServiceStatus.InvalidCredentials;
             else if (ConnectionStatus == ClientConnectionStatus.InvalidCredentials)
                 vmsService.Status = VmsServiceStatus.Warning;
             // A status message is set only when not connected, and it uses the last recorded
@@ -550,12 +550,12 @@ namespace Valrator.Libraries.Monitoring.Integration
             vmsService.StatusMessage = ConnectionStatus == ClientConnectionStatus.Connected ? null : status;
 
             // The handshake time is updated only on a Good state.
-            if (vmsService.Status == VmsServiceStatus.Good)
+            if (vmsService.Status == VmsServiceStatus.Online)
                 vmsService.HandshakeTimestamp = DateTime.UtcNow;
 
             // Per-server polling only happens when the site is Good and has at least one recording
             // server. A null list also stops here.
-            if (vmsService.Status != VmsServiceStatus.Good || vmsService.RecordingServers?.Any() != true)
+            if (vmsService.Status != VmsServiceStatus.Online || vmsService.RecordingServers?.Any() != true)
                 return;
 
             // Establishing the Server status Session.
@@ -608,18 +608,18 @@ namespace Valrator.Libraries.Monitoring.Integration
                             if (recordingServer.AttachState == "Attached" && recordingServer.ConnectionState == "Connected")
                             {
                                 if ((recStorages != null) && recStorages.Any(rss => !rss.Available))
-                                    recordingServer.Status = RecordingServerStatus.NotRecording;
+                                    recordingServer.Status = RecordingServerStatus.StorageError;
                                 else
-                                    recordingServer.Status = RecordingServerStatus.Good;
+                                    recordingServer.Status = RecordingServerStatus.Online;
                             }
                             else if (recordingServer.AttachState != "Attached" && recordingServer.ConnectionState == "Connected")
                             {
-                                recordingServer.Status = RecordingServerStatus.AttachWarning;
+                                recordingServer.Status = RecordingServerStatus.NotAttached;
                                 recordingServer.StatusMessage = "Recording Server Attach State: " + recState.AttachState;
                             }
                             else if (recordingServer.AttachState == "Attached" && recordingServer.ConnectionState != "Connected")
                             {
-                                recordingServer.Status = RecordingServerStatus.ConnectWarning;
+                                recordingServer.Status = RecordingServerStatus.NotConnected;
                                 recordingServer.StatusMessage = "Recording Server Connection State: " + recState.ConnectionState;
                             }
                             else
@@ -642,7 +642,7 @@ namespace Valrator.Libraries.Monitoring.Integration
 
                     // The outage time is stamped with the current time on every call while the
                     // server is not Good. It is not kept from an earlier outage.
-                    if (recordingServer.Status != RecordingServerStatus.Good)
+                    if (recordingServer.Status != RecordingServerStatus.Online)
                         recordingServer.InitialOutage = DateTime.UtcNow;
 
                     #endregion
@@ -928,19 +928,19 @@ namespace Valrator.Libraries.Monitoring.Integration
         {
             switch (severity)
             {
-                // Critical, Major and Minor all map to high priority.
+                // Critical, Serious and Error all map to high priority.
                 case AlertSeverity.Critical:
-                case AlertSeverity.Major:
-                case AlertSeverity.Minor:
+                case AlertSeverity.Serious:
+                case AlertSeverity.Error:
                     return Constants.PriorityHigh;
                 case AlertSeverity.Warning:
                 // Warning and any unlisted severity use medium. The default label may sit before
                 // other cases in C#.
                 default:
                     return Constants.PriorityMedium;
-                // Notice and Info map to low priority.
+                // Notice and Informational map to low priority.
                 case AlertSeverity.Notice:
-                case AlertSeverity.Info:
+                case AlertSeverity.Informational:
                     return Constants.PriorityLow;
             }
         }

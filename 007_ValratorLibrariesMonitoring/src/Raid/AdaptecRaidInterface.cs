@@ -112,7 +112,7 @@ namespace Valrator.Libraries.Monitoring.Raid
 		}
 
 		/// <summary>
-		/// Any status not listed, including null, is reported as Healthy.
+		/// Any status not listed, including null, is reported as Normal.
 		/// </summary>
 		RaidArrayStatus MapRaidArrayStatus(string arrayStatus)
 		{
@@ -122,35 +122,35 @@ namespace Valrator.Libraries.Monitoring.Raid
 			switch (status)
 			{
 				case "Optimal":
-					return RaidArrayStatus.Healthy;
+					return RaidArrayStatus.Normal;
 				case "Degraded":
 				case "Interim Recovery":
 					return RaidArrayStatus.Degraded;
 				case "Rebuilding":
 					return RaidArrayStatus.Rebuilding;
 				case "Failed":
-					return RaidArrayStatus.Failed;
+					return RaidArrayStatus.Broken;
 				default:
-					return RaidArrayStatus.Healthy;
+					return RaidArrayStatus.Normal;
 			}
 		}
 
 		/// <summary>
 		/// Only exact "Online", "Rebuilding" and "Failed" are recognised; everything else,
-		/// including null, is Healthy.
+		/// including null, is OK.
 		/// </summary>
 		DiskStatus MapDiskStatus(string diskStatus)
 		{
 			switch (diskStatus)
 			{
 				case "Online":
-					return DiskStatus.Healthy;
+					return DiskStatus.OK;
 				case "Rebuilding":
 					return DiskStatus.Rebuilding;
 				case "Failed":
 					return DiskStatus.Failed;
 				default:
-					return DiskStatus.Healthy;
+					return DiskStatus.OK;
 			}
 		}
 

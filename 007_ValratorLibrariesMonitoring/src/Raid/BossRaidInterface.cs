@@ -69,7 +69,7 @@ namespace Valrator.Libraries.Monitoring.Raid
             {
                 DiskKey = props["Serial"],
                 Name = props["model"],
-                Status = DiskStatus.Optimal,
+                Status = DiskStatus.OK,
                 StatusMessage = string.Empty,
                 Bay = - 1 - int.Parse(props["id"]),
                 Type = DiskType.SATA,
@@ -122,7 +122,7 @@ namespace Valrator.Libraries.Monitoring.Raid
             switch (arrayStatus)
             {
                 case "functional":
-                    return RaidArrayStatus.Optimal;
+                    return RaidArrayStatus.Normal;
 
                 case "degraded":
                     // A degraded array counts as Rebuilding only if its background-activity text
@@ -133,8 +133,8 @@ namespace Valrator.Libraries.Monitoring.Raid
                     return RaidArrayStatus.Degraded;
             }
 
-            // Any status other than functional or degraded is reported as Optimal.
-            return RaidArrayStatus.Optimal;
+            // Any status other than functional or degraded is reported as Normal.
+            return RaidArrayStatus.Normal;
         }
 
         private RaidArrayType MapRaidArrayType(string raidType)
@@ -142,15 +142,15 @@ namespace Valrator.Libraries.Monitoring.Raid
             switch(raidType)
             {
                 case "RAID0": 
-                    return RaidArrayType.RAID0;
+                    return RaidArrayType.Raid0;
                 case "RAID1":
-                    return RaidArrayType.RAID1;
+                    return RaidArrayType.Raid1;
                 case "RAID5":
-                    return RaidArrayType.RAID5;
+                    return RaidArrayType.Raid5;
                 case "RAID6":
-                    return RaidArrayType.RAID6;
+                    return RaidArrayType.Raid6;
                 case "RAID10":
-                    return RaidArrayType.RAID10;
+                    return RaidArrayType.Raid10;
             }
 
             return RaidArrayType.Unknown;

@@ -295,10 +295,10 @@ namespace Valrator.Libraries.Monitoring.Raid
         private RaidArrayStatus MapRaidArrayStatus(ARRAY_FLAGS arrayFlags)
         {
             // Checks run from most to least severe, so a broken array that is also rebuilding
-            // reports Failed.
+            // reports Broken.
             if (arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_BROKEN))
             {
-                return RaidArrayStatus.Failed;
+                return RaidArrayStatus.Broken;
             }
 
             if (arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_REBUILDING))
@@ -314,7 +314,7 @@ namespace Valrator.Libraries.Monitoring.Raid
                 return RaidArrayStatus.Degraded;
             }
 
-            // Transforming arrays report Unknown rather than Optimal.
+            // Transforming arrays report Unknown rather than Normal.
             if (arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_NEEDTRANSFORM) || arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_TRANSFORMING))
             {
                 return RaidArrayStatus.Unknown;
@@ -325,10 +325,10 @@ namespace Valrator.Libraries.Monitoring.Raid
                 || arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_VERIFYING)
                 || arrayFlags.HasFlag(ARRAY_FLAGS.ARRAY_FLAG_ZERO_STARTING))
             {
-                return RaidArrayStatus.Optimal;
+                return RaidArrayStatus.Normal;
             }
 
-            return RaidArrayStatus.Optimal;
+            return RaidArrayStatus.Normal;
         }
 
 
@@ -347,29 +347,29 @@ namespace Valrator.Libraries.Monitoring.Raid
             // Nested levels are checked before the switch, because an outer RAID0 would otherwise
             // map to plain RAID0.
             if (raidLevel == AT_TYPE.AT_RAID0 && subRaidLevel == AT_TYPE.AT_RAID1)
-                return RaidArrayType.RAID10;
+                return RaidArrayType.Raid10;
 
 
             if (raidLevel == AT_TYPE.AT_RAID0 && subRaidLevel == AT_TYPE.AT_RAID5)
-                return RaidArrayType.RAID50;
+                return RaidArrayType.Raid50;
 
 
             switch (raidLevel)
             {
                 case AT_TYPE.AT_RAID0:
-                    return RaidArrayType.RAID0;
+                    return RaidArrayType.Raid0;
                 case AT_TYPE.AT_RAID1:
-                    return RaidArrayType.RAID1;
+                    return RaidArrayType.Raid1;
                 case AT_TYPE.AT_RAID3:
-                    return RaidArrayType.RAID3;
+                    return RaidArrayType.Raid3;
                 case AT_TYPE.AT_RAID4:
-                    return RaidArrayType.RAID4;
+                    return RaidArrayType.Raid4;
                 case AT_TYPE.AT_RAID5:
-                    return RaidArrayType.RAID5;
+                    return RaidArrayType.Raid5;
                 case AT_TYPE.AT_RAID6:
-                    return RaidArrayType.RAID6;
+                    return RaidArrayType.Raid6;
                 case AT_TYPE.AT_RAID1E:
-                    return RaidArrayType.RAID1E;
+                    return RaidArrayType.Raid1E;
 
                 // Any level not listed here, including JBOD, reports Unknown.
                 default:

@@ -224,7 +224,7 @@ namespace Valrator.Libraries.Monitoring.Raid
                 case VolumeStateDomain.Normal:
                 case VolumeStateDomain.Initializing:
                 case VolumeStateDomain.Verifying:
-                    return RaidArrayStatus.OK;
+                    return RaidArrayStatus.Normal;
                 // A degraded volume maps to Error, not Failed. Failed is kept for volumes that
                 // have lost data access.
                 case VolumeStateDomain.Degraded:
@@ -234,10 +234,10 @@ namespace Valrator.Libraries.Monitoring.Raid
                     return RaidArrayStatus.Rebuilding;
                 case VolumeStateDomain.Failed:
                 case VolumeStateDomain.NonRedundantVolumeFailedDisk:
-                    return RaidArrayStatus.Failed;
+                    return RaidArrayStatus.Broken;
                 case VolumeStateDomain.UnknownMigrationType:
                 default:
-                    return RaidArrayStatus.OK;
+                    return RaidArrayStatus.Normal;
             }
         }
 
@@ -274,13 +274,13 @@ namespace Valrator.Libraries.Monitoring.Raid
             switch (raidType)
             {
                 // Only these four exact strings are recognised. Any other RAID type, including a
-                // different suffix, maps to NoHardware.
-                case "RAID0_000": return RaidArrayType.RAID0;
-                case "RAID1_000": return RaidArrayType.RAID1;
-                case "RAID5_000": return RaidArrayType.RAID5;
-                case "RAID10_000": return RaidArrayType.RAID10;
+                // different suffix, maps to Unknown.
+                case "RAID0_000": return RaidArrayType.Raid0;
+                case "RAID1_000": return RaidArrayType.Raid1;
+                case "RAID5_000": return RaidArrayType.Raid5;
+                case "RAID10_000": return RaidArrayType.Raid10;
             }
-            return RaidArrayType.NoHardware;
+            return RaidArrayType.Unknown;
         }
     }
 }

@@ -182,7 +182,7 @@ namespace Valrator.Libraries.Monitoring.Raid
             switch (jmRaidStatus)
             {
                 case JMicronRaidStatus.Normal:
-                    return RaidArrayStatus.OK;
+                    return RaidArrayStatus.Normal;
                 case JMicronRaidStatus.Degraded:
                     return RaidArrayStatus.Degraded;
                 case JMicronRaidStatus.Rebuilding:
@@ -193,7 +193,7 @@ namespace Valrator.Libraries.Monitoring.Raid
                 // raise an error.
                 case JMicronRaidStatus.Backup:
                 default:
-                    return RaidArrayStatus.OK;
+                    return RaidArrayStatus.Normal;
                 case JMicronRaidStatus.Broken:
                 case JMicronRaidStatus.Unknown:
                 case JMicronRaidStatus.AesError:
@@ -240,13 +240,13 @@ namespace Valrator.Libraries.Monitoring.Raid
             switch (raidLevel)
             {
                 case 0:
-                    return RaidArrayType.RAID0;
+                    return RaidArrayType.Raid0;
                 case 1:
-                    return RaidArrayType.RAID1;
+                    return RaidArrayType.Raid1;
                 case 5:
-                    return RaidArrayType.RAID5;
+                    return RaidArrayType.Raid5;
                 case 10:
-                    return RaidArrayType.RAID10;
+                    return RaidArrayType.Raid10;
                 default:
                     return RaidArrayType.Unknown;
             }

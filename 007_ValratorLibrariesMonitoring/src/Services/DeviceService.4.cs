@@ -310,7 +310,7 @@ namespace Valrator.Libraries.Monitoring.Services {
             }
 
             switch (primaryStatus) {
-                case "OK": return PowerSupplyStatus.OK;
+                case "OK": return PowerSupplyStatus.Ok;
                 case "Error":
                     // A supply that is present but has lost AC input is reported as Offline; any
                     // other error detail is also reported as Offline, but is logged.
@@ -327,13 +327,13 @@ namespace Valrator.Libraries.Monitoring.Services {
                         return PowerSupplyStatus.PowerLost;
                     } else {
                         logUnknown("detailed");
-                        return PowerSupplyStatus.OK;
+                        return PowerSupplyStatus.Ok;
                     }
                 // An unrecognised primary status is treated as OK so that new readings do not
                 // raise false alarms, and it is logged for follow-up.
                 default: {
                         logUnknown("primary");
-                        return PowerSupplyStatus.OK;
+                        return PowerSupplyStatus.Ok;
                     }
             }
         }

@@ -56,7 +56,7 @@ namespace Valrator.Libraries.Monitoring.Services
 							// only that old service.
 							var newVms = vmsServices.SingleOrDefault(vms => oldVms.ServerUri.ValidationClean() == vms.ServerUri.ValidationClean());
 							if (newVms == null) continue;
-							if (newVms.Status != VmsServiceStatus.Valid)
+							if (newVms.Status != VmsServiceStatus.Online)
 							{
 								// Without an old key there is no known state to restore, so the
 								// invalid new entry is left as read.

@@ -33,7 +33,7 @@ namespace Valrator.Libraries.Monitoring.Services
             // Servers are named by host name; other units by serial number plus model, e.g.
             // "ABC123 (M1)".
             unit.Name = _unitKeyService.UnitType == UnitType.Server ? Dns.GetHostName() : _unitKeyService.SerialNumber + " (" + _unitKeyService.ModelName + ")";
-            unit.Status = _settingsService.MonitoringSettings.ReportingEnabled ? UnitStatus.Connected : UnitStatus.Standby;
+            unit.Status = _settingsService.MonitoringSettings.ReportingEnabled ? UnitStatus.Online : UnitStatus.Standby;
             unit.Monitor = GetMonitorVersion();
             unit.WindowsImage = GetWindowsImageVersion();
             unit.SetupWizard = GetSetupWizardVersion();

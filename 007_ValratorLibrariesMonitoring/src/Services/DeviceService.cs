@@ -203,7 +203,7 @@ namespace Valrator.Libraries.Monitoring.Services
                 // null, so two disks without serials can share a key.
                 currentDisk.DiskKey = disk["SerialNumber"]?.ToString().Trim() ?? (disk["DeviceID"]?.ToString().Trim() ?? "N/A");
                 currentDisk.Name = disk["Caption"].ToString().Replace(" ATA Device", "");
-                currentDisk.Status = DiskStatus.Ok;
+                currentDisk.Status = DiskStatus.OK;
                 currentDisk.SerialNumber = disk["SerialNumber"]?.ToString().Trim() ?? "N/A";
                 currentDisk.Firmware = disk["FirmwareRevision"]?.ToString();
                 currentDisk.Type = DiskType.Unknown;
@@ -297,7 +297,7 @@ namespace Valrator.Libraries.Monitoring.Services
 		                        switch(disk.ParentRaidStatus.GetValueOrDefault())
 		                        {
 		                                case RaidArrayStatus.Degraded:
-		                                case RaidArrayStatus.Failed:
+		                                case RaidArrayStatus.Broken:
 		                                case RaidArrayStatus.Rebuilding:
 		                                    // Only a degraded, failed or rebuilding parent array
 		                                    // marks the bay in the second register; every other
@@ -345,7 +345,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     foreach (var logicalDisk in logicalDisks)
                     {
                         var ld = logicalDisk.ToDictionary(p => p.Name, p => (object)p.Value);
-                        var vol = new Volume() { VolumeKey = ld["DeviceID"].ToString(), Status = VolumeStatus.Ok, DriveLetter = ld["Name"]?.ToString() ?? "", Label = ld["VolumeName"]?.ToString() ?? "" };
+                        var vol = new Volume() { VolumeKey = ld["DeviceID"].ToString(), Status = VolumeStatus.Normal, DriveLetter = ld["Name"]?.ToString() ?? "", Label = ld["VolumeName"]?.ToString() ?? "" };
                         vol.Name = vol.DriveLetter + (! string.IsNullOrEmpty(vol.Label) ? $" ({vol.Label})" : "");
                         vol.Capacity = Convert.ToInt64(ld["Size"]);
                         vol.FreeSpace = Convert.ToInt64(ld["FreeSpace"]);

@@ -279,7 +279,7 @@ namespace Valrator.Libraries.Monitoring.Services
 
                 // Status becomes Ok only after a successful send; failures leave the previous
                 // status unless the message marks the SinkApi as unavailable or outdated.
-                unit.Status = UnitStatus.Ok;
+                unit.Status = UnitStatus.Online;
                 _logger.Log(LogLevel.Notice, string.Format("Sent the unit data to the SinkApi ({0:n0}ms).", sw.ElapsedMilliseconds));
             }
             catch (HttpRequestException ex)
@@ -376,7 +376,7 @@ namespace Valrator.Libraries.Monitoring.Services
         {
             // The RST volume check only applies to SSIQ units; every other unit type returns at
             // once.
-            if (_unitKeyService.UnitType != Valrator.Libraries.Model.UnitType.Ssiq)
+            if (_unitKeyService.UnitType != Valrator.Libraries.Model.UnitType.ServerSwitchIQ)
             {
                 _logger.Log(LogLevel.Warn, string.Format("Skip checking for RST event logs because the unit is not an SSIQ. UnitType: {0}", UnitUtility.GetUnitType()));
                 return;

@@ -37,7 +37,7 @@ namespace Valrator.Libraries.Monitoring.Services
 			_manufacturer = UnitUtility.GetManufacturer();
 			// Switch units take model and serial from the switch itself; if that read fails, both
 			// stay null.
-			if (_unitType != UnitType.switch_mpro)
+			if (_unitType != UnitType.MPRO)
 			{
 				_serialNumber = UnitUtility.GetSerialNumber();
 				_modelName = UnitUtility.GetModelName();

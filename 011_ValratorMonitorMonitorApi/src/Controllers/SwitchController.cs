@@ -146,7 +146,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
             return (monitorNetwork?.Configuration != null) ? new NetworkConfiguration()
             {
                 Enabled = true,
-                IPType = monitorNetwork.Configuration.Type.ToLower() == "static" ? NetworkConfigurationType.Static : NetworkConfigurationType.Dynamic,
+                IPType = monitorNetwork.Configuration.Type.ToLower() == "static" ? NetworkConfigurationType.Static : NetworkConfigurationType.DHCP,
                 IPAddress = monitorNetwork.Configuration.IP,
                 SubnetMask = monitorNetwork.Configuration.Subnet,
                 Gateway = monitorNetwork.Configuration.Gateway,
