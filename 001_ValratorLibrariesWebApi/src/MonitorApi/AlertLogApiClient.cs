@@ -16,13 +16,13 @@ namespace Valrator.Libraries.WebApi.MonitorApi
 
         public Task<HttpResponseMessage> GetAlertLog()
         {
-            return HttpClient.GetAsync("api/alertLog");
+            return HttpClient.GetAsync("api/alertlogs");
         }
 
         public Task<HttpResponseMessage> DownloadLog()
         {
-            // Returns the log download from api/alertLog/download.
-            return HttpClient.GetAsync("api/alertLog/download");
+            // Returns the log download from api/alertlogs/download.
+            return HttpClient.GetAsync("api/alertlogs/download");
         }
     }
 }

@@ -23,11 +23,11 @@ namespace Valrator.Libraries.WebApi.MonitorApi
         }
 
         /// <summary>
-        /// POSTs a RegisterUnitDto. Any failure is reported only through the returned status.
+        /// PUTs a RegisterUnitDto. Any failure is reported only through the returned status.
         /// </summary>
         public Task<HttpResponseMessage> RegisterUnit(RegisterUnitDto registerDto)
         {
-            return HttpClient.PostAsJsonAsync("api/monitorcloud/register", registerDto);
+            return HttpClient.PutAsJsonAsync("api/monitorcloud/register/unit", registerDto);
         }
 
         /// <summary>

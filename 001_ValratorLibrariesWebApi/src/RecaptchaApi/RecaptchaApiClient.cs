@@ -11,7 +11,14 @@ namespace Valrator.Libraries.WebApi.RecaptchaApi
         /// The base address ends with "/", so the relative path "api/siteverify" is resolved under
         /// recaptcha/.
         /// </summary>
-        public RecaptchaApiClient() : base(new Uri("https://www.google.com/recaptcha/"), null)
+        public RecaptchaApiClient() : this(new Uri("https://www.google.com/recaptcha/"))
+        {
+        }
+
+        /// <summary>
+        /// Verifies against the service at apiUri instead.
+        /// </summary>
+        public RecaptchaApiClient(Uri apiUri) : base(apiUri, null)
         {
         }
 

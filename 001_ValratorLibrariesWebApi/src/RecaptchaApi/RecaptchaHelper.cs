@@ -14,7 +14,8 @@ namespace Valrator.Libraries.WebApi.RecaptchaApi
         /// </summary>
         /// <param name="secret"></param>
         /// <param name="responseToken"></param>
-        public static async Task EnsureResponseTokenIsValid(string secret, string responseToken)
+        /// <param name="apiUri">The verification service; null for Google's.</param>
+        public static async Task EnsureResponseTokenIsValid(string secret, string responseToken, Uri apiUri = null)
         {
             var recaptchaRequestDto = new RecaptchaRequestDto()
             {
@@ -24,7 +25,7 @@ namespace Valrator.Libraries.WebApi.RecaptchaApi
 
             RecaptchaResponseDto recaptchaResponseDto;
             // A new client is created for each check and disposed once the response has been read.
-            using (var recaptchaClient = new RecaptchaApiClient())
+            using (var recaptchaClient = apiUri == null ? new RecaptchaApiClient() : new RecaptchaApiClient(apiUri))
             {
                 var response = await recaptchaClient.Verify(recaptchaRequestDto);
                 // An HTTP error status is not checked here; a body that does not parse throws from
