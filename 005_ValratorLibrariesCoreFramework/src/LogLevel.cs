@@ -18,6 +18,28 @@ namespace Valrator.Libraries.CoreFramework
 
         Error,
 
-        Fatal
+        Fatal,
+
+        // Names used across the code base, mapped to NLog levels in Logger.ToNLogLevel.
+
+        Debug2,
+
+        DebugOnly,
+
+        Information,
+
+        Informational,
+
+        INFO,
+
+        Notice,
+
+        System,
+
+        Warning,
+
+        Exception,
+
+        Critical
     }
 }

@@ -67,9 +67,7 @@ namespace Valrator.Libraries.CoreFramework
 
         public void Log(LogLevel level, Dictionary<object, object> properties, Exception exception, string message, params object[] args)
         {
-            // Converts between level types by name, so the names of this LogLevel must match
-            // NLog's level names.
-            var nlvl = NLog.LogLevel.FromString(level.ToString());
+            var nlvl = ToNLogLevel(level);
             if (!this.log.IsEnabled(nlvl))
             {
                 return;
@@ -157,7 +155,7 @@ namespace Valrator.Libraries.CoreFramework
         {
             var logger = LogManager.GetLogger(type.FullName);
 
-            var nlvl = NLog.LogLevel.FromString(level.ToString());
+            var nlvl = ToNLogLevel(level);
             if (!logger.IsEnabled(nlvl))
             {
                 return;
@@ -221,7 +219,7 @@ namespace Valrator.Libraries.CoreFramework
             }
 
             var consoleTarget = new ConsoleTarget("Console") { Layout = layout };
-            var loggingRule = new LoggingRule("*", NLog.LogLevel.FromString(level.ToString()), consoleTarget);
+            var loggingRule = new LoggingRule("*", ToNLogLevel(level), consoleTarget);
             LogManager.Configuration.AddTarget(consoleTarget);
             LogManager.Configuration.LoggingRules.Add(loggingRule);
             // Loggers that already exist only pick up the new rule after this call.
@@ -264,7 +262,7 @@ namespace Valrator.Libraries.CoreFramework
             }
 
             var debugTarget = new DebuggerTarget("Debug") { Layout = layout };
-            var loggingRule = new LoggingRule("*", NLog.LogLevel.FromString(level.ToString()), debugTarget);
+            var loggingRule = new LoggingRule("*", ToNLogLevel(level), debugTarget);
             LogManager.Configuration.AddTarget(debugTarget);
             LogManager.Configuration.LoggingRules.Add(loggingRule);
             LogManager.ReconfigExistingLoggers();
@@ -274,8 +272,8 @@ namespace Valrator.Libraries.CoreFramework
         /// Gets the filename of the logfile target with the given name,
         /// which may be a FileTarget or a wrapper around one.
         /// 
-        /// Note: If there is no configuration, no target with the given name, or the target
-        /// is not a FileTarget, then an exception will be thrown. 
+        /// Note: If there is no configuration or no target with the given name, null is returned
+        /// (callers then show no log). If the target is not a FileTarget, an exception is thrown.
         /// </summary>
         /// <param name="targetName">
         /// The name of the FileTarget you would like the filename for.
@@ -290,15 +288,10 @@ namespace Valrator.Libraries.CoreFramework
 
         public static string GetLogFileName(string targetName, Dictionary<object, object> logProperties)
         {
-            if (LogManager.Configuration == null || LogManager.Configuration.ConfiguredNamedTargets.Count == 0)
-            {
-                throw new InvalidOperationException("LogManager contains no Configuration or there are no named targets.");
-            }
-
-            var namedTarget = LogManager.Configuration.FindTargetByName(targetName);
+            var namedTarget = LogManager.Configuration?.FindTargetByName(targetName);
             if (namedTarget == null)
             {
-                throw new InvalidOperationException($"Could not find target named: {targetName}");
+                return null;
             }
 
             // Only one level of wrapping is unwrapped. A wrapper around another wrapper ends in
@@ -324,6 +317,43 @@ namespace Valrator.Libraries.CoreFramework
             // The file name may contain layout renderers such as a date or a property. Here it is
             // rendered against an event stamped now and carrying the given properties.
             return fileTarget.FileName.Render(logEvent);
+        }
+
+        /// <summary>
+        /// Maps each LogLevel to an NLog level. NLog knows only its own level names, so every
+        /// other name is mapped here explicitly.
+        /// </summary>
+        private static NLog.LogLevel ToNLogLevel(LogLevel level)
+        {
+            switch (level)
+            {
+                case LogLevel.Off:
+                    return NLog.LogLevel.Off;
+                case LogLevel.Trace:
+                case LogLevel.Debug2:
+                    return NLog.LogLevel.Trace;
+                case LogLevel.Debug:
+                case LogLevel.DebugOnly:
+                    return NLog.LogLevel.Debug;
+                case LogLevel.Info:
+                case LogLevel.Information:
+                case LogLevel.Informational:
+                case LogLevel.INFO:
+                case LogLevel.Notice:
+                case LogLevel.System:
+                    return NLog.LogLevel.Info;
+                case LogLevel.Warn:
+                case LogLevel.Warning:
+                    return NLog.LogLevel.Warn;
+                case LogLevel.Error:
+                case LogLevel.Exception:
+                    return NLog.LogLevel.Error;
+                case LogLevel.Fatal:
+                case LogLevel.Critical:
+                    return NLog.LogLevel.Fatal;
+                default:
+                    throw new ArgumentOutOfRangeException(nameof(level), level, "Unknown log level.");
+            }
         }
 
         public static void SetVariable(string variableName, string value)

@@ -116,12 +116,12 @@ namespace Valrator.Libraries.CoreFramework
         private int intIsDisposing;
 
         protected ValratorComponent()
-            : this(null, null)
+            : this((ValratorComponentParams)null, null)
         {
         }
 
         protected ValratorComponent(Logger logger)
-            : this(null, logger)
+            : this((ValratorComponentParams)null, logger)
         {
         }
 
