@@ -2,10 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
-using Valrator.Libraries.Core.Extensions;
 using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.Model;
-using Valrator.Libraries.Model.Extensions;
 using Valrator.Libraries.WebApi.SinkApi;
 
 namespace Valrator.Libraries.Monitoring.Services

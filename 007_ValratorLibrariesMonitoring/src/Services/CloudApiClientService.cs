@@ -96,8 +96,8 @@ namespace Valrator.Libraries.Monitoring.Services
 			 CancellationToken cancelToken = default(CancellationToken)) where TClient : WebApiClient
 		{
 			var options = await GetWebApiClientOptionsAsync(cancelToken).ConfigureAwait(false);
-			Options.Username = username;
-			Options.Password = password;
+			options.Username = username;
+			options.Password = password;
 
 			return await CallApiAsync(api, result, options, ensureSuccess, cancelToken).ConfigureAwait(false);
 		}
@@ -130,8 +130,8 @@ namespace Valrator.Libraries.Monitoring.Services
 			 CancellationToken cancelToken = default(CancellationToken)) where TClient : WebApiClient
 		{
 			var options = await GetWebApiClientOptionsAsync(cancelToken).ConfigureAwait(false);
-			Options.Username = username;
-			Options.Password = password;
+			options.Username = username;
+			options.Password = password;
 
 			return await CallApiStreamAsync(api, result, options, ensureSuccess, cancelToken).ConfigureAwait(false);
 		}

@@ -2,7 +2,6 @@ using DynamicData.Binding;
 using Newtonsoft.Json;
 using Ninject;
 using Valrator.Libraries.Core;
-using Valrator.Libraries.Core.MonitorAgentApi.Models;
 using Valrator.Libraries.Core.Services;
 using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.Model;

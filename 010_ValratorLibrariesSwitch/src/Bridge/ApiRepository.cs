@@ -1,5 +1,4 @@
 // Model
-using Valrator.Libraries.CoreFramework.Switch.Bridge.Client;
 
 // Newton Json
 using Newtonsoft.Json;

@@ -78,15 +78,14 @@ namespace Valrator.Libraries.Switch.Bridge
 		}
 
 		/// <summary>
-		/// Calls the static DeleteJsonObject, so this call does not go through the client given to
-		/// the constructor.
+		/// Deletes through the client given to the constructor.
 		/// </summary>
 		public Task DeleteCertificate()
 		{
 			Task task;
 			try
 			{
-				task = ApiRepository.DeleteJsonObject("https/certificate");
+				task = base.DeleteJsonObject("https/certificate");
 			}
 			catch (Exception exception1)
 			{
@@ -105,7 +104,7 @@ namespace Valrator.Libraries.Switch.Bridge
 			Task task;
 			try
 			{
-				task = ApiRepository.DeleteJsonObject("https/key");
+				task = base.DeleteJsonObject("https/key");
 			}
 			catch (Exception exception1)
 			{
@@ -125,7 +124,7 @@ namespace Valrator.Libraries.Switch.Bridge
 			Task task;
 			try
 			{
-				task = ApiRepository.DeleteJsonObject("https/key");
+				task = base.DeleteJsonObject("https/key");
 			}
 			catch (Exception exception1)
 			{

@@ -462,7 +462,7 @@ namespace Valrator.Libraries.Switch.Bridge
 
         public Task<object> SendCliCommand(string command)
         {
-            return SendSwitchCommand(SwitchCommandType.CliCommand, Encoding.UTF8.GetBytes(command), "application/text");
+            return SendSwitchCommand(SwitchCommandType.Cli, Encoding.UTF8.GetBytes(command), "application/text");
         }
 
         public Task<object> GetJsonObject(string objectPath, string json)
@@ -497,12 +497,12 @@ namespace Valrator.Libraries.Switch.Bridge
 
         public Task<object> SetSerialNumber(string serialNumber)
         {
-            return SendSwitchCommand(SwitchCommandType.SetSerialNo, Encoding.UTF8.GetBytes(serialNumber));
+            return SendSwitchCommand(SwitchCommandType.SetSerialNumber, Encoding.UTF8.GetBytes(serialNumber));
         }
 
         public Task<object> SetMaximumPoEPower(int watts)
         {
-            return SendSwitchCommand(SwitchCommandType.SetMaxPoePower, Encoding.UTF8.GetBytes(watts.ToString()));
+            return SendSwitchCommand(SwitchCommandType.SetMaximumPoEPower, Encoding.UTF8.GetBytes(watts.ToString()));
         }
 
         public Task<object> SetOperatingMode(OperatingMode operatingMode)
@@ -521,7 +521,7 @@ namespace Valrator.Libraries.Switch.Bridge
 
         public Task<object> RestoreSettings(byte[] backupArchive)
         {
-            return SendSwitchCommand(SwitchCommandType.RestoreSettings, backupArchive, "application/octet-stream");
+            return SendSwitchCommand(SwitchCommandType.Restore, backupArchive, "application/octet-stream");
         }
 
         public Task<object> SetLicense(byte[] license)
@@ -541,7 +541,7 @@ namespace Valrator.Libraries.Switch.Bridge
 
         public Task<object> ResetToFactoryDefault()
         {
-            return SendSwitchCommand(SwitchCommandType.ResetFactory);
+            return SendSwitchCommand(SwitchCommandType.ResetToFactoryDefault);
         }
 
         public Task<object> Reboot()

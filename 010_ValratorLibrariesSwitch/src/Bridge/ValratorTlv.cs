@@ -23,9 +23,9 @@ namespace Valrator.Libraries.Switch.Bridge
 	///  - 1 byte  - Subtype assigned by the organization with OUI
 	///
 	///  Key:
-	///  0x0000 VALRATOR_TLV_DEVICE_INFO              - OUI 0x00-0x05-0x4E and vendor specific SubType of 0x00
-	///  0x0001 VALRATOR_TLV_FIRMWARE_VERSION         - OUI 0x00-0x05-0x4E and vendor specific SubType of 0x01
-	///  0x0002 VALRATOR_TLV_RSA_PUBLIC_KEY           - OUI 0x00-0x05-0x4E and vendor specific SubType of 0x02
+	///  0x0000 VALRATOR_TLV_DEVICE_INFO              - OUI 0x24-0x60-0x81 and vendor specific SubType of 0x00
+	///  0x0001 VALRATOR_TLV_FIRMWARE_VERSION         - OUI 0x24-0x60-0x81 and vendor specific SubType of 0x01
+	///  0x0002 VALRATOR_TLV_RSA_PUBLIC_KEY           - OUI 0x24-0x60-0x81 and vendor specific SubType of 0x02
 	/// </summary>
 	public enum ValratorTlvSubtype
 	{

@@ -1,7 +1,7 @@
 namespace Valrator.Libraries.Switch.Model
 {
     using Newtonsoft.Json;
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
 
     /// <summary>
     /// Firewall allow-list settings: one list for firewalled ports plus a separate rule set for the

@@ -1,8 +1,8 @@
 namespace Valrator.Libraries.Switch.Model
 {
     using Newtonsoft.Json;
-    using System;
-    using System.Collections.Generic;
+    using global::System;
+    using global::System.Collections.Generic;
 
 
     /// <summary>

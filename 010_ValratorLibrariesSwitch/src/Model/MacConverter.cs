@@ -2,9 +2,9 @@ namespace Valrator.Libraries.Switch.Model
 {
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
-    using System;
-    using System.Linq;
-    using System.Net.NetworkInformation;
+    using global::System;
+    using global::System.Linq;
+    using global::System.Net.NetworkInformation;
 
     /// <summary>
     /// Physical MAC address serialization/deserialization override adding support for PhysicalAddress addresses.

@@ -1,6 +1,6 @@
 namespace Valrator.Libraries.Switch.Model
 {
-    using System.Collections.Generic;
+    using global::System.Collections.Generic;
     using Newtonsoft.Json;
 
     /// <summary>

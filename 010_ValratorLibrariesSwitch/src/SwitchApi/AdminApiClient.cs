@@ -72,12 +72,12 @@ namespace Valrator.Libraries.Switch.SwitchApi
 
         public Task<HttpResponseMessage> ResetToFactoryDefaultAsync(CancellationToken cancelToken = default(CancellationToken))
         {
-            return HttpClient.PutAsJsonAsync("api/admin/default", cancelToken);
+            return HttpClient.PutAsJsonAsync("api/admin/default", new { }, cancelToken);
         }
 
         public Task<HttpResponseMessage> RebootAsync(CancellationToken cancelToken = default(CancellationToken))
         {
-            return HttpClient.PutAsJsonAsync("api/admin/reboot", cancelToken);
+            return HttpClient.PutAsJsonAsync("api/admin/reboot", new { }, cancelToken);
         }
     }
 }

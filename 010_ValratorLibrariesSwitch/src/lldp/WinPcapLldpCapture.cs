@@ -12,7 +12,7 @@ using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.Text;
 
-namespace Valrator.Libraries.Switch.lldp
+namespace Valrator.Libraries.Switch.Lldp
 {
     /// <summary>
     /// Captures LLDP frames through SharpPcap and raises them via OnLldpPacket; it also sends
