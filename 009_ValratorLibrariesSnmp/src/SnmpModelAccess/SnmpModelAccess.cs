@@ -95,23 +95,19 @@ namespace Valrator.Libraries.Snmp.SnmpModelAccess
             throw new ArgumentException(@"Only V2 & V3 versions of snmp are supported");
         }
 
-        /// <summary>
-        /// The V2 branch passes the SnmpTimeout constant instead of the snmpTimeout argument, and
-        /// both branches always walk within the subtree whatever withinSubtree holds.
-        /// </summary>
         public static void SnmpWalkRequest(string snmpVersion, IPEndPoint receiver, string credential1, string credential2, string credential3, string hashMethod, string privacyMethod, ObjectIdentifier objectIdentifier,
             List<Variable> walkResult, int snmpTimeout, WalkMode withinSubtree)
         {
             if (snmpVersion == "2")
             {
                 Messenger.Walk(VersionCode.V2, receiver, new OctetString(credential1),
-                    objectIdentifier, walkResult, SnmpTimeout, WalkMode.WithinSubtree);
+                    objectIdentifier, walkResult, snmpTimeout, withinSubtree);
             }
             else if (snmpVersion == "3")
             {
                 Messenger.WalkV3(receiver, new OctetString(credential1), new OctetString(credential2),
                     new OctetString(credential3), hashMethod, privacyMethod,
-                    objectIdentifier, walkResult, snmpTimeout, WalkMode.WithinSubtree);
+                    objectIdentifier, walkResult, snmpTimeout, withinSubtree);
             }
             else
             {
