@@ -24,13 +24,6 @@ namespace Valrator.Tests {
         public IPEndPoint Endpoint { get; }
 
         public SnmpAgentFixture() {
-            // xunit runs shadow copies of the assemblies; OidReferenceService reads Mibs/ beside its own one.
-            var mibs = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Mibs");
-            foreach (var file in Directory.GetFiles(mibs, "*.mib", SearchOption.AllDirectories)) {
-                var copy = Path.Combine(Path.GetDirectoryName(typeof(OidReferenceService).Assembly.Location), "Mibs", file.Substring(mibs.Length + 1));
-                Directory.CreateDirectory(Path.GetDirectoryName(copy));
-                File.Copy(file, copy, true);
-            }
             int port;
             using (var probe = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp)) {
                 probe.Bind(new IPEndPoint(IPAddress.Loopback, 0));

@@ -4,7 +4,7 @@ using System.IO;
 using Newtonsoft.Json;
 using Valrator.Libraries.Core;
 using Valrator.Libraries.Model;
-using Valrator.Libraries.Switch.Model.MediaWatcher;
+using static Valrator.Libraries.Switch.Model.MediaWatcher;
 
 namespace Valrator.Libraries.Monitoring
 {
@@ -166,7 +166,7 @@ namespace Valrator.Libraries.Monitoring
         public const int maxPorts = 67;
 
         [JsonProperty("lastWhitelistEvents")]
-		public Switch.Model.WhitelistViolation[] LastWhitelistEvents { get; set; }
+		public global::Valrator.Libraries.Switch.Model.WhitelistViolation[] LastWhitelistEvents { get; set; }
 		[JsonProperty("lastUnauthMacEvents")]
 		public string[] LastUnauthMacEvents { get; set; }
 		[JsonProperty("lastMacSpoofEvents")]
@@ -184,7 +184,7 @@ namespace Valrator.Libraries.Monitoring
 
         public CameraDefenseAlerts()
 		{
-			LastWhitelistEvents = new Switch.Model.WhitelistViolation[maxPorts];
+			LastWhitelistEvents = new global::Valrator.Libraries.Switch.Model.WhitelistViolation[maxPorts];
 			LastUnauthMacEvents = new string[maxPorts];
 			LastMacSpoofEvents = new string[maxPorts];
 			LastDefaultPassEvents = new string[maxPorts];
@@ -197,7 +197,7 @@ namespace Valrator.Libraries.Monitoring
 			// which stay null until written.
 			for (int idx = 0; idx < maxPorts; idx++)
 			{
-				LastWhitelistEvents[idx] = new Switch.Model.WhitelistViolation();
+				LastWhitelistEvents[idx] = new global::Valrator.Libraries.Switch.Model.WhitelistViolation();
 			}
 		}
 	}

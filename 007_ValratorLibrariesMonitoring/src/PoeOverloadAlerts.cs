@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using Valrator.Libraries.Switch.Model.MediaWatcher;
+using static Valrator.Libraries.Switch.Model.MediaWatcher;
 
 namespace Valrator.Libraries.Monitoring
 {

@@ -175,7 +175,7 @@ namespace Valrator.Monitor.MonitorApi
                 kernel.Unbind<System.Web.Http.Dependencies.IDependencyResolver>();
                 kernel.Unbind<System.Web.Http.Filters.IFilterProvider>();
                 kernel.Unbind<Ninject.Web.WebApi.Filter.DefaultFilterProviders>();
-                kernel.Unbind<System.Web.ModelBinding.ModelValidatorProvider>();
+                kernel.Unbind<System.Web.Http.Validation.ModelValidatorProvider>();
                 kernel.Unbind<Ninject.Web.WebApi.Filter.DefaultModelValidatorProviders>();
                 kernel.Components.Remove<Ninject.Web.Common.INinjectHttpApplicationPlugin, NinjectWebApiHttpApplicationPlugin>();
             }

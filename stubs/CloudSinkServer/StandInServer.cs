@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Threading.Tasks;
-using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -41,7 +40,18 @@ namespace CloudSinkServer
             return token.Type == JTokenType.Null ? null : token;
         }
 
-        public NameValueCollection Form() => HttpUtility.ParseQueryString(Encoding.UTF8.GetString(BodyBytes));
+        // Parsed here rather than with System.Web's HttpUtility: loading System.Web inside a test process on Mono
+        // empties ConfigurationManager.AppSettings for the rest of that process.
+        public NameValueCollection Form()
+        {
+            var form = new NameValueCollection();
+            foreach (var pair in Encoding.UTF8.GetString(BodyBytes).Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                var parts = pair.Split(new[] { '=' }, 2);
+                form.Add(WebUtility.UrlDecode(parts[0]), parts.Length > 1 ? WebUtility.UrlDecode(parts[1]) : "");
+            }
+            return form;
+        }
     }
 
     /// <summary>A response: JSON, or bytes of a content type.</summary>

@@ -11,6 +11,7 @@ namespace Valrator.Libraries.CoreFramework.Helpers
     /// manager (or mono-service) it runs as the service serviceName. When allowConsole is true and
     /// the program runs interactively or with the argument "-console", it runs in the console
     /// instead: the component starts at once and stops on Ctrl+C, SIGINT, SIGTERM or process exit.
+    /// The host is the ServiceBaseEx&lt;T&gt; subclass that T's assembly defines, if any.
     /// </summary>
     public static class ServiceBootstrapper
     {
@@ -20,7 +21,8 @@ namespace Valrator.Libraries.CoreFramework.Helpers
             where T : IValratorComponent, new()
         {
             var args = Environment.GetCommandLineArgs().Skip(1).ToArray();
-            var host = new ServiceBaseEx<T> { ServiceName = serviceName };
+            var host = (ServiceBaseEx<T>)Activator.CreateInstance(typeof(T).Assembly.GetTypes().FirstOrDefault(t => t.IsSubclassOf(typeof(ServiceBaseEx<T>))) ?? typeof(ServiceBaseEx<T>));
+            host.ServiceName = serviceName;
 
             if (allowConsole && (Environment.UserInteractive || args.Contains(ConsoleArgument, StringComparer.OrdinalIgnoreCase)))
             {

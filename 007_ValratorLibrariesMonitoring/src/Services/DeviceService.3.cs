@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.NetworkInformation;
 using Valrator.Libraries.CoreFramework;
-using Valrator.Libraries.Core.Logging;
 using Valrator.Libraries.Model;
-using Valrator.Libraries.Monitoring.Interface;
 
 namespace Valrator.Libraries.Monitoring.Services
 {

@@ -8,17 +8,9 @@ using System.Net.NetworkInformation;
 
 using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.Model;
-using Valrator.Libraries.WebApi.Entities;
-using Valrator.Libraries.Monitoring.Actions;
 using System.Dynamic;
-using OpenHardwareMonitor.Hardware;
 using System.Linq.Expressions;
-using Valrator.Libraries.WebApi.Serialization;
-using Valrator.Libraries.Monitoring.LC.Entities;
-using Vanara.PInvoke;
 
-using winproc = VideoOS.Platform.Highlevel.Services.Reporting.WindowsProcesses;
-using Valrator.Libraries.Switch.Ipmi;
 
 namespace Valrator.Libraries.Monitoring.Services {
     public partial class DeviceService : UnitPipelineServiceBase, IDeviceService {

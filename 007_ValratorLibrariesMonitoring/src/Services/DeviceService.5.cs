@@ -12,20 +12,8 @@ namespace Valrator.Libraries.Monitoring.Services
 	using Core;
 	using CoreFramework;
 	using CoreFramework.Helpers;
-	using CoreFramework.Reflection;
-	using CoreFramework.TimeProfiling;
-	using Core.Extensions;
-	using Exceptions;
-	using Extensions;
-	using Helpers;
-	using Interfaces;
-	using Ipmi;
-	using Ipmi.Helpers;
-	using Models.CpuMonitoring;
-	using Models.TemperatureMonitoring;
 	using Newtonsoft.Json;
 	using Valrator.Libraries.Model;
-	using Ping;
 	using Powershell;
 	using System.Management;
 	using Services;
@@ -241,7 +229,7 @@ namespace Valrator.Libraries.Monitoring.Services
 				var timer = Stopwatch.StartNew();
 				// The pipeline turns the Version object into a string such as "5.1.17763.1" before
 				// it comes back.
-				var item = PSUtility.Invoke(@"(Get-Host).Version | %{ ""$_"" }", ExecutionType.Command);
+				var item = PSUtility.Invoke(@"(Get-Host).Version | %{ ""$_"" }", ExecutionType.Script);
 				// An error flag takes priority even when output is present. A null Result falls
 				// through and returns null.
 				if (item.Result?.Error ?? false)
@@ -313,7 +301,7 @@ foreach ($antivirusProduct in $antivirusProducts) {
 }
 
 return $results
-", ExecutionType.Command);
+", ExecutionType.Script);
 
 				if (item.Result?.Error ?? false)
 				{

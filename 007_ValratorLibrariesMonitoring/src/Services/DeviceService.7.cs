@@ -18,7 +18,7 @@ namespace Valrator.Libraries.Monitoring.Services
         /// supplies, switch, endpoint defenders and SNMP devices can reuse earlier data, and so
         /// cached updates survive.
         /// </summary>
-        public async Task<Unit> CreateAsync(Unit oldUnit, CancellationToken cancelToken)
+        public async Task<Unit> GetUnitAsync(Unit oldUnit, CancellationToken cancelToken)
         {
             var unit = new Unit
             {

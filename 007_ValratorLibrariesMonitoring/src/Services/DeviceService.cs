@@ -407,7 +407,7 @@ namespace Valrator.Libraries.Monitoring.Services
         /// </summary>
         /// <param name="cancelToken"></param>
         /// <returns></returns>
-        public Task<Switch> GetSwitchAsync(CancellationToken cancelToken = default)
+        public Task<Model.Switch> GetSwitchAsync(CancellationToken cancelToken = default)
         {
             return GetSwitchAsync(null, cancelToken);
         }

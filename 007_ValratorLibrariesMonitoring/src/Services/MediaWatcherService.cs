@@ -331,7 +331,7 @@ namespace Valrator.Libraries.Monitoring.Services
                         {
                             MediaWatcherData = mediaWatcher,
                             CaptureTime = DateTime.UtcNow,
-                            MediaWatcherMac = PhysicalAddress.Parse(overview.System.Mac)
+                            MediaWatcherMac = IPUtility.StringToMac(overview.System.Mac.ToUpper())
                         };
                         _snapshots[snapshot.MediaWatcherMac] = snapshot;
                         RecordSnapshot(snapshot);

@@ -292,7 +292,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     if ((result != null) && (result.Count == 1) && (result[0].Data.TypeCode == Lextm.SharpSnmpLib.SnmpType.ObjectIdentifier))
                     {
                         var rootOid = (ObjectIdentifier)result[0].Data;
-                        regEd.RootOid = rootOid;
+                        regEd.RootOid = rootOid.ToString();
 
                         // Model and manufacturer come from a lookup keyed by the device's
                         // sysObjectID.
@@ -542,7 +542,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     if (ed.SnmpServices.HasValue)
                     {
                         // bridge service is active
-                        if ((ed.SnmpServices & BridgeSnmpServiceBits.DataLink) == BridgeSnmpServiceBits.DataLink)
+                        if ((ed.SnmpServices & (int)SnmpServiceType.datalink) == (int)SnmpServiceType.datalink)
                         {
                             List<BridgeMacTableEntry> macEntries = new List<BridgeMacTableEntry>();
                             snmpModel.GetMacTable(macEntries);

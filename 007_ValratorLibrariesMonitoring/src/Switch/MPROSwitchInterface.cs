@@ -20,7 +20,7 @@ namespace Valrator.Libraries.Monitoring.Switch {
 		public static readonly string ErrorInvalidCommandResponse = "*** Error: Invalid command";
 
 		public MPROSwitchInterface() {
-			this.serialPort = new SerialPort("COM1", 19200, Parity.None, 8, StopBits.One) {
+			this.serialPort = new MPROSwitchConsole(System.Configuration.ConfigurationManager.AppSettings["MproSwitchPort"] ?? "COM1", 19200, Parity.None, 8, StopBits.One) {
 				NewLine = "\r", // Only CR needed to trigger responses --> Environment.NewLine,
 				ReadTimeout = 5000,			// ms
 				WriteTimeout = 2000,		// ms
@@ -823,7 +823,7 @@ namespace Valrator.Libraries.Monitoring.Switch {
 			}
 		}
 
-		private SerialPort serialPort;
+		private MPROSwitchConsole serialPort;
 
 		public void Dispose() {
 			if(this.serialPort != null) {

@@ -250,7 +250,7 @@ namespace Valrator.Libraries.Monitoring.Switch
             }
         }
 
-        public async Task SetNetworkAsync(Configuration configuration, CancellationToken cancelToken = default(CancellationToken))
+        public async Task SetNetworkAsync(Libraries.Switch.Model.Configuration configuration, CancellationToken cancelToken = default(CancellationToken))
         {
             if (useHttp)
             {

@@ -3,7 +3,6 @@ using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.Model;
 using Valrator.Libraries.Monitoring.Services;
 using Valrator.Libraries.Powershell;
-using Valrator.Libraries.WebApi.Controllers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Ninject;
+using Valrator.Libraries.Core.Services;
+using Valrator.Libraries.CoreFramework;
+using Valrator.Libraries.CoreFramework.Server;
+using Valrator.Libraries.Model;
+using Valrator.Libraries.Monitoring;
+using Valrator.Libraries.Monitoring.Raid;
+using Valrator.Libraries.Monitoring.Services;
+using WUApiLib;
+using Xunit;
+
+namespace Valrator.Tests
+{
+    /// <summary>
+    /// The hardware inventory (DeviceService) as the program's modules build it, over the stand-ins:
+    /// the WMI data file's unit (a Dell PowerEdge R350 server, serial 4TQ2JK3, two SATA disks), the
+    /// PowerShell state (Defender running), the Windows Update agent, and the RAID tools of
+    /// stubs/RaidTools (an Adaptec controller with a RAID 5 of three disks, a BOSS RAID 1 of two).
+    /// The settings file and the RAID wrappers' process-wide tool paths are shared with other tests
+    /// of the "AgentFiles" collection, so these tests run there.
+    /// </summary>
+    [Collection("AgentFiles")]
+    public class InventoryTests : IDisposable
+    {
+        private static readonly string[] AgentFiles = { "MonitorAgent.json", "Monitoring.json" };
+        private static readonly string RaidToolsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "raid-tools-run");
+        private readonly IKernel _kernel;
+        private readonly string[] _savedTools;
+
+        public InventoryTests()
+        {
+            // The wrappers find their tools once per process (Adaptec\arcconf.exe under Program
+            // Files, C:\Windows\System32\mvsetup.exe) and cache whether a controller exists; the
+            // test process shares those with other tests, so each test points them at the stand-ins
+            // of stubs/RaidTools, with fresh state files, and puts them back afterwards.
+            var stubs = Path.Combine(SourceFolder(), "..", "stubs", "RaidTools");
+            Directory.CreateDirectory(RaidToolsFolder);
+            foreach (var file in new[] { "arcconf.exe", "arcconf-state.txt", "mvsetup.exe", "mvsetup-state.txt" })
+                File.Copy(Path.Combine(stubs, file), Path.Combine(RaidToolsFolder, file), true);
+            Process.Start("chmod", $"+x \"{RaidToolsFolder}/arcconf.exe\" \"{RaidToolsFolder}/mvsetup.exe\"").WaitForExit();
+            _savedTools = SetTools(Path.Combine(RaidToolsFolder, "arcconf.exe"), Path.Combine(RaidToolsFolder, "mvsetup.exe"));
+
+            // A closed local port for the sink, and a Windows update scan due at every snapshot.
+            DeleteAgentFiles();
+            File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = "http://127.0.0.1:9/", ["windowsScanInterval"] = "00:00:00.001" }.ToString());
+            WindowsUpdateAgentState.Updates = new List<UpdateRecord>
+            {
+                new UpdateRecord { UpdateID = "6f2d", RevisionNumber = 200, Title = "2024-03 Security Update (KB5035849)", Categories = { "Security Updates" }, KBArticleIDs = { "5035849" } },
+                new UpdateRecord { UpdateID = "91aa", RevisionNumber = 1, Title = "2024-01 Update (KB5034127)", IsInstalled = true }
+            };
+
+            _kernel = new StandardKernel(new CoreNinjectModule(), new WebApiNinjectModule(), new MonitoringNinjectModule());
+            _kernel.Rebind<IEndpointDefenderService>().ToConstant(Double<IEndpointDefenderService>(Task.FromResult<IList<EndpointDefender>>(new List<EndpointDefender>())));
+            _kernel.Rebind<ISnmpDeviceService>().ToConstant(Double<ISnmpDeviceService>(Task.FromResult<IList<SnmpDevice>>(new List<SnmpDevice>())));
+            _kernel.Get<IAppStateService>().SetAppState(AppState.UnitSetup);
+        }
+
+        public void Dispose()
+        {
+            _kernel.Dispose();
+            SetTools(_savedTools[0], _savedTools[1]);
+            WindowsUpdateAgentState.Updates = new List<UpdateRecord>();
+            DeleteAgentFiles();
+        }
+
+        [Fact]
+        public async Task Snapshot_GathersTheUnitFromTheStandIns()
+        {
+            var unit = await _kernel.Get<IDeviceService>().GetUnitAsync(null, default);
+
+            Assert.Equal("4TQ2JK3", unit.SerialNumber);
+            Assert.Equal(UnitType.Server, unit.Type);
+            Assert.Equal("Intel(R) Xeon(R) E-2334 CPU @ 3.40GHz", unit.Processors.Single().Name);
+            Assert.Equal("32 GB", unit.Memory.Name);
+            Assert.Equal("Matrox G200eR2", unit.Gpus.Single().Name);
+            Assert.Equal("Microsoft Windows 10 IoT Enterprise LTSC", unit.OperatingSystem);
+            Assert.Equal("1.9.2", unit.Bios);
+            Assert.Equal(new DateTime(2024, 3, 1, 7, 0, 0, 500, DateTimeKind.Utc), unit.LastBoot);
+            Assert.StartsWith("Dell System,", unit.OemStrings);
+
+            // The WMI disks carry their SMART attributes; the RAID disks follow them.
+            var wdc = unit.Disks.Single(d => d.SerialNumber == "VGH5KZ1G");
+            Assert.Equal(DiskStatus.OK, wdc.Status);
+            Assert.Equal(new[] { 5, 9, 194 }, wdc.SmartData.Select(a => a.Id));
+            Assert.Equal(97, wdc.SmartData.Single(a => a.Id == 9).Current);
+            Assert.Equal(new[] { "S664NE0T901234", "VGH5KZ1G", "WSD0AB12", "WSD0AB13", "WSD0AB14", "2140330F1A2B", "2140330F1A2C" }, unit.Disks.Select(d => d.SerialNumber));
+            Assert.Equal(new[] { "C: (System)", "D: (Storage)" }, unit.Volumes.Select(v => v.Name));
+            Assert.Equal(2034567890944, unit.Volumes[1].FreeSpace);
+            Assert.NotNull(unit.Nics);
+            Assert.Empty(unit.PowerSupplies);
+
+            var defender = unit.MalwareProtections.Single();
+            Assert.Equal(MalwareProtectionStatus.Enabled, defender.ProtectionStatus);
+            Assert.Equal("5.1.17763.5830", unit.PowershellVersion);
+            var update = unit.Updates.Single();
+            Assert.Equal("2024-03 Security Update (KB5035849)", update.Title);
+            Assert.Equal(UpdateType.WindowsSecurity.UpdateTypeId, update.UpdateTypeId);
+            Assert.Equal("4.1.4.11", unit.Monitor);
+        }
+
+        [Fact]
+        public void Raid_ReadsTheArraysAndMemberDisksOfTheAdaptecAndBossControllers()
+        {
+            var device = _kernel.Get<IDeviceService>();
+
+            var arrays = device.GetRaidArrays();
+            var disks = device.GetDisks();
+
+            var data = arrays.Single(a => a.Name == "DATA");
+            Assert.Equal(RaidArrayType.Raid5, data.Type);
+            Assert.Equal(RaidArrayStatus.Normal, data.Status);
+            Assert.Equal("Adaptec SmartRAID 3154-8i (7A4563EAC4A) [1.32 (0)]", data.Controller);
+            Assert.Equal(15261770L * 1024 * 1024, data.Capacity);
+            var boss = arrays.Single(a => a.Name == "VD_0");
+            Assert.Equal(RaidArrayType.Raid1, boss.Type);
+            Assert.Equal("BOSS-S1 [FW: 2.5.13.3024]", boss.Controller);
+
+            var first = disks.Single(d => d.SerialNumber == "WSD0AB12");
+            Assert.Equal(1, first.Bay);
+            Assert.Equal(new[] { "Reallocated Sectors Count", "Power-On Hours" }, first.SmartData.Select(a => a.Name));
+            Assert.Equal(3, disks.Single(d => d.SerialNumber == "WSD0AB14").Bay);
+            Assert.Equal(new[] { -1, -2 }, disks.Where(d => d.Type == DiskType.SATA).Select(d => d.Bay));
+        }
+
+        [Fact]
+        public async Task DiskThatFailsBetweenTwoSnapshots_ShowsInTheNewUnit()
+        {
+            var device = _kernel.Get<IDeviceService>();
+            var oldUnit = await device.GetUnitAsync(null, default);
+
+            var state = Path.Combine(RaidToolsFolder, "arcconf-state.txt");
+            File.WriteAllText(state, File.ReadAllText(state)
+                .Replace("Status of Logical Device : Optimal", "Status of Logical Device : Degraded")
+                .Replace("State : Online\nReported Channel,Device(T:L) : 0,1(1:0)", "State : Failed\nReported Channel,Device(T:L) : 0,1(1:0)"));
+            var newUnit = await device.GetUnitAsync(oldUnit, default);
+
+            Assert.Equal(DiskStatus.OK, oldUnit.Disks.Single(d => d.SerialNumber == "WSD0AB13").Status);
+            var failed = newUnit.Disks.Single(d => d.SerialNumber == "WSD0AB13");
+            Assert.Equal(DiskStatus.Failed, failed.Status);
+            Assert.Equal("Failed", failed.StatusMessage);
+            Assert.Equal(RaidArrayStatus.Degraded, newUnit.RaidArrays.Single(a => a.Name == "DATA").Status);
+            Assert.Equal(DiskStatus.OK, newUnit.Disks.Single(d => d.SerialNumber == "WSD0AB12").Status);
+        }
+
+        /// <summary>Sets the tool paths of the two wrappers and clears their cached controller checks; returns the paths they had.</summary>
+        private static string[] SetTools(string arcconf, string mvsetup)
+        {
+            var saved = new[] { ArcconfWrapper.ArcconfExe, MvsetupWrapper.MvsetupExe };
+            typeof(ArcconfWrapper).GetField(nameof(ArcconfWrapper.ArcconfExe)).SetValue(null, arcconf);
+            typeof(MvsetupWrapper).GetField(nameof(MvsetupWrapper.MvsetupExe)).SetValue(null, mvsetup);
+            foreach (var raid in new[] { typeof(AdaptecRaidInterface), typeof(BossRaidInterface) })
+                raid.GetField("controllerExists", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return saved;
+        }
+
+        private static string SourceFolder([CallerFilePath] string path = null) => Path.GetDirectoryName(path);
+
+        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+
+        private static void DeleteAgentFiles()
+        {
+            foreach (var file in AgentFiles) File.Delete(AgentFile(file));
+        }
+
+        /// <summary>A service of another part: every Task-returning call answers the result given.</summary>
+        private static T Double<T>(object taskResult) => (T)new ServiceDouble(typeof(T), taskResult).GetTransparentProxy();
+
+        private sealed class ServiceDouble : RealProxy
+        {
+            private readonly object _taskResult;
+
+            public ServiceDouble(Type service, object taskResult) : base(service) { _taskResult = taskResult; }
+
+            public override IMessage Invoke(IMessage message)
+            {
+                var call = (IMethodCallMessage)message;
+                var returnType = ((MethodInfo)call.MethodBase).ReturnType;
+                object result = null;
+                if (returnType.IsInstanceOfType(_taskResult)) result = _taskResult;
+                else if (returnType.IsValueType && returnType != typeof(void)) result = Activator.CreateInstance(returnType);
+                return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
+            }
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using CloudSinkServer;
+using Newtonsoft.Json.Linq;
+using Valrator.Libraries.CoreFramework;
+using Valrator.Monitor.MonitorAgent;
+using Xunit;
+
+namespace Valrator.Tests
+{
+    /// <summary>
+    /// The agent as its service host starts it: kernel, modules, services and the web API on
+    /// https://+:18128/ (the certificate made as run.sh makes it), against the cloud/sink stand-in.
+    /// Its settings files live beside the test assembly, so it runs in the "AgentFiles" collection.
+    /// </summary>
+    [Collection("AgentFiles")]
+    public class MonitorAgentTests
+    {
+        private static readonly string[] AgentFiles = { "MonitorAgent.json", "Monitoring.json", "Unit.json", "License.json", "Activation.json" };
+
+        [Fact]
+        public async Task MonitorAgent_AnswersOnceRunning_ReloadsOnRequest_AndStops()
+        {
+            var root = RepositoryRoot();
+            MakeCertificate(root);
+            // SSDP discovery would multicast its search from every adapter with multicast groups once the services start
+            // (Mono lists none today); holding UDP port 1900 keeps its listeners from binding, so nothing leaves this machine.
+            using (var ssdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
+            using (var standIn = new StandInServer(FreePort(), FreePort(), Path.Combine(root, "004_ValratorMonitorMonitorAgent", "cloudsink-run-seed.json")))
+            using (var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }) { BaseAddress = new Uri("https://localhost:18128/") })
+            {
+                ssdp.Bind(new IPEndPoint(IPAddress.Any, 1900));
+                standIn.Start();
+                File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = standIn.SinkUri.ToString(), ["cloudUri"] = standIn.CloudUri.ToString(), ["cloudApiUri"] = standIn.CloudUri.ToString() }.ToString());
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes("user:any")));
+
+                var agent = new MonitorAgent();
+                var reloaded = new TaskCompletionSource<bool>();
+                agent.StatusChanged += (sender, e) => { if (e.Status == StatusLevel.Reloaded) reloaded.TrySetResult(true); };
+                try
+                {
+                    agent.Start();
+
+                    // A ready endpoint: it answers once the agent is Running.
+                    var settings = await client.GetAsync("api/settings");
+                    Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
+                    Assert.True((bool)JObject.Parse(await settings.Content.ReadAsStringAsync())["reportingEnabled"]);
+
+                    Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync("api/unit/reload")).StatusCode);
+                    Assert.Same(reloaded.Task, await Task.WhenAny(reloaded.Task, Task.Delay(TimeSpan.FromSeconds(30))));
+                    Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("api/settings")).StatusCode);
+
+                    agent.Stop();
+                    await Assert.ThrowsAnyAsync<HttpRequestException>(() => client.GetAsync("api/settings"));
+                }
+                finally
+                {
+                    agent.Dispose();
+                    foreach (var name in AgentFiles) File.Delete(AgentFile(name));
+                }
+            }
+        }
+
+        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
+
+        private static string RepositoryRoot()
+        {
+            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(directory.FullName, "004_ValratorMonitorMonitorAgent")))
+            {
+                directory = directory.Parent ?? throw new DirectoryNotFoundException("The repository holding the test was not found.");
+            }
+            return directory.FullName;
+        }
+
+        private static void MakeCertificate(string root)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(root, "https-cert.sh")}\" 18128") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+    }
+}
