@@ -90,6 +90,42 @@ namespace Valrator.Tests
         }
 
         [Fact]
+        public async Task SwitchEvents_PoeOverloadCameraHealthAndCameraDefense_AlertOnce()
+        {
+            var state = JObject.Parse(File.ReadAllText(AgentFile("switch-state.json")));
+            state["api"]["mediaWatcher"]["enableMediaWatcher"] = true;
+            state["api"]["mediaWatcher"]["monitoringRules"] = JArray.Parse(@"[
+  { ""name"": ""PoE Overload"", ""enabled"": true, ""violations"": [ { ""switchPort"": 2, ""startTime"": ""2024-01-02T00:00:00Z"", ""violationNumber"": 1 } ] },
+  { ""name"": ""Video Loss"", ""enabled"": true, ""violations"": [ { ""switchPort"": 1, ""startTime"": ""2024-01-02T00:00:00Z"", ""violationNumber"": 2 } ] } ]");
+            state["api"]["cameraDefense"]["ports"] = JArray.Parse(@"[ { ""number"": 1, ""macsBound"": [ ""00:40:8c:12:34:56"" ], ""macsDiscovered"": [ ""00:40:8c:12:34:56"", ""00:11:22:33:44:55"" ],
+  ""devicesDiscovered"": [ { ""mac"": ""00:11:22:33:44:55"", ""vendor"": ""Acme"", ""passwordStatus"": ""Default"" } ] } ]");
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, state.ToString());
+            using (var server = new SwitchServer.SwitchStandIn(new Uri(System.Configuration.ConfigurationManager.AppSettings["SwitchUri"]).Port, 0, file))
+            {
+                server.Start();
+                var unit = Unit(DiskStatus.OK, RaidArrayStatus.Normal, PowerSupplyStatus.Ok, EndpointDefenderStatus.Unknown, null);
+                unit.Switch = new Switch { SwitchKey = "Switch", ModelName = "SW-8P", SerialNumber = "SW0001", IPAddress = "10.10.0.2", CameraHealthEnabled = true, CameraDefenseEnabled = true };
+
+                var alerts = await _alertService.CheckAlertsAsync(unit, unit);
+
+                Assert.Equal(new[] { AlertType.PoeOverload, AlertType.VideoLoss, AlertType.WhitelistViolation, AlertType.UnauthorizedDevice, AlertType.DefaultPassword }.Select(t => t.AlertTypeId),
+                    alerts.Select(a => a.AlertTypeId));
+                Assert.StartsWith("The network device on port 2 of SW-8P, SW0001 with the address of 10.10.0.2 has experienced a PoE overload.", alerts[0].Message);
+                Assert.Equal("A whitelist violation has been detected on switch port 1 :: Violation Type: ip - Source: 10.10.0.21 - Destination: 10.10.0.99 - Port: 23 (TCP)", alerts[2].Message);
+                Assert.Equal("An unauthorized MAC address has been detected on switch port 1 :: Expected MAC: 00:40:8c:12:34:56 - Detected MAC: 00:11:22:33:44:55 (Acme) ", alerts[3].Message);
+
+                // The switch still lists the same events: nothing new. A new violation: it alone.
+                Assert.Empty(await _alertService.CheckAlertsAsync(unit, unit));
+                server.State.Set("cameraDefenseViolations", "admin", JObject.Parse(@"{ ""ipAddressViolations"": [
+  { ""time"": ""2024-01-01T00:00:00Z"", ""switchPort"": ""1"", ""violationType"": ""ip"", ""sourceAddress"": ""10.10.0.21"", ""destinationAddress"": ""10.10.0.99"", ""ipProtocol"": 6, ""ipPort"": 23 },
+  { ""time"": ""2024-01-03T00:00:00Z"", ""switchPort"": ""1"", ""violationType"": ""ip"", ""sourceAddress"": ""10.10.0.21"", ""destinationAddress"": ""10.10.0.98"", ""ipProtocol"": 17, ""ipPort"": 53 } ] }"));
+                Assert.EndsWith("Destination: 10.10.0.98 - Port: 53 (UDP)", Assert.Single(await _alertService.CheckAlertsAsync(unit, unit)).Message);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public async Task Syslog_ConfigurationIsKept_TestMessagesArrive_AndAlertsAreForwardedWithTheirSeverity()
         {
             using (var udp = new SyslogListener(0, false))

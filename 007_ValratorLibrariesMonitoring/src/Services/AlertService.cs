@@ -16,8 +16,8 @@ namespace Valrator.Libraries.Monitoring.Services
     /// <summary>
     /// Compares the unit of each monitoring run with the one before and raises the alerts of
     /// AlertType for what changed for the worse. What must be remembered between runs (trend
-    /// counters, media watcher violations already reported, expiry notices given) is kept in
-    /// AlertStates.json.
+    /// counters, media watcher violations and camera defense events already reported, expiry
+    /// notices given) is kept in AlertStates.json.
     /// </summary>
     public class AlertService : UnitPipelineServiceBase, IAlertService
     {
@@ -92,25 +92,40 @@ namespace Valrator.Libraries.Monitoring.Services
             CheckOffline(newUnit, states, alerts);
             CheckExpirations(newUnit, states, alerts);
             CheckEventLogs(newUnit, states, alerts);
-            return CheckMediaWatcherAsync(newUnit, states, alerts, cancelToken);
+            return CheckSwitchAsync(newUnit, states, alerts, cancelToken);
         }
 
-        private async Task<IList<Alert>> CheckMediaWatcherAsync(Unit unit, AlertStates states, List<Alert> alerts, CancellationToken cancelToken)
+        /// <summary>
+        /// Reads what the internal switch keeps of its own events: the media watcher violations
+        /// when camera health is on, the camera defense ports and whitelist violations when
+        /// camera defense is on.
+        /// </summary>
+        private async Task<IList<Alert>> CheckSwitchAsync(Unit unit, AlertStates states, List<Alert> alerts, CancellationToken cancelToken)
         {
             try
             {
-                if (unit.Switch?.CameraHealthEnabled == true)
+                if (unit.Switch?.CameraHealthEnabled == true || unit.Switch?.CameraDefenseEnabled == true)
                 {
                     using (var client = new Switch.SwitchClient())
                     {
-                        var mediaWatcher = await client.GetMediaWatcherAsync(cancelToken).ConfigureAwait(false);
-                        CheckViolations(unit, string.Empty, unit.Switch.ModelName, unit.Switch.SerialNumber, unit.Switch.IPAddress, mediaWatcher, states, alerts);
+                        if (unit.Switch.CameraHealthEnabled)
+                        {
+                            var mediaWatcher = await client.GetMediaWatcherAsync(cancelToken).ConfigureAwait(false);
+                            CheckViolations(unit, string.Empty, unit.Switch.ModelName, unit.Switch.SerialNumber, unit.Switch.IPAddress, mediaWatcher, states, alerts);
+                        }
+
+                        if (unit.Switch.CameraDefenseEnabled == true)
+                        {
+                            var cameraDefense = await client.GetCameraDefenseAsync(cancelToken).ConfigureAwait(false);
+                            var whitelistViolations = await client.GetWhitelistViolationsAsync(cancelToken).ConfigureAwait(false);
+                            CheckCameraDefense(unit, string.Empty, cameraDefense, whitelistViolations, states, alerts);
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                _logger.Log(LogLevel.Error, ex, "Unable to read the media watcher of the switch.");
+                _logger.Log(LogLevel.Error, ex, "Unable to read the media watcher or camera defense of the switch.");
             }
 
             states.Processed = DateTime.UtcNow;
@@ -284,6 +299,83 @@ namespace Valrator.Libraries.Monitoring.Services
             states.CameraHealth[switchKey] = cameraHealth;
             states.PoeOverload[switchKey] = poeOverload;
         }
+
+        /// <summary>
+        /// Reports each camera defense event of a switch once. The last event of each port is kept
+        /// per switch key (string.Empty for the internal switch): for the whitelist the newest
+        /// violation reported, else the MAC (or, for floods, the start time) of the event; a port
+        /// whose event is gone is cleared, so the event alerts again when it comes back.
+        /// </summary>
+        private static void CheckCameraDefense(Unit unit, string switchKey, global::Valrator.Libraries.Switch.Model.CameraDefense cameraDefense, global::Valrator.Libraries.Switch.Model.WhitelistViolations whitelistViolations, AlertStates states, List<Alert> alerts)
+        {
+            var last = states.CameraDefense.TryGetValue(switchKey, out var cd) ? cd : new CameraDefenseAlerts();
+            string sourceKey = string.IsNullOrEmpty(switchKey) ? unit.Switch?.SwitchKey : switchKey;
+
+            foreach (var violation in (whitelistViolations?.IPAddressViolations ?? new List<global::Valrator.Libraries.Switch.Model.WhitelistViolation>()).OrderBy(v => v.Time))
+            {
+                if (!int.TryParse(violation.SwitchPort, out int port) || port < 0 || port >= CameraDefenseAlerts.maxPorts || violation.Time <= last.LastWhitelistEvents[port].Time)
+                    continue;
+                alerts.Add(CreateAlert(unit, AlertType.WhitelistViolation, sourceKey, port,
+                    ("port", port), ("violationType", violation.ViolationType), ("source", violation.SourceAddress), ("destination", violation.DestinationAddress),
+                    ("ipPort", violation.IPPort), ("ipProto", ((System.Net.Sockets.ProtocolType)violation.IPProtocol).ToString().ToUpperInvariant())));
+                last.LastWhitelistEvents[port] = violation;
+            }
+
+            foreach (var port in (cameraDefense?.Ports ?? new List<global::Valrator.Libraries.Switch.Model.Port>()).Where(p => p.Number >= 0 && p.Number < CameraDefenseAlerts.maxPorts))
+            {
+                var devices = port.DevicesDiscovered ?? new List<global::Valrator.Libraries.Switch.Model.DiscoveredDevice>();
+                var discovered = port.MacsDiscovered ?? new List<string>();
+                var bound = port.MacsBound ?? new List<string>();
+                string Vendor(string mac) => devices.FirstOrDefault(d => SameMac(d.MacAddress, mac))?.Vendor;
+
+                // Device binding: a MAC other than the bound ones, or a bound MAC whose PoE state
+                // does not match (a spoofed MAC).
+                string unauthorized = bound.Count == 0 ? null : discovered.FirstOrDefault(m => !bound.Any(b => SameMac(b, m)));
+                if (NewEvent(last.LastUnauthMacEvents, port.Number, unauthorized))
+                    alerts.Add(CreateAlert(unit, AlertType.UnauthorizedDevice, sourceKey, port.Number,
+                        ("port", port.Number), ("expected", string.Join(", ", bound)), ("detected", unauthorized), ("vendor", Vendor(unauthorized))));
+                string spoofed = port.LockedPoeStateMismatch == true ? discovered.FirstOrDefault() : null;
+                if (NewEvent(last.LastMacSpoofEvents, port.Number, spoofed))
+                    alerts.Add(CreateAlert(unit, AlertType.MacSpoofing, sourceKey, port.Number, ("port", port.Number), ("detected", spoofed), ("vendor", Vendor(spoofed))));
+
+                // Password protection: the password status the switch found for a device.
+                foreach (var (alertType, lastEvents, status) in new[]
+                {
+                    (AlertType.DefaultPassword, last.LastDefaultPassEvents, "default"),
+                    (AlertType.CommonPassword, last.LastCommonPassEvents, "common"),
+                    (AlertType.ProhibitedPassword, last.LastProhibitedPassEvents, "prohibited"),
+                })
+                {
+                    var device = devices.FirstOrDefault(d => d.PasswordStatus?.IndexOf(status, StringComparison.OrdinalIgnoreCase) >= 0);
+                    if (NewEvent(lastEvents, port.Number, device?.MacAddress))
+                        alerts.Add(CreateAlert(unit, alertType, sourceKey, port.Number, ("port", port.Number), ("mac", device.MacAddress), ("vendor", device.Vendor)));
+                }
+
+                // Floods: the switch gives the time a device's TCP connect (denial of service) or
+                // authentication attempt (brute force) rate took off; a new time is a new attack.
+                var tcpFlood = devices.FirstOrDefault(d => !string.IsNullOrEmpty(d.TcpConnectRateTime));
+                if (NewEvent(last.LastTcpFloodEvents, port.Number, tcpFlood?.TcpConnectRateTime))
+                    alerts.Add(CreateAlert(unit, AlertType.DenialOfServiceAttack, sourceKey, port.Number, ("mac", tcpFlood.MacAddress), ("ipAddress", tcpFlood.Ipv4Address), ("port", port.Number)));
+                var authFlood = devices.FirstOrDefault(d => !string.IsNullOrEmpty(d.AuthAttemptRateTime));
+                if (NewEvent(last.LastAuthFloodEvents, port.Number, authFlood?.AuthAttemptRateTime))
+                    alerts.Add(CreateAlert(unit, AlertType.BruteForceAttack, sourceKey, port.Number, ("mac", authFlood.MacAddress), ("ipAddress", authFlood.Ipv4Address), ("port", port.Number)));
+            }
+
+            states.CameraDefense[switchKey] = last;
+        }
+
+        /// <summary>
+        /// Keeps the port's current event (null: none) and returns whether it is one not reported yet.
+        /// </summary>
+        private static bool NewEvent(string[] lastEvents, int port, string current)
+        {
+            bool isNew = current != null && current != lastEvents[port];
+            lastEvents[port] = current;
+            return isNew;
+        }
+
+        private static bool SameMac(string mac1, string mac2) =>
+            string.Equals(IPUtility.CleanMac(mac1), IPUtility.CleanMac(mac2), StringComparison.OrdinalIgnoreCase);
 
         /// <summary>
         /// Tracks one condition: it alerts when it appears with no trend running, then keeps the

@@ -23,15 +23,14 @@ namespace Valrator.Libraries.Monitoring.Services
 
         public SMBusService(Logger logger, IUnitKeyService unitKeyService) : base(logger)
 		{
-            // The semaphore and timer exist only for Peach units; on other types _semaphore stays
-            // null and any bridge access throws.
+            // The timer exists only for Peach units; the bridge lock exists for every type, since
+            // DeviceService also reads the bus on MediaBlackBox and SdCore17 units.
             _unitKeyService = unitKeyService ?? throw new ArgumentNullException(nameof(unitKeyService));
+            _semaphore = new SemaphoreSlim(1, 1);
 
             // only do all this for peach hardware
             if (_unitKeyService.UnitType == Model.UnitType.Peach) 
             {
-                _semaphore = new SemaphoreSlim(1, 1);
-
                 // A zero interval would disable polling entirely.
                 if (pollingInterval != TimeSpan.Zero)
                 {
