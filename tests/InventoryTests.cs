@@ -15,10 +15,14 @@ using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.CoreFramework.Server;
 using Valrator.Libraries.Model;
 using Valrator.Libraries.Monitoring;
+using Valrator.Libraries.Monitoring.Integration;
 using Valrator.Libraries.Monitoring.Raid;
 using Valrator.Libraries.Monitoring.Services;
+using VideoOS.StandIn;
 using WUApiLib;
 using Xunit;
+using Vms = VideoOS.Platform.ConfigurationItems;
+using VmsStatus = VideoOS.Platform.SDK.Proxy.Status2;
 
 namespace Valrator.Tests
 {
@@ -26,14 +30,15 @@ namespace Valrator.Tests
     /// The hardware inventory (DeviceService) as the program's modules build it, over the stand-ins:
     /// the WMI data file's unit (a Dell PowerEdge R350 server, serial 4TQ2JK3, two SATA disks), the
     /// PowerShell state (Defender running), the Windows Update agent, and the RAID tools of
-    /// stubs/RaidTools (an Adaptec controller with a RAID 5 of three disks, a BOSS RAID 1 of two).
+    /// stubs/RaidTools (an Adaptec controller with a RAID 5 of three disks, a BOSS RAID 1 of two);
+    /// also the SMBus register map (eFuses of a MediaBlackBox) and the VideoOS state (a Milestone site).
     /// The settings file and the RAID wrappers' process-wide tool paths are shared with other tests
     /// of the "AgentFiles" collection, so these tests run there.
     /// </summary>
     [Collection("AgentFiles")]
     public class InventoryTests : IDisposable
     {
-        private static readonly string[] AgentFiles = { "MonitorAgent.json", "Monitoring.json" };
+        private static readonly string[] AgentFiles = { "MonitorAgent.json", "Monitoring.json", "Milestone.json" };
         private static readonly string RaidToolsFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "raid-tools-run");
         private readonly IKernel _kernel;
         private readonly string[] _savedTools;
@@ -71,6 +76,7 @@ namespace Valrator.Tests
             _kernel.Dispose();
             SetTools(_savedTools[0], _savedTools[1]);
             WindowsUpdateAgentState.Updates = new List<UpdateRecord>();
+            VmsServers.Clear();
             DeleteAgentFiles();
         }
 
@@ -153,6 +159,81 @@ namespace Valrator.Tests
             Assert.Equal(DiskStatus.OK, newUnit.Disks.Single(d => d.SerialNumber == "WSD0AB12").Status);
         }
 
+        [Fact]
+        public void PowerSupplies_OfAMediaBlackBox_FromTheEFuses_AndALost54VSupplyFails()
+        {
+            // The SMBus bridge's devices: the 54 V eFuse (5066) at 0xA0 and the three 12 V eFuses (25066),
+            // each answering averaging 256 samples (0xDB), vaux (0xD0), input current (0xDE), output
+            // voltage (0xDD), input power (0xDF) and temperature (0x8D).
+            var devices = AgentFile("smbus-run");
+            Directory.CreateDirectory(devices);
+            void Registers(int address, string vaux, string current, string power, string temperature) =>
+                File.WriteAllText(Path.Combine(devices, $"0x{address:X2}.json"), new JObject { ["0xDB"] = "08", ["0xD0"] = vaux, ["0xDE"] = current,
+                    ["0xDD"] = address == 0xa0 ? "A6 08" : "50 0A", ["0xDF"] = power, ["0x8D"] = temperature }.ToString());
+            Registers(0xa0, "00 0E", "00 04", "00 01", "90 01");
+            foreach (var address in new[] { 0x2a, 0x2c, 0x2e })
+                Registers(address, "D7 0D", "00 02", "00 03", "F0 01");
+            Environment.SetEnvironmentVariable("VALRATOR_SMBUS_DEVICE_DIR", devices);
+            try
+            {
+                _kernel.Rebind<IUnitKeyService>().ToConstant(Double<IUnitKeyService>(null, new Dictionary<string, object> { ["UnitType"] = UnitType.MediaBlackBox, ["ModelName"] = "MBB-16" }));
+                var device = _kernel.Get<IDeviceService>();
+
+                var supplies = device.GetPowerSupplies(null);
+
+                Assert.Equal(new[] { "psu.12.1", "psu.12.2", "psu.12.3", "psu.12.aggregate", "psu.54.1" }, supplies.Select(s => s.PowerSupplyKey));
+                Assert.All(supplies, s => Assert.Equal(PowerSupplyStatus.Ok, s.Status));
+                // 54 V: 1.877 A, 48.0 V, 42 W, 25 °C; 12 V: the three eFuses' currents and powers summed, a third of each voltage.
+                var supply54 = supplies.Last();
+                Assert.Equal("1877 mA 48000 mV 42 W 25 C", $"{supply54.OutputCurrent} mA {supply54.OutputVoltage} mV {supply54.PowerConsumption} W {supply54.Temperature} C");
+                var total12 = supplies[3];
+                Assert.Equal("9714 mA 12030 mV 254 W 31 C 1500 W", $"{total12.OutputCurrent} mA {total12.OutputVoltage} mV {total12.PowerConsumption} W {total12.Temperature} C {total12.OutputWatts} W");
+
+                Registers(0xa0, "00 00", "00 04", "00 01", "90 01");
+                var lost = device.GetPowerSupplies(null).Single(s => s.PowerSupplyKey == "psu.54.1");
+
+                Assert.Equal(PowerSupplyStatus.Failed, lost.Status);
+                Assert.Equal(0, lost.OutputVoltage);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("VALRATOR_SMBUS_DEVICE_DIR", null);
+            }
+        }
+
+        [Fact]
+        public void VmsServices_ReadTheRecordingServerAndCamerasOfTheConfiguredMilestoneServer()
+        {
+            Guid recorderId = Guid.NewGuid(), recordingCameraId = Guid.NewGuid(), idleCameraId = Guid.NewGuid();
+            VmsServers.Clear();
+            var server = new VmsServer { Uri = "http://127.0.0.1/", Username = "monitor", Password = "pass", IsBasicUser = true, Name = "Site 1", Version = "23.2a", LicenseSlc = "M01-C01-232-01-ABCDEF" };
+            server.RecordingServers.Add(new Vms.RecordingServer
+            {
+                Id = recorderId.ToString().ToUpper(), Name = "Recorder 1", HostName = "127.0.0.1", WebServerUri = "http://127.0.0.1:7563/", Enabled = true,
+                HardwareFolder = { Hardwares = { new Vms.Hardware { Id = Guid.NewGuid().ToString(), Model = "P3245-V", Address = "http://127.0.0.1:8081/", CameraFolder = { Cameras = {
+                    new Vms.Camera { Id = idleCameraId.ToString(), Name = "Dock", Channel = 1, Enabled = true, RecordingEnabled = true },
+                    new Vms.Camera { Id = recordingCameraId.ToString(), Name = "Lobby", Channel = 0, Enabled = true, RecordingEnabled = true } } } } } },
+                StorageFolder = { Storages = { new Vms.Storage { Name = "Local", DiskPath = @"D:\Media", MaxSize = 1024, Information = { ["UsedSpace"] = "256" } } } }
+            });
+            server.RecorderStatuses.Add(new RecorderStatus { WebServerUri = "http://127.0.0.1:7563/", AttachState = "Attached", ConnectionState = "Connected", Devices = {
+                new VmsStatus.CameraDeviceStatus { DeviceId = recordingCameraId, Enabled = true, Started = true, Recording = true },
+                new VmsStatus.CameraDeviceStatus { DeviceId = idleCameraId, Enabled = true, Started = true, Recording = false } } });
+            VmsServers.Add(server);
+            MilestoneConfiguration.Save(new MilestoneConfiguration { Enabled = true, ServerUri = "127.0.0.1", Username = "monitor", Password = Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("pass")), IsBasicUser = true });
+
+            var vms = _kernel.Get<IDeviceService>().GetVmsServices(null).Single();
+
+            Assert.Equal(server.ServerId.ToString(), vms.VmsServiceKey);
+            Assert.Equal("Site 1 23.2a M01-C01-232-01-ABCDEF", $"{vms.Name} {vms.ProductVersion} {vms.LicenseSlc}");
+            Assert.Equal(VmsServiceStatus.Online, vms.Status);
+            var recorder = vms.RecordingServers.Single();
+            Assert.Equal(recorderId.ToString(), recorder.RecordingServerKey);
+            Assert.Equal(RecordingServerStatus.Online, recorder.Status);
+            Assert.Equal(1024L << 20, recorder.StorageCapacity);
+            Assert.Equal(256L << 20, recorder.StorageUsed);
+            Assert.Equal("Lobby Good, Dock NotRecording", string.Join(", ", vms.Cameras.Select(c => $"{c.Name} {c.Status}")));
+        }
+
         /// <summary>Sets the tool paths of the two wrappers and clears their cached controller checks; returns the paths they had.</summary>
         private static string[] SetTools(string arcconf, string mvsetup)
         {
@@ -173,21 +254,23 @@ namespace Valrator.Tests
             foreach (var file in AgentFiles) File.Delete(AgentFile(file));
         }
 
-        /// <summary>A service of another part: every Task-returning call answers the result given.</summary>
-        private static T Double<T>(object taskResult) => (T)new ServiceDouble(typeof(T), taskResult).GetTransparentProxy();
+        /// <summary>A service of another part: every Task-returning call answers the result given, the named properties their values.</summary>
+        private static T Double<T>(object taskResult, IDictionary<string, object> properties = null) => (T)new ServiceDouble(typeof(T), taskResult, properties).GetTransparentProxy();
 
         private sealed class ServiceDouble : RealProxy
         {
             private readonly object _taskResult;
+            private readonly IDictionary<string, object> _properties;
 
-            public ServiceDouble(Type service, object taskResult) : base(service) { _taskResult = taskResult; }
+            public ServiceDouble(Type service, object taskResult, IDictionary<string, object> properties) : base(service) { _taskResult = taskResult; _properties = properties; }
 
             public override IMessage Invoke(IMessage message)
             {
                 var call = (IMethodCallMessage)message;
                 var returnType = ((MethodInfo)call.MethodBase).ReturnType;
                 object result = null;
-                if (returnType.IsInstanceOfType(_taskResult)) result = _taskResult;
+                if (_properties != null && _properties.TryGetValue(call.MethodName.Replace("get_", ""), out var value)) result = value;
+                else if (returnType.IsInstanceOfType(_taskResult)) result = _taskResult;
                 else if (returnType.IsValueType && returnType != typeof(void)) result = Activator.CreateInstance(returnType);
                 return new ReturnMessage(result, null, 0, call.LogicalCallContext, call);
             }
