@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using CloudSinkServer;
@@ -70,15 +71,7 @@ namespace Valrator.Tests
 
         private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 
-        private static string RepositoryRoot()
-        {
-            var directory = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(directory.FullName, "004_ValratorMonitorMonitorAgent")))
-            {
-                directory = directory.Parent ?? throw new DirectoryNotFoundException("The repository holding the test was not found.");
-            }
-            return directory.FullName;
-        }
+        private static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));
 
         private static void MakeCertificate(string root)
         {

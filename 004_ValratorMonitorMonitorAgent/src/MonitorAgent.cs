@@ -49,6 +49,7 @@ namespace Valrator.Monitor.MonitorAgent
                 // singletons are still being created.
                 StartMonitorAgent();
                 StartOwin();
+                _appStateService.SetAppState(Valrator.Libraries.Model.AppState.Running);
             }
             catch (Exception ex)
             {
@@ -98,6 +99,7 @@ namespace Valrator.Monitor.MonitorAgent
 
                 StartMonitorAgent();
                 StartOwin();
+                _appStateService.SetAppState(Valrator.Libraries.Model.AppState.Running);
             }
             catch (Exception ex)
             {
@@ -126,10 +128,13 @@ namespace Valrator.Monitor.MonitorAgent
 
             _appStateService.SetAppState(Valrator.Libraries.Model.AppState.ServicesStarting);
 
-            // Each of these three services is resolved in its own try block, so a failure in one
+            // Each of these four services is resolved in its own try block, so a failure in one
             // does not stop the others. ServicesStarted is still set afterwards.
             try { _kernel.Get<IUpdateService>(); }
             catch (Exception ex) { _logger.Log(LogLevel.Error, ex, "Unable to start IUpdateService."); }
+
+            try { _kernel.Get<IRestartService>(); }
+            catch (Exception ex) { _logger.Log(LogLevel.Error, ex, "Unable to start IRestartService."); }
 
             try { _kernel.Get<INtpService>(); }
             catch (Exception ex) { _logger.Log(LogLevel.Error, ex, "Unable to start INtpService."); }

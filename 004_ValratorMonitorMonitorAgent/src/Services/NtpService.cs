@@ -36,7 +36,7 @@ namespace Valrator.Monitor.MonitorAgent.Services
             var appStateServiceSubscription = _appStateService.WhenValueChanged(ss => ss.AppState)
                 .Where(appState => appState >= Libraries.Model.AppState.ServicesStarted).Take(1)
                 .ObserveOn(Scheduler.Default)
-                .Subscribe(_ =>
+                .Do(_ =>
                 {
                     // The extra 32 bytes leave room for a packet longer than the fixed header, so
                     // an oversized query is not rejected while it is read.
@@ -66,7 +66,8 @@ namespace Valrator.Monitor.MonitorAgent.Services
                         }),
                         _server
                     );
-                });
+                })
+                .Subscribe(_ => { }, ex => Logger.LogError(ex, "Unable to start {service}.", nameof(NtpService)));
 
             RegisterForDispose(appStateServiceSubscription);
         }

@@ -1,0 +1,11 @@
+using Valrator.Libraries.Core.Services;
+
+namespace Valrator.Monitor.MonitorAgent.Services
+{
+    /// <summary>
+    /// Restarts the agent's service after a long uptime.
+    /// </summary>
+    public interface IRestartService : IServiceBase
+    {
+    }
+}
