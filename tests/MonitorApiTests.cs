@@ -25,6 +25,7 @@ using Valrator.Libraries.CoreFramework;
 using Valrator.Libraries.CoreFramework.Server;
 using Valrator.Libraries.Model;
 using Valrator.Libraries.Monitoring;
+using Valrator.Libraries.Monitoring.Integration;
 using Valrator.Libraries.Monitoring.Services;
 using Valrator.Libraries.Monitoring.Switch;
 using Valrator.Libraries.WebApi.MonitorApi;
@@ -336,7 +337,9 @@ namespace Valrator.Tests
                 foreach (var name in new[] { "milestone", "solarwinds", "syslog" })
                 {
                     var read = await Json(await client.GetAsync("api/" + name));
-                    Assert.Equal("Disabled", Value(read, "status"));
+                    // The status is the integration client's process-wide one; other tests may have connected one.
+                    var status = name == "milestone" ? MilestoneClient.Status : name == "solarwinds" ? SolarWindsClient.Status : SyslogClient.Status;
+                    Assert.Equal(status ?? "Disabled", Value(read, "status"));
                     Assert.NotNull(((JObject)read).GetValue("logs", StringComparison.OrdinalIgnoreCase));
                     var refused = await client.PutAsync("api/" + name + "/enable/true", null);
                     Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
@@ -498,7 +501,7 @@ namespace Valrator.Tests
                 Assert.Equal(HttpStatusCode.NoContent, (await units.Reload()).StatusCode);
                 Assert.Equal(HttpStatusCode.OK, (await cloud.GetMonitorCloud()).StatusCode);
                 Assert.Equal(HttpStatusCode.BadRequest, (await cloud.RegisterUnit(new RegisterUnitDto { Email = "installer@example.test", Password = "" })).StatusCode);
-                Assert.Equal("Disabled", Value(await Json(await milestone.GetMilestone()), "status"));
+                Assert.Equal(MilestoneClient.Status ?? "Disabled", Value(await Json(await milestone.GetMilestone()), "status"));
                 Assert.Equal(HttpStatusCode.BadRequest, (await solarWinds.EnableSolarWinds(true)).StatusCode);
                 Assert.Equal(1, (int)(await Json(await defenders.RegisterDevice(new RegisterDeviceDto { MacAddress = "", IPAddress = "", Username = "", Password = "" })))["code"]);
             }

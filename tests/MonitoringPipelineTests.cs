@@ -46,6 +46,10 @@ namespace Valrator.Tests
 
         public MonitoringPipelineTests()
         {
+            // Earlier tests' unreachable sockets are finalized now, not while this test's connections are open:
+            // on Mono such a late finalizer can close a reused descriptor under a live connection.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             DeleteAgentFiles();
             var seed = Path.GetTempFileName();
             File.WriteAllText(seed, Seed);
