@@ -239,5 +239,31 @@ namespace Valrator.Tests
             Assert.Equal(OperatingMode.EndpointDefender, device.OperatingMode);
             Assert.Equal(key, device.RsaPublicKey);
         }
+
+        [Fact]
+        public void Ssdp_RootDeviceNotifyRaisesTheDevice_ByebyeAndEmbeddedDevicesDoNot()
+        {
+            // Mono lists no multicast groups on any interface, so the locator opens no socket here: its packet
+            // parser is driven directly with the datagrams a listener would receive.
+            using (var locator = new Valrator.Libraries.Switch.Ssdp.SsdpDeviceLocator())
+            {
+                var found = new List<Valrator.Libraries.Switch.Ssdp.SsdpDiscoveredDevice>();
+                locator.DeviceAvailable += (s, e) => found.Add(e.DiscoveredDevice);
+                var parse = typeof(Valrator.Libraries.Switch.Ssdp.SsdpDeviceLocator).GetMethod("ProcessSsdpPacket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+                var sender = new IPEndPoint(IPAddress.Loopback, 1900);
+                string Notify(string nts, string usn) => "NOTIFY * HTTP/1.1\r\nHOST: 239.255.255.250:1900\r\nCACHE-CONTROL: max-age=1800\r\n" +
+                    "LOCATION: http://127.0.0.1:8080/description.xml\r\nNT: upnp:rootdevice\r\nNTS: " + nts + "\r\nUSN: " + usn + "\r\n\r\n";
+
+                parse.Invoke(locator, new object[] { Notify("ssdp:alive", "uuid:2f402f80-da50-11e1-9b23-2460810a0b0e::upnp:rootdevice"), sender });
+                parse.Invoke(locator, new object[] { Notify("ssdp:byebye", "uuid:2f402f80-da50-11e1-9b23-2460810a0b0e::upnp:rootdevice"), sender });
+                parse.Invoke(locator, new object[] { Notify("ssdp:alive", "uuid:2f402f80-da50-11e1-9b23-2460810a0b0e::urn:schemas-upnp-org:service:Layer3Forwarding:1"), sender });
+
+                var device = Assert.Single(found);
+                Assert.Equal("2f402f80-da50-11e1-9b23-2460810a0b0e", device.Uuid);
+                Assert.Equal(new Uri("http://127.0.0.1:8080/description.xml"), device.DescriptionLocation);
+                Assert.Equal(TimeSpan.FromMinutes(30), device.CacheLifetime);
+                Assert.Equal(IPAddress.Loopback, device.ManagementAddress);
+            }
+        }
     }
 }
