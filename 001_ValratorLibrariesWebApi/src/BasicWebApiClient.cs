@@ -13,10 +13,8 @@ namespace Valrator.Libraries.WebApi
         public BasicWebApiClient(Uri apiUri, string authenticationScheme, NetworkCredential credentials, WebProxy webProxy = null)
             : base(CreateHttpClient(new HttpClientHandler
             {
-                Credentials = new CredentialCache { { apiUri, authenticationScheme, credentials } },
-                UseProxy = webProxy != null,
-                Proxy = webProxy
-            }, apiUri), true)
+                Credentials = new CredentialCache { { apiUri, authenticationScheme, credentials } }
+            }, apiUri, webProxy), true)
         {
         }
 

@@ -38,29 +38,32 @@ namespace Valrator.Libraries.WebApi
             _password = options.Password;
         }
 
-        protected override Task<HttpResponseMessage> GetAsync(string path, CancellationToken cancelToken = default)
+        protected Task<HttpResponseMessage> GetAsync(string path, CancellationToken cancelToken = default)
         {
-            return SendAuthenticatedAsync(() => base.GetAsync(path, cancelToken), cancelToken);
+            return SendAuthenticatedAsync(() => HttpClient.GetAsync(path, cancelToken), cancelToken);
         }
 
-        protected override Task<HttpResponseMessage> GetAsStreamAsync(string path, CancellationToken cancelToken = default)
+        /// <summary>
+        /// Completes once the headers arrive, so the body can be read as a stream.
+        /// </summary>
+        protected Task<HttpResponseMessage> GetAsStreamAsync(string path, CancellationToken cancelToken = default)
         {
-            return SendAuthenticatedAsync(() => base.GetAsStreamAsync(path, cancelToken), cancelToken);
+            return SendAuthenticatedAsync(() => HttpClient.GetAsync(path, HttpCompletionOption.ResponseHeadersRead, cancelToken), cancelToken);
         }
 
-        protected override Task<HttpResponseMessage> PostAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
+        protected Task<HttpResponseMessage> PostAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
         {
-            return SendAuthenticatedAsync(() => base.PostAsJsonAsync(path, value, cancelToken), cancelToken);
+            return SendAuthenticatedAsync(() => HttpClient.PostAsJsonAsync(path, value, cancelToken), cancelToken);
         }
 
-        protected override Task<HttpResponseMessage> PutAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
+        protected Task<HttpResponseMessage> PutAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
         {
-            return SendAuthenticatedAsync(() => base.PutAsJsonAsync(path, value, cancelToken), cancelToken);
+            return SendAuthenticatedAsync(() => HttpClient.PutAsJsonAsync(path, value, cancelToken), cancelToken);
         }
 
-        protected override Task<HttpResponseMessage> DeleteAsync(string path, CancellationToken cancelToken = default)
+        protected Task<HttpResponseMessage> DeleteAsync(string path, CancellationToken cancelToken = default)
         {
-            return SendAuthenticatedAsync(() => base.DeleteAsync(path, cancelToken), cancelToken);
+            return SendAuthenticatedAsync(() => HttpClient.DeleteAsync(path, cancelToken), cancelToken);
         }
 
         /// <summary>

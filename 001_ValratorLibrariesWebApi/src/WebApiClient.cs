@@ -10,8 +10,8 @@ namespace Valrator.Libraries.WebApi
 {
     /// <summary>
     /// Base of every API client: an HttpClient set up from the options (base address, proxy,
-    /// server certificate check), JSON verb helpers relative to the base address, and the check
-    /// that turns an error answer into an exception carrying the server's error text.
+    /// server certificate check), and the check that turns an error answer into an exception
+    /// carrying the server's error text.
     /// </summary>
     public class WebApiClient : IDisposable
     {
@@ -32,16 +32,11 @@ namespace Valrator.Libraries.WebApi
                 return;
             }
 
-            var handler = new HttpClientHandler
-            {
-                // Only the proxy of the options is used, never the machine's default one.
-                UseProxy = options.WebProxy != null,
-                Proxy = options.WebProxy
-            };
+            var handler = new HttpClientHandler();
             if (options.CertificateValidator != null)
                 handler.ServerCertificateCustomValidationCallback = options.CertificateValidator;
 
-            _httpClient = CreateHttpClient(handler, options.ApiUri);
+            _httpClient = CreateHttpClient(handler, options.ApiUri, options.WebProxy);
             _disposeHttpClient = true;
         }
 
@@ -56,39 +51,14 @@ namespace Valrator.Libraries.WebApi
             _disposeHttpClient = disposeHttpClient;
         }
 
-        protected static HttpClient CreateHttpClient(HttpMessageHandler handler, Uri apiUri)
+        protected static HttpClient CreateHttpClient(HttpClientHandler handler, Uri apiUri, WebProxy webProxy)
         {
+            // Only the given proxy is used, never the machine's default one.
+            handler.UseProxy = webProxy != null;
+            handler.Proxy = webProxy;
             var httpClient = new HttpClient(handler, true) { BaseAddress = apiUri };
             httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
             return httpClient;
-        }
-
-        protected virtual Task<HttpResponseMessage> GetAsync(string path, CancellationToken cancelToken = default)
-        {
-            return HttpClient.GetAsync(path, cancelToken);
-        }
-
-        /// <summary>
-        /// Completes once the headers arrive, so the body can be read as a stream.
-        /// </summary>
-        protected virtual Task<HttpResponseMessage> GetAsStreamAsync(string path, CancellationToken cancelToken = default)
-        {
-            return HttpClient.GetAsync(path, HttpCompletionOption.ResponseHeadersRead, cancelToken);
-        }
-
-        protected virtual Task<HttpResponseMessage> PostAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
-        {
-            return HttpClient.PostAsJsonAsync(path, value, cancelToken);
-        }
-
-        protected virtual Task<HttpResponseMessage> PutAsJsonAsync<T>(string path, T value, CancellationToken cancelToken = default)
-        {
-            return HttpClient.PutAsJsonAsync(path, value, cancelToken);
-        }
-
-        protected virtual Task<HttpResponseMessage> DeleteAsync(string path, CancellationToken cancelToken = default)
-        {
-            return HttpClient.DeleteAsync(path, cancelToken);
         }
 
         /// <summary>
