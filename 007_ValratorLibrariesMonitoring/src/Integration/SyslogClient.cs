@@ -102,16 +102,7 @@ namespace Valrator.Libraries.Monitoring.Integration
                 return;
             try
             {
-                var message = new SyslogMessage(
-                    alert.Timestamp ?? DateTimeOffset.Now,
-                    Facility.LogAlert,
-                    GetSyslogSeverity(alert),
-                    Environment.MachineName,
-                    "ValratorMonitor",
-                    null,
-                    null,
-                    $"{alert.AlertTypeName}: {alert.Message}",
-                    new StructuredDataElement[] { });
+                var message = CreateMessage(alert.Timestamp ?? DateTimeOffset.Now, GetSyslogSeverity(alert), $"{alert.AlertTypeName}: {alert.Message}");
                 Send(config.ServerUri, config.UseTls, config.IgnoreCertErrors, message);
                 syslogLog.Log(LogLevel.Debug, $"{alert.AlertTypeName},{alert.SourceKey},{alert.Message}");
                 log.Log(LogLevel.Debug, $"Sent syslog alert ({config.ServerUri}): {message.Message}");
@@ -134,16 +125,8 @@ namespace Valrator.Libraries.Monitoring.Integration
         /// </summary>
         public static void SendTestSyslogMessage(string host, bool useTls, bool ignoreCertErrors)
         {
-            var message = new SyslogMessage(
-                DateTimeOffset.Now,
-                Facility.LogAlert,
-                Severity.Alert,
-                Environment.MachineName,
-                "ValratorMonitor",
-                null,
-                null,
-                $"Test syslog message sent from {Environment.MachineName} ({IPUtility.GetLocalIPAddress()}) at {DateTime.Now}",
-                new StructuredDataElement[] { });
+            var message = CreateMessage(DateTimeOffset.Now, Severity.Alert,
+                $"Test syslog message sent from {Environment.MachineName} ({IPUtility.GetLocalIPAddress()}) at {DateTime.Now}");
             Send(host, useTls, ignoreCertErrors, message);
             log.Log(LogLevel.Debug, $"Sent test syslog message ({host}): {message.Message}");
         }
@@ -165,6 +148,14 @@ namespace Valrator.Libraries.Monitoring.Integration
                 case Model.AlertSeverity.Informational: return Severity.Informational;
                 default: return Severity.Warning;
             }
+        }
+
+        /// <summary>
+        /// A message of this host and application, facility LogAlert, without structured data.
+        /// </summary>
+        private static SyslogMessage CreateMessage(DateTimeOffset timestamp, Severity severity, string text)
+        {
+            return new SyslogMessage(timestamp, Facility.LogAlert, severity, Environment.MachineName, "ValratorMonitor", null, null, text, new StructuredDataElement[] { });
         }
 
         /// <summary>

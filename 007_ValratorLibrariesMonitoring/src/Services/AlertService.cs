@@ -111,14 +111,14 @@ namespace Valrator.Libraries.Monitoring.Services
                         if (unit.Switch.CameraHealthEnabled)
                         {
                             var mediaWatcher = await client.GetMediaWatcherAsync(cancelToken).ConfigureAwait(false);
-                            CheckViolations(unit, string.Empty, unit.Switch.ModelName, unit.Switch.SerialNumber, unit.Switch.IPAddress, mediaWatcher, states, alerts);
+                            CheckViolations(unit, mediaWatcher, states, alerts);
                         }
 
                         if (unit.Switch.CameraDefenseEnabled == true)
                         {
                             var cameraDefense = await client.GetCameraDefenseAsync(cancelToken).ConfigureAwait(false);
                             var whitelistViolations = await client.GetWhitelistViolationsAsync(cancelToken).ConfigureAwait(false);
-                            CheckCameraDefense(unit, string.Empty, cameraDefense, whitelistViolations, states, alerts);
+                            CheckCameraDefense(unit, cameraDefense, whitelistViolations, states, alerts);
                         }
                     }
                 }
@@ -266,50 +266,50 @@ namespace Valrator.Libraries.Monitoring.Services
         }
 
         /// <summary>
-        /// Reports each media watcher rule violation of a switch once: violations already reported
-        /// are kept per switch key (string.Empty for the internal switch) and dropped when the
-        /// switch no longer lists them.
+        /// Reports each media watcher rule violation of the internal switch once: violations
+        /// already reported are kept under its switch key in the states (string.Empty) and dropped
+        /// when the switch no longer lists them.
         /// </summary>
-        private static void CheckViolations(Unit unit, string switchKey, string model, string serial, string ipAddress, global::Valrator.Libraries.Switch.Model.MediaWatcher mediaWatcher, AlertStates states, List<Alert> alerts)
+        private static void CheckViolations(Unit unit, global::Valrator.Libraries.Switch.Model.MediaWatcher mediaWatcher, AlertStates states, List<Alert> alerts)
         {
             var current = (mediaWatcher?.MonitoringRules ?? new MonitoringRule[0])
                 .Where(r => r.Violations != null)
                 .SelectMany(r => r.Violations.Select(v => Tuple.Create(r.Name, v)))
                 .ToList();
-            var cameraHealth = states.CameraHealth.TryGetValue(switchKey, out var ch) ? ch : new CameraHealthAlerts();
-            var poeOverload = states.PoeOverload.TryGetValue(switchKey, out var po) ? po : new PoeOverloadAlerts();
+            var cameraHealth = states.CameraHealth.TryGetValue(string.Empty, out var ch) ? ch : new CameraHealthAlerts();
+            var poeOverload = states.PoeOverload.TryGetValue(string.Empty, out var po) ? po : new PoeOverloadAlerts();
+            bool IsPoeOverload(Tuple<string, MonitoringRule.Violation> violation) => string.Equals(violation.Item1, PoeOverloadRule, StringComparison.OrdinalIgnoreCase);
 
             foreach (var violation in current)
             {
-                bool isPoeOverload = string.Equals(violation.Item1, PoeOverloadRule, StringComparison.OrdinalIgnoreCase);
-                var lastEvents = isPoeOverload ? poeOverload.LastEvents : cameraHealth.LastEvents;
+                var lastEvents = IsPoeOverload(violation) ? poeOverload.LastEvents : cameraHealth.LastEvents;
                 if (lastEvents.Any(e => e.Item1 == violation.Item1 && e.Item2.SwitchPort == violation.Item2.SwitchPort && e.Item2.ViolationNumber == violation.Item2.ViolationNumber && e.Item2.StartTime == violation.Item2.StartTime))
                     continue;
 
                 var alertType = AlertType.AllAlertTypes.FirstOrDefault(t => t.Category == AlertType.Categories.IoT && string.Equals(t.Name, violation.Item1, StringComparison.OrdinalIgnoreCase));
                 if (alertType == null)
                     continue;
-                alerts.Add(CreateAlert(unit, alertType, string.IsNullOrEmpty(switchKey) ? unit.Switch?.SwitchKey : switchKey, violation.Item2.SwitchPort,
+                alerts.Add(CreateAlert(unit, alertType, unit.Switch.SwitchKey, violation.Item2.SwitchPort,
                     ("port", violation.Item2.SwitchPort), ("startTime", violation.Item2.StartTime), ("mediaType", violation.Item2.MediaType),
-                    ("model", model), ("serial", serial), ("ipAddress", ipAddress)));
+                    ("model", unit.Switch.ModelName), ("serial", unit.Switch.SerialNumber), ("ipAddress", unit.Switch.IPAddress)));
             }
 
-            cameraHealth.LastEvents = current.Where(v => !string.Equals(v.Item1, PoeOverloadRule, StringComparison.OrdinalIgnoreCase)).ToList();
-            poeOverload.LastEvents = current.Where(v => string.Equals(v.Item1, PoeOverloadRule, StringComparison.OrdinalIgnoreCase)).ToList();
-            states.CameraHealth[switchKey] = cameraHealth;
-            states.PoeOverload[switchKey] = poeOverload;
+            cameraHealth.LastEvents = current.Where(v => !IsPoeOverload(v)).ToList();
+            poeOverload.LastEvents = current.Where(IsPoeOverload).ToList();
+            states.CameraHealth[string.Empty] = cameraHealth;
+            states.PoeOverload[string.Empty] = poeOverload;
         }
 
         /// <summary>
-        /// Reports each camera defense event of a switch once. The last event of each port is kept
-        /// per switch key (string.Empty for the internal switch): for the whitelist the newest
+        /// Reports each camera defense event of the internal switch once. The last event of each
+        /// port is kept under its switch key in the states (string.Empty): for the whitelist the newest
         /// violation reported, else the MAC (or, for floods, the start time) of the event; a port
         /// whose event is gone is cleared, so the event alerts again when it comes back.
         /// </summary>
-        private static void CheckCameraDefense(Unit unit, string switchKey, global::Valrator.Libraries.Switch.Model.CameraDefense cameraDefense, global::Valrator.Libraries.Switch.Model.WhitelistViolations whitelistViolations, AlertStates states, List<Alert> alerts)
+        private static void CheckCameraDefense(Unit unit, global::Valrator.Libraries.Switch.Model.CameraDefense cameraDefense, global::Valrator.Libraries.Switch.Model.WhitelistViolations whitelistViolations, AlertStates states, List<Alert> alerts)
         {
-            var last = states.CameraDefense.TryGetValue(switchKey, out var cd) ? cd : new CameraDefenseAlerts();
-            string sourceKey = string.IsNullOrEmpty(switchKey) ? unit.Switch?.SwitchKey : switchKey;
+            var last = states.CameraDefense.TryGetValue(string.Empty, out var cd) ? cd : new CameraDefenseAlerts();
+            string sourceKey = unit.Switch.SwitchKey;
 
             foreach (var violation in (whitelistViolations?.IPAddressViolations ?? new List<global::Valrator.Libraries.Switch.Model.WhitelistViolation>()).OrderBy(v => v.Time))
             {
@@ -361,7 +361,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     alerts.Add(CreateAlert(unit, AlertType.BruteForceAttack, sourceKey, port.Number, ("mac", authFlood.MacAddress), ("ipAddress", authFlood.Ipv4Address), ("port", port.Number)));
             }
 
-            states.CameraDefense[switchKey] = last;
+            states.CameraDefense[string.Empty] = last;
         }
 
         /// <summary>

@@ -75,15 +75,13 @@ namespace Valrator.Libraries.Monitoring.Switch {
 			if(this.serialPort != null) {
 				return this.serialPort.ReadTo(value);
 			}
-			var bytes = new MemoryStream();
 			var text = string.Empty;
 			while(!text.EndsWith(value)) {
 				var b = this.ReadByte();
 				if(b < 0) {
 					throw new IOException("The MPRO switch console closed the connection.");
 				}
-				bytes.WriteByte((byte)b);
-				text = this.Encoding.GetString(bytes.ToArray());
+				text += this.Encoding.GetString(new[] { (byte)b });
 			}
 			return text.Substring(0, text.Length - value.Length);
 		}

@@ -2,7 +2,6 @@
 // "<PRI>1 TIMESTAMP HOSTNAME APP-NAME PROCID MSGID STRUCTURED-DATA [BOM MSG]" as RFC 5424 section 6 lays it out.
 using System;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text;
 
@@ -12,13 +11,6 @@ namespace SyslogNet.Client.Serialization
     {
         private const string NilValue = "-";
         private static readonly byte[] Utf8ByteOrderMark = { 0xEF, 0xBB, 0xBF };
-
-        /// <summary>Writes the message's bytes to the stream.</summary>
-        public void Serialize(SyslogMessage message, Stream stream)
-        {
-            byte[] bytes = Serialize(message);
-            stream.Write(bytes, 0, bytes.Length);
-        }
 
         internal byte[] Serialize(SyslogMessage message)
         {

@@ -31,11 +31,8 @@ namespace SyslogNet.Client.Transport
                 throw;
             }
             tcpClient.SendTimeout = timeout == Timeout.Infinite ? 0 : timeout;
-            Hostname = hostname;
             Stream = tcpClient.GetStream();
         }
-
-        protected string Hostname { get; }
 
         /// <summary>The stream messages are written to; the TLS sender wraps it.</summary>
         protected Stream Stream { get; set; }
