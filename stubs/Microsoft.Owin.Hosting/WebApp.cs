@@ -27,7 +27,6 @@ namespace Microsoft.Owin.Hosting
             {
                 var app = new AppBuilder();
                 app.Properties["System.Net.HttpListener"] = listener;
-                app.Properties["host.Addresses"] = new List<IDictionary<string, object>>();
                 startup(app);
                 var appFunc = (AppFunc)app.Build(typeof(AppFunc));
                 var pathBase = new Uri(prefix.Replace("://+", "://localhost").Replace("://*", "://localhost")).AbsolutePath.TrimEnd('/');
@@ -94,13 +93,11 @@ namespace Microsoft.Owin.Hosting
             if (_pathBase.Length > 0 && path.StartsWith(_pathBase, StringComparison.OrdinalIgnoreCase))
                 path = path.Substring(_pathBase.Length);
 
-            environment["owin.Version"] = "1.0";
             environment["owin.RequestMethod"] = request.HttpMethod;
             environment["owin.RequestScheme"] = request.IsSecureConnection ? "https" : "http";
             environment["owin.RequestPathBase"] = _pathBase;
             environment["owin.RequestPath"] = path.Length == 0 ? "/" : path;
             environment["owin.RequestQueryString"] = request.Url.Query.TrimStart('?');
-            environment["owin.RequestProtocol"] = "HTTP/" + request.ProtocolVersion.ToString(2);
             environment["owin.RequestHeaders"] = requestHeaders;
             environment["owin.RequestBody"] = request.InputStream;
             environment["owin.ResponseHeaders"] = responseHeaders;
@@ -108,11 +105,7 @@ namespace Microsoft.Owin.Hosting
             environment["owin.CallCancelled"] = _stopping.Token;
             environment["server.User"] = listenerContext.User;
             environment["server.RemoteIpAddress"] = request.RemoteEndPoint?.Address.ToString();
-            environment["server.RemotePort"] = request.RemoteEndPoint?.Port.ToString();
-            environment["server.LocalIpAddress"] = request.LocalEndPoint?.Address.ToString();
-            environment["server.LocalPort"] = request.LocalEndPoint?.Port.ToString();
             environment["server.IsLocal"] = request.IsLocal;
-            environment["System.Net.HttpListenerContext"] = listenerContext;
             try
             {
                 await _app(environment).ConfigureAwait(false);

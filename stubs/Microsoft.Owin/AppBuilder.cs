@@ -36,24 +36,13 @@ namespace Microsoft.Owin.Builder
             return app;
         }
 
-        /// <summary>A Func&lt;AppFunc, AppFunc&gt;, or a class whose constructor takes the next step (OwinMiddleware or AppFunc) then args.</summary>
+        /// <summary>An OwinMiddleware type, built with the next step as its Next followed by args.</summary>
         private static AppFunc Wrap(object middleware, object[] args, AppFunc next)
         {
-            if (middleware is Func<AppFunc, AppFunc> factory)
-                return factory(next);
-            if (middleware is Type type)
-            {
-                if (typeof(OwinMiddleware).IsAssignableFrom(type))
-                {
-                    var instance = (OwinMiddleware)Activator.CreateInstance(type, new object[] { new AppFuncMiddleware(next) }.Concat(args).ToArray());
-                    return environment => instance.Invoke(new OwinContext(environment));
-                }
-                var component = Activator.CreateInstance(type, new object[] { next }.Concat(args).ToArray());
-                var invoke = type.GetMethod("Invoke", new[] { typeof(IDictionary<string, object>) })
-                    ?? throw new NotSupportedException(type + " has no Invoke(IDictionary<string, object>).");
-                return environment => (Task)invoke.Invoke(component, new object[] { environment });
-            }
-            throw new NotSupportedException("Unsupported middleware: " + middleware.GetType() + ".");
+            if (!(middleware is Type type) || !typeof(OwinMiddleware).IsAssignableFrom(type))
+                throw new NotSupportedException("Unsupported middleware: " + middleware + ".");
+            var instance = (OwinMiddleware)Activator.CreateInstance(type, new object[] { new AppFuncMiddleware(next) }.Concat(args).ToArray());
+            return environment => instance.Invoke(new OwinContext(environment));
         }
 
         /// <summary>Lets an OwinMiddleware call the rest of the pipeline as its Next.</summary>

@@ -7,9 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Principal;
-using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Microsoft.Owin
 {
@@ -27,21 +25,16 @@ namespace Microsoft.Owin
         IOwinContext Context { get; }
         string Method { get; set; }
         string Scheme { get; }
-        bool IsSecure { get; }
         string Host { get; }
         PathString PathBase { get; set; }
         /// <summary>The request path below PathBase, unescaped, starting with "/".</summary>
         PathString Path { get; set; }
         QueryString QueryString { get; }
         Uri Uri { get; }
-        string Protocol { get; }
         IHeaderDictionary Headers { get; }
         Stream Body { get; }
         string ContentType { get; }
         string RemoteIpAddress { get; }
-        int? RemotePort { get; }
-        string LocalIpAddress { get; }
-        int? LocalPort { get; }
         bool IsLocal { get; }
         /// <summary>The signed-in user the server found (null when anonymous).</summary>
         IPrincipal User { get; set; }
@@ -58,29 +51,18 @@ namespace Microsoft.Owin
         Stream Body { get; set; }
         string ContentType { get; set; }
         long? ContentLength { get; set; }
-        void Write(string text);
-        Task WriteAsync(string text);
-        Task WriteAsync(byte[] data, CancellationToken token = default);
     }
 
     public interface IHeaderDictionary : IDictionary<string, string[]>
     {
         /// <summary>The values joined with ", ", or null when the header is absent.</summary>
         string Get(string key);
-        IList<string> GetValues(string key);
         void Set(string key, string value);
         void Append(string key, string value);
     }
 
     public class OwinContext : IOwinContext
     {
-        public OwinContext()
-            : this(new Dictionary<string, object>(StringComparer.Ordinal))
-        {
-            Environment["owin.RequestHeaders"] = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-            Environment["owin.ResponseHeaders"] = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
-        }
-
         public OwinContext(IDictionary<string, object> environment)
         {
             Environment = environment ?? throw new ArgumentNullException(nameof(environment));
@@ -111,19 +93,14 @@ namespace Microsoft.Owin
         public IOwinContext Context { get; }
         public string Method { get => Get<string>("owin.RequestMethod"); set => Context.Set("owin.RequestMethod", value); }
         public string Scheme => Get<string>("owin.RequestScheme");
-        public bool IsSecure => string.Equals(Scheme, "https", StringComparison.OrdinalIgnoreCase);
         public string Host => Headers.Get("Host");
         public PathString PathBase { get => new PathString(Get<string>("owin.RequestPathBase")); set => Context.Set("owin.RequestPathBase", value.Value); }
         public PathString Path { get => new PathString(Get<string>("owin.RequestPath")); set => Context.Set("owin.RequestPath", value.Value); }
         public QueryString QueryString => new QueryString(Get<string>("owin.RequestQueryString"));
-        public string Protocol => Get<string>("owin.RequestProtocol");
         public IHeaderDictionary Headers => new HeaderDictionary(Get<IDictionary<string, string[]>>("owin.RequestHeaders"));
         public Stream Body => Get<Stream>("owin.RequestBody");
         public string ContentType => Headers.Get("Content-Type");
         public string RemoteIpAddress => Get<string>("server.RemoteIpAddress");
-        public int? RemotePort => int.TryParse(Get<string>("server.RemotePort"), out var port) ? port : (int?)null;
-        public string LocalIpAddress => Get<string>("server.LocalIpAddress");
-        public int? LocalPort => int.TryParse(Get<string>("server.LocalPort"), out var port) ? port : (int?)null;
         public bool IsLocal => Get<bool>("server.IsLocal");
         public IPrincipal User { get => Get<IPrincipal>("server.User"); set => Context.Set("server.User", value); }
         public CancellationToken CallCancelled => Get<CancellationToken>("owin.CallCancelled");
@@ -164,16 +141,6 @@ namespace Microsoft.Owin
                 else Headers.Remove("Content-Length");
             }
         }
-
-        public void Write(string text)
-        {
-            var data = Encoding.UTF8.GetBytes(text);
-            Body.Write(data, 0, data.Length);
-        }
-
-        public Task WriteAsync(string text) => WriteAsync(Encoding.UTF8.GetBytes(text));
-
-        public Task WriteAsync(byte[] data, CancellationToken token = default) => Body.WriteAsync(data, 0, data.Length, token);
     }
 
     /// <summary>Case-insensitive header names (the host's dictionaries are), each with one or more values.</summary>
@@ -187,8 +154,6 @@ namespace Microsoft.Owin
         }
 
         public string Get(string key) => _store.TryGetValue(key, out var values) && values != null ? string.Join(", ", values) : null;
-
-        public IList<string> GetValues(string key) => _store.TryGetValue(key, out var values) ? values : null;
 
         public void Set(string key, string value)
         {

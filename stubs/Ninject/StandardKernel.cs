@@ -178,8 +178,6 @@ namespace Ninject
                 return context.Binding.Method(context);
             var type = context.Binding.Implementation
                 ?? throw new ActivationException("The binding for " + context.Service.FullName + " names no target.");
-            if (type.IsGenericTypeDefinition)
-                type = type.MakeGenericType(context.GenericArguments);
 
             var constructor = type.GetConstructors()
                 .Select(c => new { Info = c, Parameters = c.GetParameters() })

@@ -68,19 +68,13 @@ namespace Ninject
 
         public BindingBuilder(Binding binding) { _binding = binding; }
 
-        public IBindingInSyntax<T> To<TImplementation>() where TImplementation : T => To(typeof(TImplementation));
-
-        public IBindingInSyntax<T> To(Type implementation) { _binding.Implementation = implementation; return this; }
-
-        public IBindingInSyntax<T> ToSelf() => To(_binding.Services[0]);
+        public IBindingInSyntax<T> To<TImplementation>() where TImplementation : T { _binding.Implementation = typeof(TImplementation); return this; }
 
         public IBindingInSyntax<T> ToMethod(Func<IContext, T> method) { _binding.Method = context => method(context); return this; }
 
         public IBindingInSyntax<T> ToConstant(T value) { _binding.IsConstant = true; _binding.Constant = value; return this; }
 
         public void InSingletonScope() => _binding.Singleton = true;
-
-        public void InTransientScope() => _binding.Singleton = false;
     }
 }
 
@@ -105,9 +99,6 @@ namespace Ninject.Syntax
     public interface IBindingToSyntax<T>
     {
         IBindingInSyntax<T> To<TImplementation>() where TImplementation : T;
-        /// <summary>An open generic implementation (Logger&lt;&gt;) is closed over the requested service's type arguments.</summary>
-        IBindingInSyntax<T> To(Type implementation);
-        IBindingInSyntax<T> ToSelf();
         IBindingInSyntax<T> ToMethod(Func<IContext, T> method);
         /// <summary>The value is handed out as is (null included) and never disposed by the kernel.</summary>
         IBindingInSyntax<T> ToConstant(T value);
@@ -117,7 +108,6 @@ namespace Ninject.Syntax
     public interface IBindingInSyntax<T>
     {
         void InSingletonScope();
-        void InTransientScope();
     }
 }
 

@@ -9,10 +9,7 @@ namespace Owin
         /// <summary>Shared between the host and the startup code (the host puts "System.Net.HttpListener" here).</summary>
         IDictionary<string, object> Properties { get; }
 
-        /// <summary>
-        /// Adds a middleware: a Func&lt;AppFunc, AppFunc&gt;, or an OwinMiddleware type built with the next step as its
-        /// first constructor argument followed by args.
-        /// </summary>
+        /// <summary>Adds a middleware: an OwinMiddleware type built with the next step as its first constructor argument followed by args.</summary>
         IAppBuilder Use(object middleware, params object[] args);
 
         /// <summary>Builds the pipeline into an AppFunc (Func&lt;IDictionary&lt;string, object&gt;, Task&gt;).</summary>

@@ -14,7 +14,7 @@ namespace Lextm.SharpSnmpLib
         NoSuchObject = 0x80, NoSuchInstance = 0x81, EndOfMibView = 0x82
     }
 
-    public enum VersionCode { V1 = 0, V2 = 1, V3 = 3 }
+    public enum VersionCode { V2 = 1, V3 = 3 }
 
     public interface ISnmpData
     {

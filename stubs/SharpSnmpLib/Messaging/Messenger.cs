@@ -1,5 +1,5 @@
 // Stand-in for Lextm.SharpSnmpLib.Messaging.Messenger (not served by NuGet here): the blocking Get and Walk
-// calls 007/009 make, over UDP. v1/v2c messages carry a community (RFC 1157, 1901/1905); GetV3/WalkV3 (the
+// calls 007/009 make, over UDP. v2c messages carry a community (RFC 1901/1905); GetV3/WalkV3 (the
 // names 009 calls) go through the user-based security model in Usm.cs (RFC 3412/3414/3826).
 using System;
 using System.Collections.Generic;
@@ -53,8 +53,8 @@ namespace Lextm.SharpSnmpLib.Messaging
         }
 
         /// <summary>
-        /// GetNext (v1) or GetBulk (v2c, v3) from the table OID until the end of the MIB view or, in
-        /// WithinSubtree mode, the first OID outside the table. Returns the number of variables added.
+        /// GetBulk (v2c, v3) from the table OID until the end of the MIB view or, in WithinSubtree
+        /// mode, the first OID outside the table. Returns the number of variables added.
         /// </summary>
         private static int Walk(Session session, ObjectIdentifier table, IList<Variable> list, WalkMode mode)
         {
@@ -62,20 +62,7 @@ namespace Lextm.SharpSnmpLib.Messaging
             var next = table;
             while (true)
             {
-                IList<Variable> reply;
-                if (session.Version == VersionCode.V1)
-                {
-                    var response = session.Send(new Pdu(Pdu.GetNext, 0, 0, new[] { new Variable(next) }));
-                    // v1 agents mark the end of the MIB view with noSuchName (2).
-                    if (response.ErrorStatus == 2) return count;
-                    if (response.ErrorStatus != 0) throw new ErrorException("Agent answered error status " + response.ErrorStatus);
-                    reply = response.Variables;
-                }
-                else
-                {
-                    reply = Request(session, Pdu.GetBulk, new[] { new Variable(next) }, 0, BulkRepetitions);
-                }
-
+                var reply = Request(session, Pdu.GetBulk, new[] { new Variable(next) }, 0, BulkRepetitions);
                 if (reply.Count == 0) return count;
                 foreach (var variable in reply)
                 {
@@ -93,7 +80,7 @@ namespace Lextm.SharpSnmpLib.Messaging
 
     internal sealed class Pdu
     {
-        internal const byte Get = 0xA0, GetNext = 0xA1, Response = 0xA2, GetBulk = 0xA5, Report = 0xA8;
+        internal const byte Get = 0xA0, Response = 0xA2, GetBulk = 0xA5, Report = 0xA8;
         private static int _lastRequestId = new Random().Next();
 
         internal Pdu(byte type, int errorStatus, int errorIndex, IList<Variable> variables, int requestId = -1)
