@@ -48,10 +48,9 @@ namespace System.Management.Automation
         public List<object> RunCommand(string name, List<object> arguments, Dictionary<string, object> parameters)
         {
             if (!Cmdlets.Contains(name, StringComparer.OrdinalIgnoreCase)) { throw NotRecognized(name); }
-            lock (StateLock)
+            string Parameter(string key) => parameters.TryGetValue(key, out var value) ? value?.ToString() : null;
+            return RunLock(() =>
             {
-                state = JObject.Parse(File.ReadAllText(StatePath()));
-                string Parameter(string key) => parameters.TryGetValue(key, out var value) ? value?.ToString() : null;
                 switch (name.ToLowerInvariant())
                 {
                     case "get-host": return new List<object> { Host() };
@@ -64,7 +63,7 @@ namespace System.Management.Automation
                         errors.Add(new ErrorRecord(new ArgumentException($"{name} needs an adapter piped from Get-NetAdapter."), "InputObjectNotBound", ErrorCategory.InvalidArgument, name));
                         return new List<object>();
                 }
-            }
+            });
         }
 
         public List<object> RunScript(string script)

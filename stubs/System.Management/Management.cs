@@ -95,12 +95,10 @@ namespace System.Management
     public class ManagementBaseObject : IDisposable
     {
         internal readonly WmiClass WmiClass;
-        internal readonly JObject Instance;
 
         internal ManagementBaseObject(WmiClass wmiClass, JObject instance, IEnumerable<string> properties)
         {
             WmiClass = wmiClass;
-            Instance = instance;
             Properties = new PropertyDataCollection(properties.Select(name => new PropertyData(name,
                 WmiRepository.ToValue(instance.GetValue(name, StringComparison.OrdinalIgnoreCase), wmiClass.CimType(name)))).ToList());
         }

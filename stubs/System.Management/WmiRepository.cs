@@ -108,9 +108,8 @@ namespace System.Management
 
             var condition = select.Groups[3].Success ? new WqlCondition(select.Groups[3].Value) : null;
             return wmiClass.Instances
-                .Select(i => new ManagementObject(wmiClass, i, classProperties))
-                .Where(o => condition == null || condition.Matches(o))
-                .Select(o => new ManagementObject(wmiClass, o.Instance, selected))
+                .Where(i => condition == null || condition.Matches(new ManagementBaseObject(wmiClass, i, classProperties)))
+                .Select(i => new ManagementObject(wmiClass, i, selected))
                 .ToList();
         }
 
