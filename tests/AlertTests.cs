@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using CloudSinkServer;
 using Newtonsoft.Json.Linq;
@@ -18,6 +16,7 @@ using Valrator.Libraries.Monitoring.Integration;
 using Valrator.Libraries.Monitoring.Services;
 using VideoOS.StandIn;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 
 namespace Valrator.Tests
 {
@@ -38,11 +37,10 @@ namespace Valrator.Tests
 
         public AlertTests()
         {
-            DeleteFiles();
+            DeleteAgentFiles(Files);
             var seed = Path.GetTempFileName();
             File.WriteAllText(seed, Seed);
-            _sink = new StandInServer(FreePort(), FreePort(), seed);
-            _sink.Start();
+            _sink = StartCloudSink(seed);
             File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = _sink.SinkUri.ToString() }.ToString());
             _kernel = new StandardKernel(new CoreNinjectModule(), new WebApiNinjectModule(), new MonitoringNinjectModule());
             var appState = _kernel.Get<IAppStateService>();
@@ -59,7 +57,7 @@ namespace Valrator.Tests
         {
             _kernel.Dispose();
             _sink.Dispose();
-            DeleteFiles();
+            DeleteAgentFiles(Files);
         }
 
         [Fact]
@@ -263,22 +261,6 @@ namespace Valrator.Tests
 
         private static Alert Alert(AlertType alertType, string message) =>
             new Alert { AccountId = 2, UnitId = 1, AlertTypeId = alertType.AlertTypeId, Timestamp = DateTime.UtcNow, Message = message, SourceKey = "key" };
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-
-        private static void DeleteFiles()
-        {
-            foreach (var name in Files) File.Delete(AgentFile(name));
-        }
 
         private const string Seed = @"{
   ""tokenLifetimeMinutes"": 60,

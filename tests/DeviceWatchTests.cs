@@ -238,7 +238,7 @@ namespace Valrator.Tests
                 await service.RegisterSnmpDeviceAsync(device);
                 var registered = service.RegisteredSnmpDevices.Single();
                 Assert.Equal($"{SnmpAgent.ModelOid}/sw1/Rack 4", $"{registered.RootOid}/{registered.Name}/{registered.Location}");
-                Assert.DoesNotContain(SnmpAgent.Community, File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SettingsService.SnmpDevicesFile)));
+                Assert.DoesNotContain(SnmpAgent.Community, File.ReadAllText(TestSupport.AgentFile(SettingsService.SnmpDevicesFile)));
 
                 var polled = (await service.GetSnmpDevicesAsync(null, UnitSerial)).Single();
                 Assert.Equal("Test switch/Rack 4/Unknown", $"{polled.Name}/{polled.Location}/{polled.Status}");
@@ -272,7 +272,7 @@ namespace Valrator.Tests
 
             var ssdp = Keep(new SsdpDiscoveryService(Log, new AppStateService(), unitKey));
             var listener = Keep(new HttpListener());
-            var port = FreeTcpPort();
+            var port = TestSupport.FreePort();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
             var answer = Task.Run(() =>
@@ -320,7 +320,7 @@ namespace Valrator.Tests
             await service.UnregisterEndpointDefenderAsync(new RegisterDeviceDto { MacAddress = "24:60:81:0A:0B:0E" });
             Assert.Empty(service.RegisteredEndpointDefenders);
             Assert.True(service.ReloadRequested);
-            Assert.False(File.Exists(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, SettingsService.EndpointDefendersFile)));
+            Assert.False(File.Exists(TestSupport.AgentFile(SettingsService.EndpointDefendersFile)));
 
             Assert.False(service.GetCameraDefenseStatus(null).DeviceBinding.Enabled);
             var cd = new SwitchModel.CameraDefense { Rules = new SwitchModel.CameraDefenseRules { Whitelist = new SwitchModel.CameraDefenseRule { Enabled = true, HasAlerts = true } } };
@@ -402,15 +402,6 @@ namespace Valrator.Tests
             public override bool StartCapture() => true;
             public override bool StopCapture() => true;
             public void Receive(Packet frame) => OnLldpPacket(new LldpPacketEventArgs(frame.Bytes, PhysicalAddress.Parse("020000000001")));
-        }
-
-        private static int FreeTcpPort()
-        {
-            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
         }
 
         private static EventHandler<TArgs> Handler<TArgs>(object service, string name) =>

@@ -21,6 +21,7 @@ using Valrator.Libraries.Monitoring.Services;
 using VideoOS.StandIn;
 using WUApiLib;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 using Vms = VideoOS.Platform.ConfigurationItems;
 using VmsStatus = VideoOS.Platform.SDK.Proxy.Status2;
 
@@ -57,7 +58,7 @@ namespace Valrator.Tests
             _savedTools = SetTools(Path.Combine(RaidToolsFolder, "arcconf.exe"), Path.Combine(RaidToolsFolder, "mvsetup.exe"));
 
             // A closed local port for the sink, and a Windows update scan due at every snapshot.
-            DeleteAgentFiles();
+            DeleteAgentFiles(AgentFiles);
             File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = "http://127.0.0.1:9/", ["windowsScanInterval"] = "00:00:00.001" }.ToString());
             WindowsUpdateAgentState.Updates = new List<UpdateRecord>
             {
@@ -77,7 +78,7 @@ namespace Valrator.Tests
             SetTools(_savedTools[0], _savedTools[1]);
             WindowsUpdateAgentState.Updates = new List<UpdateRecord>();
             VmsServers.Clear();
-            DeleteAgentFiles();
+            DeleteAgentFiles(AgentFiles);
         }
 
         [Fact]
@@ -246,13 +247,6 @@ namespace Valrator.Tests
         }
 
         private static string SourceFolder([CallerFilePath] string path = null) => Path.GetDirectoryName(path);
-
-        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-
-        private static void DeleteAgentFiles()
-        {
-            foreach (var file in AgentFiles) File.Delete(AgentFile(file));
-        }
 
         /// <summary>A service of another part: every Task-returning call answers the result given, the named properties their values.</summary>
         private static T Double<T>(object taskResult, IDictionary<string, object> properties = null) => (T)new ServiceDouble(typeof(T), taskResult, properties).GetTransparentProxy();

@@ -8,11 +8,11 @@ using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
-using CloudSinkServer;
 using Newtonsoft.Json.Linq;
 using Valrator.Libraries.CoreFramework;
 using Valrator.Monitor.MonitorAgent;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 
 namespace Valrator.Tests
 {
@@ -34,11 +34,10 @@ namespace Valrator.Tests
             // SSDP discovery would multicast its search from every adapter with multicast groups once the services start
             // (Mono lists none today); holding UDP port 1900 keeps its listeners from binding, so nothing leaves this machine.
             using (var ssdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            using (var standIn = new StandInServer(FreePort(), FreePort(), Path.Combine(root, "004_ValratorMonitorMonitorAgent", "cloudsink-run-seed.json")))
+            using (var standIn = StartCloudSink(Path.Combine(root, "004_ValratorMonitorMonitorAgent", "cloudsink-run-seed.json")))
             using (var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }) { BaseAddress = new Uri("https://localhost:18128/") })
             {
                 ssdp.Bind(new IPEndPoint(IPAddress.Any, 1900));
-                standIn.Start();
                 File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = standIn.SinkUri.ToString(), ["cloudUri"] = standIn.CloudUri.ToString(), ["cloudApiUri"] = standIn.CloudUri.ToString() }.ToString());
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(Encoding.ASCII.GetBytes("user:any")));
 
@@ -64,12 +63,10 @@ namespace Valrator.Tests
                 finally
                 {
                     agent.Dispose();
-                    foreach (var name in AgentFiles) File.Delete(AgentFile(name));
+                    DeleteAgentFiles(AgentFiles);
                 }
             }
         }
-
-        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
 
         private static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));
 
@@ -80,15 +77,6 @@ namespace Valrator.Tests
                 process.WaitForExit();
                 Assert.Equal(0, process.ExitCode);
             }
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
-using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -31,6 +30,7 @@ using Valrator.Libraries.Monitoring.Switch;
 using Valrator.Libraries.WebApi.MonitorApi;
 using Valrator.Monitor.MonitorApi;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 
 namespace Valrator.Tests
 {
@@ -68,8 +68,7 @@ namespace Valrator.Tests
 
             ConfigureNLog();
 
-            Cloud = new StandInServer(FreePort(), FreePort());
-            Cloud.Start();
+            Cloud = StartCloudSink();
             // The switch and MPRO console stand-ins listen where tests/App.config points the agent.
             var switchState = Path.Combine(LogFolder, "switch-state.json");
             File.Copy(Path.Combine(baseDirectory, "switch-state.json"), switchState);
@@ -144,15 +143,6 @@ namespace Valrator.Tests
             NLog.LogManager.Configuration = config;
         }
 
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         public void Dispose()
         {
             _host.Dispose();
@@ -161,8 +151,7 @@ namespace Valrator.Tests
             Console.Dispose();
             Cloud.Dispose();
             NLog.LogManager.Configuration = null;
-            foreach (var name in _filesToRemove)
-                File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name));
+            DeleteAgentFiles(_filesToRemove);
             try { Directory.Delete(LogFolder, true); } catch (IOException) { }
         }
     }

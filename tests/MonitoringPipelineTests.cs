@@ -24,6 +24,7 @@ using Valrator.Libraries.Model;
 using Valrator.Libraries.Monitoring;
 using Valrator.Libraries.Monitoring.Services;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 
 namespace Valrator.Tests
 {
@@ -50,11 +51,10 @@ namespace Valrator.Tests
             // on Mono such a late finalizer can close a reused descriptor under a live connection.
             GC.Collect();
             GC.WaitForPendingFinalizers();
-            DeleteAgentFiles();
+            DeleteAgentFiles(AgentFiles);
             var seed = Path.GetTempFileName();
             File.WriteAllText(seed, Seed);
-            _sink = new StandInServer(FreePort(), FreePort(), seed);
-            _sink.Start();
+            _sink = StartCloudSink(seed);
             File.WriteAllText(AgentFile("MonitorAgent.json"), new JObject { ["sinkApiUri"] = _sink.SinkUri.ToString() }.ToString());
 
             // The program's modules; the steps and services other parts own are stood in for by
@@ -78,7 +78,7 @@ namespace Valrator.Tests
         {
             _kernel.Dispose();
             _sink.Dispose();
-            DeleteAgentFiles();
+            DeleteAgentFiles(AgentFiles);
         }
 
         [Fact]
@@ -257,22 +257,6 @@ namespace Valrator.Tests
                 await Task.Delay(100);
             }
             return true;
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
-        private static string AgentFile(string name) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name);
-
-        private static void DeleteAgentFiles()
-        {
-            foreach (var name in AgentFiles) File.Delete(AgentFile(name));
         }
 
         /// <summary>

@@ -34,10 +34,7 @@ namespace Valrator.Tests
         public SwitchServerFixture()
         {
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "switch-state.json"), _stateFile);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = TestSupport.FreePort();
             Server = new SwitchStandIn(port, 0, _stateFile);
             Server.Start();
             Uri = new Uri(string.Format("http://127.0.0.1:{0}/", port));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Security.Authentication;
 using System.Text;
 using System.Threading;
@@ -19,6 +18,7 @@ using Valrator.Libraries.WebApi.CylanceApi;
 using Valrator.Libraries.WebApi.RecaptchaApi;
 using Valrator.Libraries.WebApi.SinkApi;
 using Xunit;
+using static Valrator.Tests.TestSupport;
 using CloudSetupApiClient = Valrator.Libraries.WebApi.CloudApi.SetupApiClient;
 using SinkUnitApiClient = Valrator.Libraries.WebApi.SinkApi.UnitApiClient;
 
@@ -31,17 +31,7 @@ namespace Valrator.Tests
 
         public CloudSinkFixture()
         {
-            Server = new StandInServer(FreePort(), FreePort());
-            Server.Start();
-        }
-
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
+            Server = StartCloudSink();
         }
 
         public void Dispose() => Server.Dispose();
