@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -53,9 +54,13 @@ namespace Valrator.Tests
                     Assert.Equal(HttpStatusCode.OK, settings.StatusCode);
                     Assert.True((bool)JObject.Parse(await settings.Content.ReadAsStringAsync())["reportingEnabled"]);
 
+                    var netlinkBefore = NetlinkSockets();
                     Assert.Equal(HttpStatusCode.NoContent, (await client.GetAsync("api/unit/reload")).StatusCode);
                     Assert.Same(reloaded.Task, await Task.WhenAny(reloaded.Task, Task.Delay(TimeSpan.FromSeconds(30))));
                     Assert.Equal(HttpStatusCode.OK, (await client.GetAsync("api/settings")).StatusCode);
+                    // The reload keeps Mono's NetworkChange socket: one closed behind its handle is closed again by
+                    // its finalizer, by then under another socket's descriptor number (the web API's listener).
+                    Assert.Equal(netlinkBefore, NetlinkSockets());
 
                     agent.Stop();
                     await Assert.ThrowsAnyAsync<HttpRequestException>(() => client.GetAsync("api/settings"));
@@ -66,6 +71,19 @@ namespace Valrator.Tests
                     DeleteAgentFiles(AgentFiles);
                 }
             }
+        }
+
+        /// <summary>The netlink sockets bound to this process, each marked "closed" once it holds no descriptor of them.</summary>
+        private static string[] NetlinkSockets()
+        {
+            var open = Directory.GetFiles("/proc/self/fdinfo").Select(file =>
+            {
+                try { return File.ReadAllLines(file).FirstOrDefault(line => line.StartsWith("ino:"))?.Substring(4).Trim(); }
+                catch (IOException) { return null; }
+            }).ToList();
+            var pid = Process.GetCurrentProcess().Id.ToString();
+            return File.ReadAllLines("/proc/net/netlink").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
+                .Where(fields => fields[2] == pid).Select(fields => open.Contains(fields[9]) ? fields[9] : fields[9] + " closed").ToArray();
         }
 
         private static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));

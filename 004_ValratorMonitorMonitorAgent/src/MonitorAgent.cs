@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.NetworkInformation;
 using Microsoft.Owin.Hosting;
 using Ninject;
 using Owin;
@@ -23,6 +24,17 @@ namespace Valrator.Monitor.MonitorAgent
         private IKernel _kernel;
         private IAppStateService _appStateService;
         private IDisposable _owin;
+
+        static MonitorAgent()
+        {
+            // Mono closes its netlink socket when the last NetworkChange handler is removed, as every reload
+            // does, and that socket's finalizer later closes the same descriptor number again: by then the web
+            // API's listener or the next netlink socket. A handler kept for the process's lifetime keeps it open.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                NetworkChange.NetworkAddressChanged += delegate { };
+            }
+        }
 
         public MonitorAgent() : base("MonitorAgent")
         {
