@@ -480,14 +480,13 @@ namespace Valrator.Tests
             using (var solarWinds = new SolarWindsApiClient(_api.ApiUri, credentials))
             using (var defenders = new EndpointDefenderClient(_api.ApiUri, credentials))
             {
-                // The API's Windows sign-in never challenges on Mono, so the clients send Basic credentials up front.
-                foreach (var client in new Valrator.Libraries.WebApi.WebApiClient[] { alerts, units, cloud, milestone, solarWinds, defenders })
-                    MonitorApiFixture.SignIn(client.HttpClient);
-
+                // Each client signs in with NTLM, answering the listener's challenge.
                 Assert.Equal(HttpStatusCode.OK, (await alerts.GetAlertLog()).StatusCode);
                 Assert.Equal("Alert.log", (await alerts.DownloadLog()).Content.Headers.ContentDisposition.FileName.Trim('"'));
                 Assert.Equal("VS-0700", Value(await Json(await units.GetUnit()), "serialNumber"));
                 Assert.Equal(HttpStatusCode.NoContent, (await units.Reload()).StatusCode);
+                Assert.Equal(HttpStatusCode.BadRequest, (await units.RegisterUnit(new RegisterUnitDto { Email = "installer@example.test", Password = "" })).StatusCode);
+                Assert.True((bool)(await Json(await units.EnableReporting(true)))["reportingEnabled"]);
                 Assert.Equal(HttpStatusCode.OK, (await cloud.GetMonitorCloud()).StatusCode);
                 Assert.Equal(HttpStatusCode.BadRequest, (await cloud.RegisterUnit(new RegisterUnitDto { Email = "installer@example.test", Password = "" })).StatusCode);
                 Assert.Equal(MilestoneClient.Status ?? "Disabled", Value(await Json(await milestone.GetMilestone()), "status"));

@@ -177,11 +177,14 @@ namespace Valrator.Tests
             _kernel.Get<IAppStateService>().SetAppState(AppState.ApiUnitRegistered);
             var manageTaskService = _kernel.Get<IManageTaskService>();
 
-            await manageTaskService.ProcessTasksAsync();
+            for (var task = 0; task < 3; task++)
+                await manageTaskService.ProcessTasksAsync();
 
-            var instance = _sink.Store.List("manageTaskInstances").Single();
-            Assert.Equal((int)ManageTaskStatus.Succeeded, (int)instance["status"]);
-            Assert.Equal("No operation.", (string)instance["output"]);
+            var instances = _sink.Store.List("manageTaskInstances");
+            Assert.Equal(new[] { (int)ManageTaskStatus.Succeeded, (int)ManageTaskStatus.Succeeded, (int)ManageTaskStatus.Failed }, instances.Select(i => (int)i["status"]).ToArray());
+            Assert.Equal("No operation.", (string)instances[0]["output"]);
+            // A task of a type this agent doesn't know is reported failed, not left scheduled.
+            Assert.Equal("The task type 99 is not supported by this agent.", (string)instances[2]["output"]);
             Assert.Null(await manageTaskService.GetNextTaskAsync());
             Assert.Equal("hello", System.Text.Encoding.UTF8.GetString(await manageTaskService.GetTaskFileAsync(new ManageTaskFile { ManageTaskFileId = 1 })));
         }
@@ -318,7 +321,11 @@ namespace Valrator.Tests
   ""agentSettings"": { ""cloudUri"": ""http://127.0.0.1/"", ""unitInterval"": ""00:00:02"", ""settingsInterval"": ""00:00:02"" },
   ""manageTasks"": [ { ""manageTaskId"": 1, ""manageTaskGuid"": ""0b6c1f3e-0000-4000-8000-000000000001"", ""manageTaskTypeId"": 0, ""name"": ""No-op"",
     ""parameters"": null, ""unitKeys"": [ ""4TQ2JK3"" ],
-    ""files"": [ { ""manageTaskFileId"": 1, ""fileName"": ""note.txt"", ""contentType"": ""text/plain"", ""contentLength"": 5, ""contentBase64"": ""aGVsbG8="" } ] } ],
+    ""files"": [ { ""manageTaskFileId"": 1, ""fileName"": ""note.txt"", ""contentType"": ""text/plain"", ""contentLength"": 5, ""contentBase64"": ""aGVsbG8="" } ] },
+    { ""manageTaskId"": 2, ""manageTaskGuid"": ""0b6c1f3e-0000-4000-8000-000000000002"", ""manageTaskTypeId"": 4, ""name"": ""Restart Defender"",
+    ""parameters"": ""{ \""ServiceName\"": \""WinDefend\"" }"", ""unitKeys"": [ ""4TQ2JK3"" ], ""files"": [] },
+    { ""manageTaskId"": 3, ""manageTaskGuid"": ""0b6c1f3e-0000-4000-8000-000000000003"", ""manageTaskTypeId"": 99, ""name"": ""From a newer agent"",
+    ""parameters"": null, ""unitKeys"": [ ""4TQ2JK3"" ], ""files"": [] } ],
   ""setup"": { ""version"": ""1.0.0"", ""appFiles"": [] },
   ""cylance"": { ""users"": [], ""devices"": [], ""threats"": [], ""deviceThreats"": [] },
   ""recaptcha"": { ""secret"": ""x"" }

@@ -44,7 +44,7 @@ namespace Valrator.Tests {
                 "override .1.0.8802.1.1.2.1.4.1.1.12.0.5.2 octet_str 0x2800",
                 // CNGE3FE8MSPOE objects at the OIDs of tests/SnmpData/CN-CNGE3FE8MSPOE-MIB.mib; routes 0.0.0.0/0 and 192.168.1.0/24.
                 $"override .{ModelOid}.1.1 octet_str 2.1.0",
-                $"override .{ModelOid}.2.1 unsigned 24",
+                $"override .{ModelOid}.2.1 unsigned 25",
                 $"override .{ModelOid}.3.0 integer 1",
                 $"override .{ModelOid}.5.0 octet_str 10.0.0.53",
                 $"override .{ModelOid}.6.0.0.0.0.0.192.168.1.1 integer 1",
@@ -118,7 +118,7 @@ namespace Valrator.Tests {
 
             Assert.Equal("CNGE3FE8MSPOE_ModelAccess", model.GetType().Name);
             Assert.Equal("2.1.0", model.GetFirmwareVersion());
-            Assert.Equal("255.255.255.0", model.GetIpv4Mask());
+            Assert.Equal("255.255.255.128", model.GetIpv4Mask());
             Assert.True(model.GetDhcpServerEnabled());
             Assert.Equal("10.0.0.53", model.GetDnsServer());
             Assert.Equal("192.168.1.1", model.GetGateway());

@@ -7,6 +7,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
+using System.Security.Principal;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Owin.Builder;
@@ -83,9 +85,37 @@ namespace Microsoft.Owin.Hosting
         {
             var request = listenerContext.Request;
             var response = listenerContext.Response;
+            // Windows sign-in where the listener offers NTLM, as HttpListener does it on Windows (Mono lets NTLM
+            // requests through anonymous): the handshake is answered, and any user is let in without a check.
+            var user = listenerContext.User;
+            var offersNtlm = ((_listener.AuthenticationSchemeSelectorDelegate?.Invoke(request) ?? _listener.AuthenticationSchemes) & AuthenticationSchemes.Ntlm) != 0;
+            var ntlm = offersNtlm ? NtlmMessage(request.Headers["Authorization"]) : null;
+            // The handshake goes on over this connection, which the client keeps only when its whole request was read
+            // before the answer: the body of a request that hasn't signed in is read first.
+            var requestBody = request.InputStream;
+            if (offersNtlm && user == null)
+            {
+                requestBody = new MemoryStream();
+                request.InputStream.CopyTo(requestBody);
+                requestBody.Position = 0;
+            }
+            if (ntlm?[8] == 1)
+            {
+                response.StatusCode = 401;
+                response.AddHeader("WWW-Authenticate", "NTLM " + Convert.ToBase64String(NtlmChallenge()));
+                response.Close();
+                return;
+            }
+            if (ntlm?[8] == 3)
+                user = new GenericPrincipal(new GenericIdentity(NtlmUserName(ntlm), "NTLM"), new string[0]);
             var responseHeaders = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
             var environment = new Dictionary<string, object>(StringComparer.Ordinal);
-            var body = new ResponseStream(response.OutputStream, () => SendHeaders(environment, responseHeaders, response));
+            var body = new ResponseStream(response.OutputStream, () =>
+            {
+                SendHeaders(environment, responseHeaders, response);
+                if (response.StatusCode == 401 && offersNtlm && user == null)
+                    response.AddHeader("WWW-Authenticate", "NTLM");
+            });
             var requestHeaders = new Dictionary<string, string[]>(StringComparer.OrdinalIgnoreCase);
             foreach (string name in request.Headers)
                 requestHeaders[name] = new[] { request.Headers[name] };
@@ -99,11 +129,11 @@ namespace Microsoft.Owin.Hosting
             environment["owin.RequestPath"] = path.Length == 0 ? "/" : path;
             environment["owin.RequestQueryString"] = request.Url.Query.TrimStart('?');
             environment["owin.RequestHeaders"] = requestHeaders;
-            environment["owin.RequestBody"] = request.InputStream;
+            environment["owin.RequestBody"] = requestBody;
             environment["owin.ResponseHeaders"] = responseHeaders;
             environment["owin.ResponseBody"] = body;
             environment["owin.CallCancelled"] = _stopping.Token;
-            environment["server.User"] = listenerContext.User;
+            environment["server.User"] = user;
             environment["server.RemoteIpAddress"] = request.RemoteEndPoint?.Address.ToString();
             environment["server.IsLocal"] = request.IsLocal;
             try
@@ -135,6 +165,53 @@ namespace Microsoft.Owin.Hosting
             {
                 // The client went away.
             }
+        }
+
+        /// <summary>An NTLM message (negotiate 1, challenge 2, authenticate 3 at byte 8) from an Authorization header, or null.</summary>
+        private static byte[] NtlmMessage(string authorization)
+        {
+            var parts = authorization?.Split(' ');
+            if (parts?.Length != 2 || !(parts[0].Equals("NTLM", StringComparison.OrdinalIgnoreCase) || parts[0].Equals("Negotiate", StringComparison.OrdinalIgnoreCase)))
+                return null;
+            try
+            {
+                var message = Convert.FromBase64String(parts[1]);
+                return message.Length >= 12 && Encoding.ASCII.GetString(message, 0, 8) == "NTLMSSP\0" ? message : null;
+            }
+            catch (FormatException)
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// A challenge message: empty target name, target info holding only its end (at 56, after the version field),
+        /// flags Unicode, request target, NTLM, always sign, extended session security and target info, a random
+        /// server challenge.
+        /// </summary>
+        private static byte[] NtlmChallenge()
+        {
+            var message = new byte[60];
+            Encoding.ASCII.GetBytes("NTLMSSP\0").CopyTo(message, 0);
+            message[8] = 2;
+            BitConverter.GetBytes(56).CopyTo(message, 16);
+            BitConverter.GetBytes(0x00888205).CopyTo(message, 20);
+            var serverChallenge = new byte[8];
+            new Random().NextBytes(serverChallenge);
+            serverChallenge.CopyTo(message, 24);
+            BitConverter.GetBytes((short)4).CopyTo(message, 40);
+            BitConverter.GetBytes((short)4).CopyTo(message, 42);
+            BitConverter.GetBytes(56).CopyTo(message, 44);
+            return message;
+        }
+
+        /// <summary>DOMAIN\user from an authenticate message (domain and user fields at 28 and 36, flags at 60).</summary>
+        private static string NtlmUserName(byte[] message)
+        {
+            var unicode = message.Length >= 64 && (BitConverter.ToUInt32(message, 60) & 1) != 0;
+            string Field(int at) => (unicode ? Encoding.Unicode : Encoding.ASCII).GetString(message, BitConverter.ToInt32(message, at + 4), BitConverter.ToUInt16(message, at));
+            var domain = Field(28);
+            return domain.Length > 0 ? domain + "\\" + Field(36) : Field(36);
         }
 
         /// <summary>Copies status and headers to the listener's response; the headers HttpListener keeps as properties go there.</summary>

@@ -23,7 +23,7 @@ namespace System.Management.Automation
         private static readonly object StateLock = new object();
         private static readonly string[] Cmdlets =
         {
-            "Get-Host", "Get-Service", "Get-MpComputerStatus", "Get-WmiObject", "Get-NetAdapter", "Get-NetIPConfiguration",
+            "Get-Host", "Get-Service", "Restart-Service", "Get-MpComputerStatus", "Get-WmiObject", "Get-NetAdapter", "Get-NetIPConfiguration",
             "Get-NetIPInterface", "Set-NetIPInterface", "New-NetIPAddress", "Remove-NetIPAddress", "Remove-NetRoute", "Set-DnsClientServerAddress"
         };
 
@@ -55,6 +55,13 @@ namespace System.Management.Automation
                 {
                     case "get-host": return new List<object> { Host() };
                     case "get-service": return Service(Parameter("Name") ?? arguments.FirstOrDefault()?.ToString()) is JObject service ? new List<object> { ToObject(service) } : new List<object>();
+                    case "restart-service":
+                        if (Service(Parameter("Name") ?? arguments.FirstOrDefault()?.ToString()) is JObject restarted)
+                        {
+                            restarted["Status"] = "Running";
+                            File.WriteAllText(StatePath(), state.ToString());
+                        }
+                        return new List<object>();
                     case "get-mpcomputerstatus": return new List<object> { ToObject(state["mpComputerStatus"]) };
                     case "get-wmiobject": return Wmi(Parameter("Namespace"), Parameter("Class") ?? arguments.FirstOrDefault()?.ToString(), Parameter("Filter"), false);
                     case "get-netadapter": return Adapters().Select(ToObject).ToList();

@@ -22,9 +22,8 @@ namespace Valrator.Libraries.WebApi.CloudApi
 		[JsonProperty("manageTaskTypeName")]
 		public string ManageTaskTypeName
 		{
-			// Computed on every read from the type id, so it depends on the lookup returning a
-			// type for that id.
-			get { return ManageTaskType.GetManageTaskType(ManageTaskTypeId).Name; }
+			// Computed on every read from the type id; null for an id the lookup doesn't know.
+			get { return ManageTaskType.GetManageTaskType(ManageTaskTypeId)?.Name; }
 		}
 
 		[JsonProperty("manageTaskName")]

@@ -20,12 +20,12 @@ namespace Valrator.Libraries.WebApi.MonitorApi
         public Task<HttpResponseMessage> EnableReporting(bool enabled)
         {
             // The flag goes into the path as "True" or "False", and the PUT carries no body.
-            return HttpClient.PutAsync($"api/unit/reporting/{enabled}", null);
+            return HttpClient.PutAsync($"api/monitorcloud/enable/{enabled}", null);
         }
 
         public Task<HttpResponseMessage> RegisterUnit(RegisterUnitDto registerDto)
         {
-            return HttpClient.PostAsJsonAsync("api/unit/register", registerDto);
+            return HttpClient.PutAsJsonAsync("api/monitorcloud/register/unit", registerDto);
         }
 
         /// <summary>

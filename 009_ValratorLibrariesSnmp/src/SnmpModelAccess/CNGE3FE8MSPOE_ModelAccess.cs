@@ -22,18 +22,15 @@ namespace Valrator.Libraries.Snmp.SnmpModelAccess
 
             if (result != null)
             {
-                uint bits = 0;
-
-                // Builds a mask with the low "result" bits set, e.g. prefix 24 gives 0x00FFFFFF.
+                // Sets the top "result" bits of the mask in network order, e.g. prefix 25 gives
+                // 255.255.255.128.
+                var mask = new byte[4];
                 for (int i = 0; i < result; i++)
                 {
-                    bits <<= 1;
-                    bits |= 1;
+                    mask[i / 8] |= (byte)(0x80 >> (i % 8));
                 }
 
-                // IPAddress(long) takes the value in network byte order on little-endian hosts, so
-                // 0x00FFFFFF prints as 255.255.255.0.
-                return new IPAddress(bits).ToString();
+                return new IPAddress(mask).ToString();
             }
             return null;
         }
