@@ -125,7 +125,7 @@ namespace Valrator.Tests
             using (var mpro = new MPROSwitchInterface())
             {
                 var info = mpro.GetSwitchInfo();
-                Assert.Equal("RZ008M001024X/R-MPRO8-I7-4T-X/D8:EB:97:B6:4F:C4/150611", $"{info.SerialNumber}/{info.ModelName}/{info.MacAddress}/{info.FirmwareVersion}");
+                Assert.Equal("RZ008M001024X/R-MPRO8-I7-4T-X/D8EB97B64FC4/150611", $"{info.SerialNumber}/{info.ModelName}/{info.MacAddress}/{info.FirmwareVersion}");
                 var first = info.PortInfo.Single(p => p.Number == 1);
                 Assert.Equal(4, info.PortCount);
                 Assert.Equal("100000000/6.6/60:9A:A4:00:08:03", $"{first.LinkSpeed}/{first.PoEPower}/{first.MacAddress}");
@@ -174,6 +174,8 @@ namespace Valrator.Tests
                 NLog.LogManager.Flush();
                 log = File.ReadAllText(auditFile.Replace("${event-properties:serial}", "SW0001"));
                 Assert.True(log.Contains("admin/reboot"), log);
+                // The collection resumes after the last entry it wrote, so that entry is not written again.
+                Assert.Equal(log.IndexOf(",admin,PUT,network,"), log.LastIndexOf(",admin,PUT,network,"));
             }
             finally
             {

@@ -425,6 +425,10 @@ namespace Valrator.Tests
                 var ports = new List<MPROSwitchPortInfo> { new MPROSwitchPortInfo(1, true, null) };
                 Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsync("api/macbinding", Body(ports))).StatusCode);
                 Assert.Contains("onmac 1.216.235.151.182.79.196", _api.Console.Commands);
+                // Read back, that port comes without the switch's own MAC.
+                var bound = ((JObject)await Json(await client.GetAsync("api/macbinding"))).GetValue("portInfo", StringComparison.OrdinalIgnoreCase)
+                    .Single(p => Value(p, "number") == "1");
+                Assert.Equal("True/", Value(bound, "macBindingEnabled") + "/" + Value(bound, "macAddress"));
 
                 Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsync("api/mediaWatcher", Body(new { EnableMediaWatcher = false, RetentionDays = 9 }))).StatusCode);
                 Assert.Equal(9, (int)((JObject)await Json(await client.GetAsync("api/mediaWatcher"))).GetValue("retentionDays", StringComparison.OrdinalIgnoreCase));

@@ -214,15 +214,17 @@ namespace SwitchServer
             return Done();
         }
 
-        /// <summary>Entries at or after the asked start time, each as timestamp, user, verb, object, mime type, parameters, blank line.</summary>
+        /// <summary>Entries after the asked start time, each as timestamp, user, verb, object, mime type, parameters, blank line.</summary>
         private SwitchAnswer AuditLog(JToken body)
         {
             DateTime? start = body?["startTime"]?.Type == JTokenType.Date ? (DateTime?)body["startTime"] : null;
             var text = new StringBuilder();
             foreach (JObject entry in (JArray)_state["audit"])
             {
+                // Whole seconds, as served.
                 var time = (DateTime)entry["timestamp"];
-                if (start.HasValue && time < start.Value.ToUniversalTime())
+                time = time.AddTicks(-(time.Ticks % TimeSpan.TicksPerSecond));
+                if (start.HasValue && time <= start.Value.ToUniversalTime())
                     continue;
                 text.Append(time.ToString("yyyy-MM-ddTHH:mm:ssZ")).Append('\n');
                 foreach (string field in new[] { "username", "verb", "objectName", "mimeType", "parameters" })

@@ -331,7 +331,7 @@ namespace Valrator.Libraries.Monitoring.Services
                         {
                             MediaWatcherData = mediaWatcher,
                             CaptureTime = DateTime.UtcNow,
-                            MediaWatcherMac = IPUtility.StringToMac(overview.System.Mac.ToUpper())
+                            MediaWatcherMac = PhysicalAddress.Parse(overview.System.Mac)
                         };
                         _snapshots[snapshot.MediaWatcherMac] = snapshot;
                         RecordSnapshot(snapshot);
