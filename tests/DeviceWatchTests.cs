@@ -302,6 +302,38 @@ namespace Valrator.Tests
         }
 
         [Fact]
+        public async Task EndpointDefender_OnceRegistered_TakesANetworkConfiguration()
+        {
+            TestSupport.MakeCertificate(8443);
+            var file = Path.Combine(_directory, "endpoint-switch-state.json");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "switch-state.json"), file);
+            var device = Keep(new SwitchStandIn(8443, 0, file, "https://127.0.0.3:8443/"));
+            device.Start();
+            var unitKey = Double<IUnitKeyService>(new Dictionary<string, object> { ["UnitType"] = UnitType.Server, ["SerialNumber"] = UnitSerial });
+            var ssdp = Double<ISsdpDiscoveryService>(new Dictionary<string, object> { ["GetCachedDevices"] = new List<SsdpDiscoveredDevice>() });
+            var service = new EndpointDefenderService(Log, unitKey, Settings(unitKey), ssdp);
+            // The switch's certificate is self-signed, and Mono never calls the switch client's own certificate check.
+            ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
+            try
+            {
+                await service.RegisterEndpointDefenderAsync(new RegisterDeviceDto { IPAddress = "127.0.0.3", Username = "admin", Password = "admin", Register = true });
+                var configuration = new NetworkConfigurationDto { MacAddress = "26-60-81-AA-BB-01", IPAddress = "10.10.0.9", SubnetMask = "255.255.255.0", Gateway = "10.10.0.1", Dns1 = "10.10.0.1", Dns2 = "" };
+
+                Assert.True(await service.SetNetworkConfigurationAsync(configuration));
+                var applied = device.State.Get("network", "admin", null).Json["configuration"];
+                Assert.Equal("static/10.10.0.9/255.255.255.0/10.10.0.1", $"{applied["type"]}/{applied["ip"]}/{applied["subnet"]}/{applied["gateway"]}");
+                Assert.Equal("10.10.0.9", service.RegisteredEndpointDefenders.Single().IPAddress);
+                configuration.MacAddress = "00-11-22-33-44-55";
+                Assert.False(await service.SetNetworkConfigurationAsync(configuration));
+            }
+            finally
+            {
+                ServicePointManager.ServerCertificateValidationCallback = null;
+                TestSupport.DeleteAgentFiles(new[] { SettingsService.EndpointDefendersFile });
+            }
+        }
+
+        [Fact]
         public async Task EndpointDefenders_PollMarksAnUnreachableOneForAttention_UnregisterDropsIt_CameraDefenseIsNeverNull()
         {
             var unitKey = Double<IUnitKeyService>(new Dictionary<string, object> { ["UnitType"] = UnitType.Server, ["SerialNumber"] = UnitSerial });

@@ -6,7 +6,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
@@ -31,7 +30,7 @@ namespace Valrator.Tests
         public async Task MonitorAgent_AnswersOnceRunning_ReloadsOnRequest_AndStops()
         {
             var root = RepositoryRoot();
-            MakeCertificate(root);
+            MakeCertificate(18128);
             // SSDP discovery would multicast its search from every adapter with multicast groups once the services start
             // (Mono lists none today); holding UDP port 1900 keeps its listeners from binding, so nothing leaves this machine.
             using (var ssdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
@@ -84,17 +83,6 @@ namespace Valrator.Tests
             var pid = Process.GetCurrentProcess().Id.ToString();
             return File.ReadAllLines("/proc/net/netlink").Skip(1).Select(line => line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 .Where(fields => fields[2] == pid).Select(fields => open.Contains(fields[9]) ? fields[9] : fields[9] + " closed").ToArray();
-        }
-
-        private static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));
-
-        private static void MakeCertificate(string root)
-        {
-            using (var process = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(root, "https-cert.sh")}\" 18128") { UseShellExecute = false }))
-            {
-                process.WaitForExit();
-                Assert.Equal(0, process.ExitCode);
-            }
         }
     }
 }

@@ -278,7 +278,8 @@ namespace Valrator.Tests
                 Assert.Empty((JArray)await Json(await client.GetAsync("api/endpointDefender/registered")));
                 Assert.Empty((JArray)await Json(await client.GetAsync("api/endpointDefender/discovered")));
                 Assert.Equal(1, (int)(await Json(await client.PostAsync("api/endpointDefender/register", Body(new { mac = "", ip = "", register = true }))))["code"]);
-                Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsync("api/endpointDefender/networkConfig", Body(new { mac = "00-11-22-33-44-55", ip = "10.10.0.9", subnetMask = "255.255.255.0", gateway = "10.10.0.1" }))).StatusCode);
+                var network = await Json(await client.PutAsync("api/endpointDefender/networkConfig", Body(new { mac = "00-11-22-33-44-55", ip = "10.10.0.9", subnetMask = "255.255.255.0", gateway = "10.10.0.1", dns1 = "10.10.0.1", dns2 = "" })));
+                Assert.Equal(2, (int)network["code"]);
                 var unknown = await Json(await client.PutAsync("api/endpointDefender/verifyCredentials", Body(new { mac = "00-11-22-33-44-55", ip = "", username = "admin", password = "admin" })));
                 Assert.Equal(3, (int)unknown["code"]);
                 var change = await Json(await client.PutAsync("api/endpointDefender/changePassword", Body(new { mac = "00-11-22-33-44-55", ip = "", username = "admin", oldPassword = "admin", newPassword = "n3w" })));

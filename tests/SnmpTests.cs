@@ -42,7 +42,7 @@ namespace Valrator.Tests {
                 "override .1.0.8802.1.1.2.1.4.1.1.5.0.5.2 octet_str 0x2460810a0b0c",
                 "override .1.0.8802.1.1.2.1.4.1.1.9.0.5.2 octet_str camera-7",
                 "override .1.0.8802.1.1.2.1.4.1.1.12.0.5.2 octet_str 0x2800",
-                // CNGE3FE8MSPOE objects at the OIDs of tests/SnmpData/CN-CNGE3FE8MSPOE-MIB.mib; routes 0.0.0.0/0 and 192.168.1.0/24.
+                // CNGE3FE8MSPOE objects at the OIDs of stubs/ComNetMibs/CN-CNGE3FE8MSPOE-MIB.mib; routes 0.0.0.0/0 and 192.168.1.0/24.
                 $"override .{ModelOid}.1.1 octet_str 2.1.0",
                 $"override .{ModelOid}.2.1 unsigned 25",
                 $"override .{ModelOid}.3.0 integer 1",

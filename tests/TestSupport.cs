@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.CompilerServices;
 using CloudSinkServer;
+using Xunit;
 
 namespace Valrator.Tests
 {
@@ -26,6 +29,18 @@ namespace Valrator.Tests
         public static void DeleteAgentFiles(IEnumerable<string> names)
         {
             foreach (var name in names) File.Delete(AgentFile(name));
+        }
+
+        public static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));
+
+        /// <summary>The self-signed certificate Mono's HttpListener serves https on port with, made as run.sh makes it.</summary>
+        public static void MakeCertificate(int port)
+        {
+            using (var process = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(RepositoryRoot(), "https-cert.sh")}\" {port}") { UseShellExecute = false }))
+            {
+                process.WaitForExit();
+                Assert.Equal(0, process.ExitCode);
+            }
         }
 
         /// <summary>The cloud/sink stand-in, started on two free loopback ports; a null seedFile takes its default seed.</summary>

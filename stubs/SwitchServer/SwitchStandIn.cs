@@ -29,11 +29,12 @@ namespace SwitchServer
         public int HttpPort { get; }
         public int BridgePort => ((IPEndPoint)_bridge.Client.LocalEndPoint).Port;
 
-        public SwitchStandIn(int httpPort, int bridgePort, string stateFile)
+        /// <summary>url, when given, is where the API answers instead (e.g. https://127.0.0.3:8443/, as an endpoint switch).</summary>
+        public SwitchStandIn(int httpPort, int bridgePort, string stateFile, string url = null)
         {
             State = new SwitchState(stateFile);
             HttpPort = httpPort;
-            _http.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", httpPort));
+            _http.Prefixes.Add(url ?? string.Format("http://127.0.0.1:{0}/", httpPort));
             _bridge = new UdpClient(new IPEndPoint(IPAddress.Loopback, bridgePort));
         }
 

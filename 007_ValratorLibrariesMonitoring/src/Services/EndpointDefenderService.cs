@@ -286,6 +286,38 @@ namespace Valrator.Libraries.Monitoring.Services
             return discovered.ManagementAddress.ToString();
         }
 
+        /// <summary>
+        /// Signs in to the registered device with the appliance user, sets its static configuration and keeps its new
+        /// address in the registered list.
+        /// </summary>
+        public async Task<bool> SetNetworkConfigurationAsync(NetworkConfigurationDto networkConfigDto, CancellationToken cancelToken = default)
+        {
+            var mac = IPUtility.CleanMac(networkConfigDto.MacAddress)?.ToUpper();
+            var registered = _registeredEndpointDefenders.FirstOrDefault(ed => ed.MacAddress == mac);
+            if (registered == null)
+            {
+                return false;
+            }
+
+            using (var client = new SwitchClient(GetApiUri(registered.IPAddress), ApplianceUsername, GetAppliancePassword()))
+            {
+                await client.SetNetworkAsync(new Configuration
+                {
+                    Type = "static",
+                    IP = networkConfigDto.IPAddress,
+                    Subnet = networkConfigDto.SubnetMask,
+                    Gateway = networkConfigDto.Gateway,
+                    Dns1 = networkConfigDto.Dns1,
+                    Dns2 = networkConfigDto.Dns2
+                }, cancelToken);
+            }
+
+            registered.IPAddress = networkConfigDto.IPAddress;
+            SetRegisteredEndpointDefenders(_registeredEndpointDefenders);
+            _logger.Log(LogLevel.Info, $"Configured the network of EndpointDefender {registered.MacAddress}: {registered.IPAddress}");
+            return true;
+        }
+
         private static Uri GetApiUri(string ipAddress)
         {
             return new Uri($"https://{ipAddress}:{EndpointDefenderApiPort}/");

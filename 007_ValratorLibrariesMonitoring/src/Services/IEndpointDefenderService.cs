@@ -31,6 +31,11 @@ namespace Valrator.Libraries.Monitoring.Services
 		Task RegisterEndpointDefenderAsync(RegisterDeviceDto registerDto, CancellationToken cancelToken = default);
 		Task UnregisterEndpointDefenderAsync(RegisterDeviceDto registerDto, CancellationToken cancelToken = default);
 		/// <summary>
+		/// Applies static network settings to the registered EndpointDefender with the DTO's MAC address; false when
+		/// no such device is registered.
+		/// </summary>
+		Task<bool> SetNetworkConfigurationAsync(NetworkConfigurationDto networkConfigDto, CancellationToken cancelToken = default);
+		/// <summary>
 		/// Results belong to the unit identified by serialNumber; oldUnit supplies the previous
 		/// collection.
 		/// </summary>

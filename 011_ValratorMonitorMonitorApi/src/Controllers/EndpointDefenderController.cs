@@ -241,12 +241,22 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 		[HttpPut]
 		[Route("networkConfig")]
 		[ResponseType(typeof(void))]
-		public IHttpActionResult NetworkConfig(NetworkConfigurationDto networkConfigDto)
+		public async Task<IHttpActionResult> NetworkConfig(NetworkConfigurationDto networkConfigDto)
 		{
 			try
 			{
-				// Accepts the request and returns 204 without applying any settings.
-				return StatusCode(HttpStatusCode.NoContent);
+				// The device is the registered EndpointDefender with that MAC, signed in to with the user the
+				// registration added; an unknown MAC gives code 2.
+				if (!await this._endpointDefenderService.SetNetworkConfigurationAsync(networkConfigDto))
+				{
+					return ApiError(2, "NOT FOUND", $"Cannot find a registered device with MAC address: {networkConfigDto.MacAddress}");
+				}
+
+				return ApiError(0);
+			}
+			catch (TaskCanceledException)
+			{
+				return ApiError(4, "TIMEOUT", "Timed out while trying to connect to the EndpointDefender.");
 			}
 			catch (Exception ex)
 			{
