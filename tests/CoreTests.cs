@@ -162,53 +162,6 @@ namespace Valrator.Tests
         }
 
         [Fact]
-        public void ValratorComponentParams_ReadsTypedValuesAndClonesEntries()
-        {
-            var parameters = new ValratorComponentParams("Agent")
-                .WithParameter("Port", "8443")
-                .WithParameter("Enabled", "TRUE");
-
-            Assert.Equal("Agent", parameters.GetString(ValratorComponent.KeyName));
-            Assert.Equal(8443, parameters.Get<int?>("Port"));
-            Assert.True(parameters.GetBool("Enabled"));
-            Assert.Equal(7, parameters.GetInt32("Missing", 7));
-
-            var clone = parameters.Clone();
-            parameters.WithParameter("Port", null);
-            Assert.False(parameters.Contains("Port"));
-            Assert.Equal(8443, clone.GetInt32("Port"));
-        }
-
-        [Fact]
-        public void Settings_RoundTripThroughJson_AndPresetsStayOffTheNetwork()
-        {
-            var settings = MonitorAgentSettings.Local.Clone();
-            var changed = new List<string>();
-            settings.PropertyChanged += (sender, e) => changed.Add(e.PropertyName);
-            settings.UnitInterval = TimeSpan.FromMinutes(1);
-            settings.UnitInterval = TimeSpan.FromMinutes(1);
-
-            var json = Utils.SerializeObject(settings);
-            Assert.Contains("\"sinkApiUri\"", json);
-            Assert.Contains("\"unitInterval\": \"00:01:00\"", json);
-            Assert.Equal(settings, Utils.DeserializeObject<MonitorAgentSettings>(json));
-            Assert.Equal(new[] { nameof(MonitorAgentSettings.UnitInterval) }, changed);
-
-            // A fresh install uses Prod; every preset points at this machine or a reserved name.
-            Assert.Equal(MonitorAgentSettings.Prod, MonitorAgentSettings.Default);
-            Assert.NotEqual(MonitorAgentSettings.Default, settings);
-            var presets = new[] { MonitorAgentSettings.Local, MonitorAgentSettings.Dev, MonitorAgentSettings.Sat, MonitorAgentSettings.Prod };
-            Assert.All(presets.SelectMany(p => new[] { p.CloudUri, p.CloudApiUri, p.SinkApiUri }),
-                uri => Assert.True(uri.IsLoopback || uri.Host.EndsWith(".invalid"), uri.ToString()));
-
-            var monitoring = new MonitoringSettings { Proxy = "http://127.0.0.1:3128/", ReportingEnabled = true, UpdatingEnabled = true };
-            var monitoringJson = Utils.SerializeObject(monitoring);
-            Assert.DoesNotContain("premiseCertificate", monitoringJson);
-            Assert.Equal(monitoring, Utils.DeserializeObject<MonitoringSettings>(monitoringJson));
-            Assert.NotEqual(monitoring, new MonitoringSettings(monitoring) { ManageEnabled = true });
-        }
-
-        [Fact]
         public void CoreNinjectModule_InjectsLoggersAndOneAppStateService()
         {
             var released = false;

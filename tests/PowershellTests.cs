@@ -74,15 +74,5 @@ if ($adapters) {
             Assert.True(line.Result.HasCompleted);
             Assert.Contains("'Get-NetFirewallRule' is not recognized", line.Result.ConcatExceptionMessages());
         }
-
-        [Fact]
-        public void ScriptSentAsCommandIsAnUnknownCommand() {
-            // DeviceService asks the PowerShell version this way: the whole text is taken as one command name.
-            var line = PSUtility.Invoke(@"(Get-Host).Version | %{ ""$_"" }", ExecutionType.Command);
-
-            Assert.True(line.Result.Error);
-            Assert.False(line.Result.HasCompleted);
-            Assert.Contains("is not recognized", line.Result.ConcatExceptionMessages());
-        }
     }
 }

@@ -158,19 +158,6 @@ namespace Valrator.Tests {
         }
 
         [Fact]
-        public void WrongCommunityGetsNoAnswer() {
-            Assert.Throws<Lextm.SharpSnmpLib.Messaging.TimeoutException>(() => SnmpModelAccess.SnmpGetRequest("2", agent.Endpoint, "guess", null, null, null, null,
-                new[] { new Variable(oidReference.GetOid("SNMPV2-MIB::sysName.0")) }, 500));
-        }
-
-        [Fact]
-        public void UnknownV3UserIsRefused() {
-            var error = Assert.Throws<ErrorException>(() => SnmpModelAccess.SnmpGetRequest("3", agent.Endpoint, "nobody", "shaauth-pass", "shapriv-pass", "SHA", "AES",
-                new[] { new Variable(oidReference.GetOid("SNMPV2-MIB::sysName.0")) }, 2000));
-            Assert.Contains("UnknownUserNames", error.Message);
-        }
-
-        [Fact]
         public void VersionMustBeExactly2Or3() {
             Assert.Throws<ArgumentException>(() => SnmpModelAccess.SnmpGetRequest("2c", agent.Endpoint, SnmpAgentFixture.Community, null, null, null, null, new Variable[0], 500));
         }

@@ -22,20 +22,13 @@ namespace CloudSinkServer
             RegisterRecaptcha(server, store);
         }
 
-        /// <summary>The stand-in's own switches, for tests: an API unavailable (503), an account's subscription.</summary>
+        /// <summary>The stand-in's own switch, for tests: an API unavailable (503).</summary>
         private static void RegisterStandIn(StandInServer server, Store store)
         {
             server.Map(null, "PUT", "stand-in/unavailable/{api}/{on}", c =>
             {
                 if (bool.Parse(c["on"])) store.Unavailable.Add(c["api"]); else store.Unavailable.Remove(c["api"]);
                 return Answer.Empty();
-            }, anonymous: true);
-            server.Map(null, "PUT", "stand-in/accounts/{id}/subscription", c =>
-            {
-                var account = store.Account(c.Long("id"));
-                if (account == null) return Answer.Error(404, "The account was not found.");
-                account["subscription"] = c.Json();
-                return Answer.Ok(store.AccountView(account));
             }, anonymous: true);
         }
 

@@ -39,8 +39,6 @@ namespace System.Management
         /// <summary>Full path, e.g. \\UNIT\root\cimv2:Win32_DiskDrive.DeviceID="\\\\.\\PHYSICALDRIVE0".</summary>
         public string Path { get; set; }
 
-        public string NamespacePath => NamespaceLength(Path) > 0 ? Path.Substring(0, NamespaceLength(Path)) : string.Empty;
-
         public string RelativePath => NamespaceLength(Path) > 0 ? Path.Substring(NamespaceLength(Path) + 1) : Path ?? string.Empty;
 
         /// <summary>Length of the namespace part before ':' (a colon inside key values, as in "C:", is not one).</summary>
@@ -120,13 +118,6 @@ namespace System.Management
         }
 
         public ManagementPath Path { get; }
-
-        /// <summary>The objects associated with this one, as ASSOCIATORS OF {path} WHERE ResultClass = relatedClass.</summary>
-        public ManagementObjectCollection GetRelated(string relatedClass)
-        {
-            return new ManagementObjectCollection(WmiRepository.Query(WmiClass.Namespace,
-                "ASSOCIATORS OF {" + Path.RelativePath + "}" + (string.IsNullOrEmpty(relatedClass) ? "" : " WHERE ResultClass = " + relatedClass)));
-        }
     }
 
     public class PropertyDataCollection : IEnumerable

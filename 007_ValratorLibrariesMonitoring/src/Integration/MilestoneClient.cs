@@ -549,11 +549,11 @@ namespace Valrator.Libraries.Monitoring.Integration
             // status text.
             vmsService.StatusMessage = ConnectionStatus == ClientConnectionStatus.Connected ? null : status;
 
-            // The handshake time is updated only on a Good state.
+            // The handshake time is updated only on an Online state.
             if (vmsService.Status == VmsServiceStatus.Online)
                 vmsService.HandshakeTimestamp = DateTime.UtcNow;
 
-            // Per-server polling only happens when the site is Good and has at least one recording
+            // Per-server polling only happens when the site is Online and has at least one recording
             // server. A null list also stops here.
             if (vmsService.Status != VmsServiceStatus.Online || vmsService.RecordingServers?.Any() != true)
                 return;
@@ -601,8 +601,8 @@ namespace Valrator.Libraries.Monitoring.Integration
                             recordingServer.AttachState = recState.AttachState;
                             recordingServer.ConnectionState = recState.ConnectionState;
 
-                            // Attached and Connected together give Good, unless any configured
-                            // storage reports unavailable, which gives NotRecording. If only one
+                            // Attached and Connected together give Online, unless any configured
+                            // storage reports unavailable, which gives StorageError. If only one
                             // of the two is off, the matching Attach or Connect warning is used.
                             // If both are off, a general Warning is set.
                             if (recordingServer.AttachState == "Attached" && recordingServer.ConnectionState == "Connected")
@@ -641,7 +641,7 @@ namespace Valrator.Libraries.Monitoring.Integration
                     }
 
                     // The outage time is stamped with the current time on every call while the
-                    // server is not Good. It is not kept from an earlier outage.
+                    // server is not Online. It is not kept from an earlier outage.
                     if (recordingServer.Status != RecordingServerStatus.Online)
                         recordingServer.InitialOutage = DateTime.UtcNow;
 

@@ -15,8 +15,8 @@ namespace Valrator.Libraries.Monitoring.Services
 {
     public partial class DeviceService : UnitPipelineServiceBase, IDeviceService
     {
-        // GetWindowsDefenderProtection and NormalizeUri come unchanged from DeviceService.6.cs, whose
-        // other member (SetUnitInfo) belongs to another product and is left out of the build.
+        // GetWindowsDefenderProtection and NormalizeUri moved here unchanged from DeviceService.6.cs, whose
+        // remaining member (SetUnitInfo) belongs to another product and is left out of the build.
 
         /// <summary>
         /// Returns a result with Unknown statuses whenever Defender cannot be queried. Callers

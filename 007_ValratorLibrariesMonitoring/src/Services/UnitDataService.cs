@@ -277,7 +277,7 @@ namespace Valrator.Libraries.Monitoring.Services
             {
                 await _sinkApiClientService.CallApiAsync<UnitApiClient>(client => client.UpdateAsync(_unitKeyService.UnitKey, unit, cancelToken), cancelToken).ConfigureAwait(false);
 
-                // Status becomes Ok only after a successful send; failures leave the previous
+                // Status becomes Online only after a successful send; failures leave the previous
                 // status unless the message marks the SinkApi as unavailable or outdated.
                 unit.Status = UnitStatus.Online;
                 _logger.Log(LogLevel.Notice, string.Format("Sent the unit data to the SinkApi ({0:n0}ms).", sw.ElapsedMilliseconds));

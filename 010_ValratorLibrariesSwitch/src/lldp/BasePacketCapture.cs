@@ -3,7 +3,7 @@ using System.Net.NetworkInformation;
 
 namespace Valrator.Libraries.Switch.Lldp
 {
-    public class LldpPacketEventArgs : EventArgs
+    public partial class LldpPacketEventArgs : EventArgs
     {
         /// <summary>
         /// Get the entire packet associated with the incoming event

@@ -7,6 +7,22 @@ using System;
 namespace Valrator.Libraries.Switch.Lldp
 {
 	/// <summary>
+	/// Contains some data about LLDP packets
+	/// </summary>
+	public partial class LldpPacketEventArgs : EventArgs
+	{
+		/// <summary>
+		/// The packet as captured; handlers parse the TLVs themselves.
+		/// </summary>
+		public Packet LldpPacket { get; }
+
+		public LldpPacketEventArgs(Packet packet)
+		{
+			LldpPacket = packet;
+		}
+	}
+
+	/// <summary>
 	/// An event handler called when an LLDP packet is intercepted
 	/// </summary>
 	/// <param name="sender">
