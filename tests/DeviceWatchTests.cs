@@ -304,7 +304,8 @@ namespace Valrator.Tests
         [Fact]
         public async Task EndpointDefender_OnceRegistered_TakesANetworkConfiguration()
         {
-            TestSupport.MakeCertificate(8443);
+            // The name the README's endpoint switch run uses, so that run finds the certificate it trusts.
+            TestSupport.MakeCertificate(8443, "127.0.0.1");
             var file = Path.Combine(_directory, "endpoint-switch-state.json");
             File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "switch-state.json"), file);
             var device = Keep(new SwitchStandIn(8443, 0, file, "https://127.0.0.3:8443/"));

@@ -34,9 +34,9 @@ namespace Valrator.Tests
         public static string RepositoryRoot([CallerFilePath] string testFile = null) => Path.GetDirectoryName(Path.GetDirectoryName(testFile));
 
         /// <summary>The self-signed certificate Mono's HttpListener serves https on port with, made as run.sh makes it.</summary>
-        public static void MakeCertificate(int port)
+        public static void MakeCertificate(int port, string name = "")
         {
-            using (var process = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(RepositoryRoot(), "https-cert.sh")}\" {port}") { UseShellExecute = false }))
+            using (var process = Process.Start(new ProcessStartInfo("sh", $"\"{Path.Combine(RepositoryRoot(), "https-cert.sh")}\" {port} {name}") { UseShellExecute = false }))
             {
                 process.WaitForExit();
                 Assert.Equal(0, process.ExitCode);
