@@ -19,12 +19,12 @@ namespace SwitchServer
             int bridgePort = args.Length > 1 ? int.Parse(args[1]) : 0;
             string stateFile = args.Length > 2 ? args[2] : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "switch-state.json");
 
-            string url = args.Length > 3 ? args[3] : string.Format("http://127.0.0.1:{0}/", httpPort);
+            string url = args.Length > 3 ? args[3] : null;
 
             using (var server = new SwitchStandIn(httpPort, bridgePort, stateFile, url))
             {
                 server.Start();
-                Console.WriteLine("switch stand-in: {0}api/ bridge udp 127.0.0.1:{1} state {2}", url, server.BridgePort, stateFile);
+                Console.WriteLine("switch stand-in: {0}api/ bridge udp 127.0.0.1:{1} state {2}", server.Url, server.BridgePort, stateFile);
                 Console.ReadLine();
             }
             return 0;

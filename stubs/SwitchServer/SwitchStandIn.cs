@@ -26,15 +26,15 @@ namespace SwitchServer
         private readonly Dictionary<string, List<byte[]>> _partialCommands = new Dictionary<string, List<byte[]>>();
 
         public SwitchState State { get; }
-        public int HttpPort { get; }
+        public string Url { get; }
         public int BridgePort => ((IPEndPoint)_bridge.Client.LocalEndPoint).Port;
 
         /// <summary>url, when given, is where the API answers instead (e.g. https://127.0.0.3:8443/, as an endpoint switch).</summary>
         public SwitchStandIn(int httpPort, int bridgePort, string stateFile, string url = null)
         {
             State = new SwitchState(stateFile);
-            HttpPort = httpPort;
-            _http.Prefixes.Add(url ?? string.Format("http://127.0.0.1:{0}/", httpPort));
+            Url = url ?? string.Format("http://127.0.0.1:{0}/", httpPort);
+            _http.Prefixes.Add(Url);
             _bridge = new UdpClient(new IPEndPoint(IPAddress.Loopback, bridgePort));
         }
 
