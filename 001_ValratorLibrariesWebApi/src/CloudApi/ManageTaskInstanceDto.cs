@@ -107,7 +107,7 @@ namespace Valrator.Libraries.WebApi.CloudApi
 		}
 
 		/// <summary>
-		/// ManageTaskFiles is not set here, so the clone keeps only what the base copy carries.
+		/// ManageTaskFiles is shared with the original rather than copied.
 		/// </summary>
 		public override ManageTaskInstance Clone()
 		{
@@ -118,6 +118,7 @@ namespace Valrator.Libraries.WebApi.CloudApi
 				ManageTaskName = this.ManageTaskName,
 				ManageTaskStatus = this.ManageTaskStatus,
 				ManageTaskParameters = this.ManageTaskParameters,
+				ManageTaskFiles = this.ManageTaskFiles,
 
 				UnitName = this.UnitName,
 				UnitStatus = this.UnitStatus,
