@@ -43,7 +43,7 @@ namespace Valrator.Libraries.WebApi.MonitorApi
         /// <summary>
         /// Optional message for response type scenario
         /// </summary>
-        [JsonProperty("responseMessage"), JsonRequired]
+        [JsonProperty("responseMessage")]
         public string Message { get; set; }
 
         [JsonProperty("monitorAgentSettings"), JsonRequired]
