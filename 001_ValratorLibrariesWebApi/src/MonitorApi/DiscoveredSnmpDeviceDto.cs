@@ -50,9 +50,9 @@ namespace Valrator.Libraries.WebApi.MonitorApi
 		public string IPAddress { get { return ipAddress; } set { ipAddress = value; } }
 
 		/// <summary>
-		/// Required but may be JSON null, because Always only demands that the key is present.
+		/// Required but may be JSON null, because AllowNull only demands that the key is present.
 		/// </summary>
-		[JsonProperty("ipv6", Required = Required.Always)]
+		[JsonProperty("ipv6", Required = Required.AllowNull)]
 		public string IPV6Address { get { return ipv6Address; } set { ipv6Address = value; } }
 
 		[JsonProperty("rootOid", Required = Required.Default, NullValueHandling = NullValueHandling.Ignore)]
