@@ -16,10 +16,10 @@ namespace Valrator.Libraries.WebApi.MonitorApi
         }
 
         /// <summary>
-        /// Always means the key must be present, but the nullable type still allows an explicit
+        /// AllowNull means the key must be present, and the nullable type allows an explicit
         /// null.
         /// </summary>
-        [JsonProperty("pingTimestamp", Required = Required.Always)]
+        [JsonProperty("pingTimestamp", Required = Required.AllowNull)]
         public DateTime? PingTimestamp { get; set; }
 
         [JsonProperty("registrationTargetUri", Required = Required.Always)]
