@@ -34,8 +34,8 @@ namespace Valrator.Libraries.WebApi.MonitorApi
             get { return password; }
 			// The setter Base64-encodes the UTF-8 bytes, so the getter returns the encoded form,
 			// and reading and setting again encodes twice. For example, "ab" is stored as "YWI=".
-			// Deserializing also passes through the setter.
-			set { password = Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(value)); } }
+			// Deserializing also passes through the setter. A null value stays null.
+			set { password = value == null ? null : Convert.ToBase64String(UTF8Encoding.UTF8.GetBytes(value)); } }
 
         [JsonProperty("isBasicUser", NullValueHandling = NullValueHandling.Ignore)]
         public bool IsBasicUser { get { return isBasicUser; } set { isBasicUser = value; } }
