@@ -25,7 +25,7 @@ namespace Valrator.Libraries.WebApi.RecaptchaApi
         public Task<HttpResponseMessage> Verify(RecaptchaRequestDto recaptchaRequestDto, CancellationToken cancelToken = default)
         {
             // Note that we must publish all data to recaptcha as query string parameters
-            return HttpClient.PostAsync($"api/siteverify?secret={recaptchaRequestDto.Secret}&response={recaptchaRequestDto.ResponseToken}", null, cancelToken);
+            return HttpClient.PostAsync($"api/siteverify?secret={recaptchaRequestDto.Secret}&response={Uri.EscapeDataString(recaptchaRequestDto.ResponseToken ?? string.Empty)}", null, cancelToken);
         }
     }
 }
