@@ -45,7 +45,7 @@ namespace Valrator.Monitor.MonitorAgent.Services
                     _server = new UdpClient();
                     // Shared address use lets another process bind the same port.
                     _server.ExclusiveAddressUse = false;
-                    EndPoint localEP = new IPEndPoint(IPAddress.Any, 124);
+                    EndPoint localEP = new IPEndPoint(IPAddress.Any, 123);
                     _server.Client.Bind(localEP);
                     if (!_server.Client.IsBound)
                     {
@@ -74,9 +74,9 @@ namespace Valrator.Monitor.MonitorAgent.Services
 
         private void OnNtpPacket(IAsyncResult ar)
         {
-            // A callback from a previous receive, or one after shutdown, is ignored so that only
-            // one receive loop runs.
-            if (_server?.Client == null || !_server.Client.IsBound || ar != _result)
+            // A callback after shutdown is ignored. Each receive raises exactly one callback, so
+            // only one receive loop runs.
+            if (_server?.Client == null || !_server.Client.IsBound)
                 return;
 
             bool connectionClosed = false;
