@@ -89,10 +89,10 @@ namespace Valrator.Libraries.CoreFramework
 			// same way Get<int> does.
 			Type type						= Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
 			if(type == typeof(int))
-				return (T) (object) GetInt32(key);
+				return this.parameters[key] is int || int.TryParse(this.parameters[key].ValueOrEmpty(), out _) ? (T) (object) GetInt32(key) : defaultIfNotExists;
 			if(type == typeof(bool))
-				return (T) (object) GetBool(key);
-			if(this.parameters.ContainsKey(key)) {
+				return this.parameters[key] is bool || bool.TryParse(this.parameters[key].ValueOrEmpty(), out _) ? (T) (object) GetBool(key) : defaultIfNotExists;
+			if(this.parameters.ContainsKey(key) && this.parameters[key] != null) {
 				object t					= this.parameters[key];
 				Type ot						= t.GetType();
 				Type pt						= Nullable.GetUnderlyingType(ot);
