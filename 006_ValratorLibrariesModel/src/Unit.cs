@@ -596,8 +596,8 @@ namespace Valrator.Libraries.Model
 			{
 				// The per-module size is Capacity divided by Quantity using long division, so
 				// 34359738368 with Quantity 2 prints "32.0 GB (2 x 16.0 GB)". A Quantity of zero
-				// throws DivideByZeroException.
-				sb.AppendLine($"{"Memory:",-32}{ConvertCapacity(Memory.Capacity)} ({Memory.Quantity} x {ConvertCapacity(Memory.Capacity / Memory.Quantity)})");
+				// prints a per-module size of "0.0 B".
+				sb.AppendLine($"{"Memory:",-32}{ConvertCapacity(Memory.Capacity)} ({Memory.Quantity} x {ConvertCapacity(Memory.Quantity != 0 ? Memory.Capacity / Memory.Quantity : 0)})");
 			}
 
 			if(PowerSupplies != null)
