@@ -139,11 +139,11 @@ namespace Valrator.Libraries.Model
         public string Ticket { get; set; }
 
         /// <summary>
-        /// This string includes the raw Token, so wherever it is logged, the token is logged too.
+        /// This string leaves out the raw Token, so logging it does not log the token.
         /// </summary>
         public override string ToString()
         {
-            return $"({UnitRefreshTokenId}) [{AccountId}/{UnitId}] {TokenClient} - {Token} :: {FirstIssued} - {Expires} ({LastIssued} - {IP})";
+            return $"({UnitRefreshTokenId}) [{AccountId}/{UnitId}] {TokenClient} :: {FirstIssued} - {Expires} ({LastIssued} - {IP})";
         }
 
         public UnitRefreshToken Clone()
