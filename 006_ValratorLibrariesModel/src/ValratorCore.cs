@@ -133,6 +133,7 @@ namespace Valrator.Libraries.Model
                 StartedState = camera.StartedState;
                 RecordingState = camera.RecordingState;
                 ErrorState = camera.ErrorState;
+                StorageBytesUsedState = camera.StorageBytesUsedState;
                 CreateTimestamp = camera.CreateTimestamp;
                 UpdateTimestamp = camera.UpdateTimestamp;
                 // The list is new, so adding or removing streams on the copy leaves the source's
@@ -537,23 +538,12 @@ namespace Valrator.Libraries.Model
         }
 
         /// <summary>
-        /// The hash is built from an anonymous object over all nine properties, so any field change
+        /// The hash is built from the thumbprint alone, matching Equals, so a thumbprint change
         /// changes the hash. Do not mutate an instance while it sits in a hash-based collection.
         /// </summary>
         public override int GetHashCode()
         {
-            return new
-            {
-                Subject,
-                Issuer,
-                ValidFrom,
-                ValidTo,
-                Thumbprint,
-                SignatureAlgorithm,
-                KeyAlgorithm,
-                KeySize,
-                IsValid
-            }.GetHashCode();
+            return Thumbprint == null ? 0 : Thumbprint.GetHashCode();
         }
     }
 
@@ -707,9 +697,13 @@ namespace Valrator.Libraries.Model
                 DiskKey = DiskKey,
                 UnitId = UnitId,
                 Name = Name,
+                ParentRaidStatus = ParentRaidStatus,
                 Status = Status,
                 StatusMessage = StatusMessage,
                 Bay = Bay,
+                ScsiBusId = ScsiBusId,
+                ScsiTargetId = ScsiTargetId,
+                Locate = Locate,
                 Type = Type,
                 Capacity = Capacity,
                 ModelName = ModelName,
