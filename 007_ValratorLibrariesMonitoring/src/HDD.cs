@@ -53,8 +53,8 @@ namespace Valrator.Libraries.Monitoring
                     if (!Attributes.ContainsKey(identifier))
                         Attributes[identifier] = new SmartAttribute(identifier);
 
-                    // Two flag bytes are combined high-first: 0x01 then 0x02 gives 0x0102.
-                    var statusFlags = data[offset + 1] << 8 | data[offset + 2];
+                    // Two flag bytes are combined low-first: 0x01 then 0x02 gives 0x0201.
+                    var statusFlags = data[offset + 1] | data[offset + 2] << 8;
                     var preFailureWarranty = (statusFlags & 0x0001) == 1;
                     var attribute = Attributes[identifier];
 
