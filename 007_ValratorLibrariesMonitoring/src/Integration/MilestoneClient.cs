@@ -543,7 +543,7 @@ namespace Valrator.Libraries.Monitoring.Integration
                 vmsService.Status = VmsServiceStatus.Online;
             else if (ConnectionStatus == ClientConnectionStatus.InvalidCredentials)
                 vmsService.Status = VmsServiceStatus.InvalidCredentials;
-            else if (ConnectionStatus == ClientConnectionStatus.InvalidCredentials)
+            else if (ConnectionStatus == ClientConnectionStatus.ServerNotFound)
                 vmsService.Status = VmsServiceStatus.Warning;
             // A status message is set only when not connected, and it uses the last recorded
             // status text.
@@ -563,12 +563,14 @@ namespace Valrator.Libraries.Monitoring.Integration
 
             foreach (var recordingServer in vmsService.RecordingServers)
             {
+                RecorderStatusService2 statusService = null;
+                Guid sessionId = Guid.Empty;
                 try
                 {
                     // Each recording server gets its own status session on its own web server uri,
                     // all using the same management-server login token.
-                    RecorderStatusService2 statusService = new RecorderStatusService2(new Uri(recordingServer.WebServerUri));
-                    Guid sessionId = statusService.StartStatusSession(loginSettings.Token);
+                    statusService = new RecorderStatusService2(new Uri(recordingServer.WebServerUri));
+                    sessionId = statusService.StartStatusSession(loginSettings.Token);
 
                     // Subscribe to status for all cameras on the recording server
                     var cameraKeys = recordingServer.Cameras.Select(cm => new Guid(cm.CameraKey)).ToList();
@@ -780,6 +782,12 @@ namespace Valrator.Libraries.Monitoring.Integration
                     // Any failure for one server is logged and marks only that server, so the loop
                     // goes on with the rest.
                     log.Log(LogLevel.Info, ex, "Error processing VMS Recording Server: " + recordingServer.Hostname + " :: " + recordingServer.RecordingServerKey + ".");
+
+                    if (statusService != null && sessionId != Guid.Empty)
+                    {
+                        try { statusService.StopStatusSession(loginSettings.Token, sessionId); }
+                        catch (Exception stopEx) { log.Log(LogLevel.Info, stopEx, "Unable to stop status session on recording server: " + recordingServer.Hostname + "."); }
+                    }
 
                     if (recordingServer.Enabled)
                     {
