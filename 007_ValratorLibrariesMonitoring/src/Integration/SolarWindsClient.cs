@@ -298,6 +298,8 @@ namespace Valrator.Libraries.Monitoring.Integration
         {
             try
             {
+                if (!config.Enabled)
+                    return;
                 var existing = await GetAlertDefinitions();
                 var alertTypeNames = AlertType.AllAlertTypes.Select(a => $"[Valrator] {a.Name}").ToList();
                 // Only exact name matches are deleted. Other definitions returned by the LIKE
