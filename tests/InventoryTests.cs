@@ -121,6 +121,8 @@ namespace Valrator.Tests
         {
             var device = _kernel.Get<IDeviceService>();
 
+            // The second disk's controller reports no SMART attributes, the third's one.
+            File.AppendAllText(Path.Combine(RaidToolsFolder, "arcconf-state.txt"), "[smart 1]\n[smart 2]\n0xC2|Temperature|36|45|0|36|OK\n");
             var arrays = device.GetRaidArrays();
             var disks = device.GetDisks();
 
@@ -136,6 +138,8 @@ namespace Valrator.Tests
             var first = disks.Single(d => d.SerialNumber == "WSD0AB12");
             Assert.Equal(1, first.Bay);
             Assert.Equal(new[] { "Reallocated Sectors Count", "Power-On Hours" }, first.SmartData.Select(a => a.Name));
+            // A disk without SMART attributes gets none, not its neighbour's.
+            Assert.Empty(disks.Single(d => d.SerialNumber == "WSD0AB13").SmartData);
             Assert.Equal(3, disks.Single(d => d.SerialNumber == "WSD0AB14").Bay);
             Assert.Equal(new[] { -1, -2 }, disks.Where(d => d.Type == DiskType.SATA).Select(d => d.Bay));
         }

@@ -108,7 +108,7 @@ namespace Valrator.Libraries.Monitoring.Raid
 		public List<SmartAttribute> GetSmartAttributes(Disk disk)
 		{
 			var smartInfo = ArcconfWrapper.GetSmartAttributes();
-			return smartInfo.TryGetValue(disk.Bay, out var smartData) ? smartData : new List<SmartAttribute>();
+			return smartInfo.TryGetValue(disk.Bay - 1, out var smartData) ? smartData : new List<SmartAttribute>();
 		}
 
 		/// <summary>
