@@ -261,8 +261,10 @@ namespace Valrator.Libraries.Monitoring.Raid
             }
 
             // The SAS block is located separately by its "<SAS" prefix. If it is absent the string
-            // is empty and LoadXml throws.
+            // is empty and the results gathered so far are returned.
             string sXml = string.Join("", lines.SkipWhile(s => !s.StartsWith("<SAS")).TakeWhile(s => s.StartsWith("<")));
+            if (string.IsNullOrEmpty(sXml))
+                return smartAttributes;
             xmlDoc.LoadXml(sXml);
             foreach (XmlNode xnPhysDrv in xmlDoc.SelectNodes("/SASSmartStats/PhysicalDriveSmartStats"))
             {
