@@ -119,12 +119,8 @@ namespace Valrator.Libraries.Monitoring.Raid
                     {
                         // Only arrays with a non-zero PortState are counted as active.
                         List<RAID_PORT> activeRaids = aCtrlInfo[0].Raid.Where(rr => rr.PortState > 0).ToList();
-                        if (activeRaids.Any())
+                        foreach (RAID_PORT raidPort in activeRaids)
                         {
-                            // Single throws if more than one array is active, and the retry loop
-                            // does not catch that exception.
-                            RAID_PORT raidPort = activeRaids.Single();
-
                             RaidArray raidArray = new RaidArray
                             {
                                 RaidArrayKey = raidPort.ModelName.Trim(),
@@ -203,14 +199,19 @@ namespace Valrator.Libraries.Monitoring.Raid
 
         private DiskStatus MapDiskStatus(JMicronDiskStatus jmDiskStatus)
         {
+            const JMicronDiskStatus damageFlags = JMicronDiskStatus.DiskDamaged | JMicronDiskStatus.BadSector | JMicronDiskStatus.Page0AreaDamaged | JMicronDiskStatus.Page1AreaDamaged | JMicronDiskStatus.Page0InfoBadSector | JMicronDiskStatus.Page1InfoBadSector;
+            if ((jmDiskStatus & damageFlags) != 0)
+            {
+                return DiskStatus.Error;
+            }
             switch (jmDiskStatus)
             {
                 case JMicronDiskStatus.Normal:
                 case JMicronDiskStatus.GetSignature:
                 case JMicronDiskStatus.InitRaidInfo:
                 // PortErrorStatus is a flag set, so combinations of the benign flags must each be
-                // listed. Any other mix, including a damage flag combined with a benign one, hits
-                // default and is reported as OK.
+                // listed. Damage flags are checked before the switch; any other mix hits default
+                // and is reported as OK.
                 case JMicronDiskStatus.GetSignature | JMicronDiskStatus.InitRaidInfo:
                 case JMicronDiskStatus.UpdateRaidInfoRead:
                 case JMicronDiskStatus.GetSignature | JMicronDiskStatus.UpdateRaidInfoRead:
