@@ -67,15 +67,19 @@ namespace Valrator.Libraries.Monitoring.Raid
             {
                 return new Dictionary<string, string>();
             }
-            // Output is split on Environment.NewLine and every line must contain a colon. A line
-            // without one throws IndexOutOfRangeException, and a repeated key throws on Add.
+            // Output is split on Environment.NewLine. Lines without a colon are skipped, and a
+            // repeated key overwrites the earlier one.
             // Values that contain colons are cut at the second colon.
             string[] lines = output.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
             Dictionary<string, string> info = new Dictionary<string, string>();
             foreach (string line in lines)
             {
                 string[] keyValue = line.Split(':').Select(s => s.Trim()).ToArray();
-                info.Add(keyValue[0], keyValue[1]);
+                if (keyValue.Length < 2)
+                {
+                    continue;
+                }
+                info[keyValue[0]] = keyValue[1];
             }
             return info;
         }
