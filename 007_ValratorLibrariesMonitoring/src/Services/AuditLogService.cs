@@ -215,6 +215,8 @@ namespace Valrator.Libraries.Monitoring.Services
 			{
 				_logger.Log(LogLevel.Critical, ex, "Unable to read existing audit logs.");
 			}
+			if (lastEntry.HasValue)
+				_timeTracking[macAddress] = lastEntry.Value;
 			return lastEntry;
 		}
 
