@@ -277,7 +277,7 @@ namespace Valrator.Libraries.Monitoring.Services {
                 // Realtime.Amps is parsed as a double and scaled to milliamps, so "1.2" becomes
                 // 1200; only the first space-separated token is used, so a trailing unit such as
                 // "A" is dropped.
-                unit.TotalInputCurrent = (int)(1000 * Double.Parse(ampsString));
+                unit.TotalInputCurrent = (int)(1000 * Double.Parse(ampsString, System.Globalization.CultureInfo.InvariantCulture));
                 // The power values must be whole numbers; a decimal value makes int.Parse throw,
                 // which is caught below and leaves the remaining unit fields unset.
                 unit.TotalPowerConsumption = int.Parse(powerString);
