@@ -103,7 +103,7 @@ namespace Valrator.Libraries.Monitoring.Services
             }
             newUnit.Volumes = volumeList;
 
-            var nicWmi = $"SELECT * FROM Win32_NetworkAdapter WHERE AdapterType = 'Ethernet 802.3' OR AdapterType = 'Natural WAN' AND NetConnectionID IS NOT NULL";
+            var nicWmi = $"SELECT * FROM Win32_NetworkAdapter WHERE (AdapterType = 'Ethernet 802.3' OR AdapterType = 'Natural WAN') AND NetConnectionID IS NOT NULL";
             var nicDatas = WmiHelper.CreateWmiDatas(nicWmi);
             var nicList = new List<Nic>();
             nicDatas?.ForEach(wmi =>
@@ -130,8 +130,8 @@ namespace Valrator.Libraries.Monitoring.Services
                 // dictionary by that name. If two names become equal after "Inspur" is removed,
                 // ToDictionary throws. The catch-less loop then aborts SetUnitInfo.
                 var wmiDictionary = wmi.WmiProperties
-                    .Select(x => x.Name = x.Name.Replace("Inspur", string.Empty))
-                    .ToDictionary(p => p, p => new WmiProperty(p));
+                    .Select(x => { x.Name = x.Name.Replace("Inspur", string.Empty); return x; })
+                    .ToDictionary(p => (string)p.Name, p => p);
 
                 var item = new PowerSupply(newUnit.UnitKey, wmiDictionary);
 
