@@ -37,16 +37,16 @@ namespace Valrator.Libraries.Monitoring.Services
             return await RunPipelineStepAsync(async (upd, ct) =>
             {
                 
-                // Any exception from GetUnitAsync is swallowed here, so the step still returns
-                // upd, and upd.Unit keeps whatever value it held before.
+                // Any exception from GetUnitAsync is logged, and the step still returns upd, so the
+                // pipeline goes on; upd.Unit keeps whatever value it held before.
                 try
                 {
                     upd.Unit = await GetUnitAsync(upd.OldUnit, ct).ConfigureAwait(false);
 
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-
+                    _logger.Log(LogLevel.Exception, ex, "Unable to gather unit information");
                 }
                 
                 return upd;
