@@ -73,7 +73,7 @@ namespace Valrator.Libraries.Monitoring.Services
         /// </summary>
         private static readonly string[] FieldColumnNames = new string[]
         {
-            "Timestamp", "Bitrate(bps)", "Sequence Error %", "Stream Name", "Destination IP", "Destination MAC", "Media Format", "Rtp Payload Type", "Transport Protocol", "Vendor"
+            "Timestamp", "Bitrate(bps)", "Sequence Error %", "Stream Name", "Source IP", "Destination IP", "Destination MAC", "Media Format", "Rtp Payload Type", "Transport Protocol", "Vendor"
         };
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Valrator.Libraries.Monitoring.Services
         /// </summary>
         private static readonly int[] FieldColumnWidths = new int[]
         {
-            20, 12, 18, 40, 15, 17, 14, 18, 19, 40
+            20, 12, 18, 40, 15, 15, 17, 14, 18, 19, 40
         };
 
         public MediaWatcherService(Logger logger, IAppStateService appStateService, IUnitKeyService unitKeyService, ISettingsService settingsService, IUnitDataService unitDataService) : base(logger)
