@@ -245,8 +245,11 @@ namespace Valrator.Tests
                 var reloads = _api.Reloads;
                 Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsync("api/settings", Body(new { proxy = " http://127.0.0.1:3128/ " }))).StatusCode);
                 Assert.Equal("http://127.0.0.1:3128/", Value(await Json(await client.GetAsync("api/settings")), "proxy"));
+                Assert.Contains("3128", File.ReadAllText(AgentFile(SettingsService.MonitoringFile)));
                 await WaitForReloads(reloads + 1);
                 Assert.Equal(HttpStatusCode.NoContent, (await client.PutAsync("api/settings", Body(new { proxy = "" }))).StatusCode);
+                // The second change to the same settings is saved too.
+                Assert.DoesNotContain("3128", File.Exists(AgentFile(SettingsService.MonitoringFile)) ? File.ReadAllText(AgentFile(SettingsService.MonitoringFile)) : "");
             }
         }
 

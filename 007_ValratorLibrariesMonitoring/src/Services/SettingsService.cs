@@ -110,7 +110,7 @@ namespace Valrator.Libraries.Monitoring.Services
             var loadMonitoringSettings = this.WhenValueChanged(ss => ss.MonitoringSettings)
                 .Select(settings => settings.WhenAnyPropertyChanged())
                 .Switch()
-                .DistinctUntilChanged()
+                .DistinctUntilChanged(monitoringSettings => Utils.SerializeObject(monitoringSettings))
                 .Do(monitoringSettings =>
                 {
                     CheckMonitoringSettings(monitoringSettings);
@@ -299,11 +299,12 @@ namespace Valrator.Libraries.Monitoring.Services
 
             const int SemaphoreTimeoutSecs = 10;
             // Every load path and SetSinkApiUriAsync share this one-slot semaphore, so only one of
-            // them saves and assigns at a time. A wait of more than 10 s throws, and that error
-            // ends the calling subscription.
+            // them saves and assigns at a time. A wait of more than 10 s is logged and returns
+            // null, so the calling subscription keeps running.
             if (!await _semaphore.WaitAsync(TimeSpan.FromSeconds(SemaphoreTimeoutSecs), cancelToken).ConfigureAwait(continueOnCapturedContext: false))
             {
-                throw new InvalidOperationException("Unable to load MonitorAgent settings: timed out (" + SemaphoreTimeoutSecs + "s) entering semaphore.");
+                _logger.Log(LogLevel.Warning, "Unable to load MonitorAgent settings: timed out (" + SemaphoreTimeoutSecs + "s) entering semaphore.");
+                return null;
             }
 
             try
