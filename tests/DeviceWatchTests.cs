@@ -248,6 +248,12 @@ namespace Valrator.Tests
                 await service.UnregisterSnmpDeviceAsync(device);
                 Assert.Empty(service.RegisteredSnmpDevices);
                 Assert.True(service.ReloadRequested);
+
+                // A MAC written with separators: registered, and its credentials read back at the next poll.
+                device.MacAddress = "24-60-81-0A-0B-0D";
+                await service.RegisterSnmpDeviceAsync(device);
+                Assert.Equal("Test switch/Unknown", string.Join("/", (await service.GetSnmpDevicesAsync(null, UnitSerial)).Select(d => $"{d.Name}/{d.Status}")));
+                await service.UnregisterSnmpDeviceAsync(device);
             }
         }
 

@@ -147,8 +147,10 @@ namespace Valrator.Libraries.Monitoring.Services
                     // change data already passed on.
                     upd.RegisteredSnmpDevices = _registeredSnmpDevices.Clone();
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
+                    _logger.Log(LogLevel.Error, e, $"Error updating registered snmp devices: {e.Message}");
+                    upd.RegisteredSnmpDevices = _registeredSnmpDevices.Clone();
                 }
 
                 return Task.FromResult(upd);
@@ -192,7 +194,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     if (res != Vanara.PInvoke.Win32Error.ERROR_INSUFFICIENT_BUFFER)
                     {
                         _logger.Log(LogLevel.Error, "Unabled to get IpNetTable: {0}", (uint)res);
-                        return;
+                        throw new InvalidOperationException("Unable to read the ARP table for SNMP device.");
                     }
 
                     IntPtr pIpNetTable = IntPtr.Zero;
@@ -204,7 +206,7 @@ namespace Valrator.Libraries.Monitoring.Services
                         if (res != Vanara.PInvoke.Win32Error.ERROR_SUCCESS)
                         {
                             _logger.Log(LogLevel.Error, "Unabled to get IpNetTable: {0}", (uint)res);
-                            return;
+                            throw new InvalidOperationException("Unable to read the ARP table for SNMP device.");
                         }
 
                         // The buffer starts with a 32-bit entry count, and the fixed-size rows
@@ -242,11 +244,11 @@ namespace Valrator.Libraries.Monitoring.Services
                 int iTotalMinutes = (int)(dtNow.Ticks & 4294967295L);
 
                 // The entropy layout is MAC text bytes from index 0, then the tick bits in bytes
-                // 12 to 15, then every byte XORed with Day+7. A MAC longer than 16 characters
-                // makes the copy throw. For example, "001122334455" fills bytes 0 to 11, and on
+                // 12 to 15, then every byte XORed with Day+7. Only the first 16 characters of a
+                // longer MAC are copied. For example, "001122334455" fills bytes 0 to 11, and on
                 // day 3 every byte is XORed with 10.
                 byte[] entropy = new byte[16];
-                Array.Copy(Encoding.UTF8.GetBytes(registerDto.MacAddress), entropy, registerDto.MacAddress.Length);
+                Array.Copy(Encoding.UTF8.GetBytes(registerDto.MacAddress), entropy, Math.Min(registerDto.MacAddress.Length, entropy.Length));
                 Array.Copy(BitConverter.GetBytes(iTotalMinutes), 0, entropy, 12, 4);
                 for (int i = 0; i < entropy.Length; i++)
                 {
@@ -491,7 +493,7 @@ namespace Valrator.Libraries.Monitoring.Services
                 int iTotalMinutes = (int)(dtNow.Ticks & 4294967295L);
 
                 byte[] entropy = new byte[16];
-                Array.Copy(Encoding.UTF8.GetBytes(regEd.MacAddress), entropy, regEd.MacAddress.Length);
+                Array.Copy(Encoding.UTF8.GetBytes(regEd.MacAddress), entropy, Math.Min(regEd.MacAddress.Length, entropy.Length));
                 Array.Copy(BitConverter.GetBytes(iTotalMinutes), 0, entropy, 12, 4);
                 for (int i = 0; i < entropy.Length; i++)
                 {
@@ -605,12 +607,12 @@ namespace Valrator.Libraries.Monitoring.Services
                     _logger.Log(LogLevel.Error, e, $"Error communicating with the SNMP Device ({regEd.IPAddress} - {regEd.MacAddress}).");
 
                     // The earlier entry is looked up by comparing EndpointDefenderKey with the
-                    // bare MAC. When nothing matches, a placeholder is built from the registration
-                    // data.
-                    SnmpDevice snmpDevice = oldUnit?.SnmpDevices?.FirstOrDefault(e => e.EndpointDefenderKey == regEd.MacAddress)?.Clone();
+                    // key built from the root OID and MAC. When nothing matches, a placeholder is
+                    // built from the registration data.
+                    SnmpDevice snmpDevice = oldUnit?.SnmpDevices?.FirstOrDefault(e => e.EndpointDefenderKey == $"{regEd.RootOid?.ToString()}-{regEd.MacAddress}")?.Clone();
                     snmpDevice ??= new SnmpDevice()
                     {
-                        EndpointDefenderKey = $"{regEd.RootOid.ToString()}-{regEd.MacAddress}",
+                        EndpointDefenderKey = $"{regEd.RootOid?.ToString()}-{regEd.MacAddress}",
                         Name = $"{regEd.Model} ({regEd.MacAddress})",
                         Manufacturer = regEd.Manufacturer,
                         ModelName = regEd.Model,
