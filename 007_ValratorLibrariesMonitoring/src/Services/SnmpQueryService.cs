@@ -84,11 +84,11 @@ namespace Valrator.Libraries.Monitoring.Services
             _lldpDiscoveryService = lldpDiscoveryService ?? throw new ArgumentNullException(nameof(lldpDiscoveryService));
             _ssdpDiscoveryService = ssdpDiscoveryService ?? throw new ArgumentNullException(nameof(ssdpDiscoveryService));
 
+            _queriedDevices = new Dictionary<PhysicalAddress, SnmpQueriedDevice>();
+
             // No need to query neighbors for Air units
             if (_unitKeyService.UnitType == UnitType.Air)
                 return;
-
-            _queriedDevices = new Dictionary<PhysicalAddress, SnmpQueriedDevice>();
 
             // 63 seconds is slightly over twice the roughly 30 second SSDP announcement period, so
             // each pass sees freshly announced devices.
@@ -239,7 +239,7 @@ namespace Valrator.Libraries.Monitoring.Services
                 }
 
                 // Don't query if there is no ManagementAddress -- otherwise it will update the LastRefresh time
-                if (kvPair.Value.ManagementAddress != null)
+                if (queriedDevice.ManagementAddress != null)
                     await function(queriedDevice, cancelToken);
             }
 
