@@ -123,6 +123,7 @@ namespace Valrator.Libraries.Monitoring.Services
                     .Where(_ => !_isRunning)
                     .Do(_ => _isRunning = true)
                     .Do(_ => RemoveExpiredDevices())
+                    .Do(_ => SendSsdpSearch())
                     .Do(_ => _isRunning = false)
                     .Subscribe();
 
