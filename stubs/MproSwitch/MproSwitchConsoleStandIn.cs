@@ -125,7 +125,7 @@ namespace MproSwitch
                     case "swbind":
                         return string.Join("\n", ports.Select(p => p["binding"].Type == JTokenType.Null
                             ? string.Format("port {0}:disable", p["number"])
-                            : string.Format("port {0}: Enable\n mac :{1}", p["number"], string.Join(" ", ((string)p["binding"]).Split(':').Select(x => x.ToLowerInvariant())))));
+                            : string.Format("port {0}: enable\n mac :{1}", p["number"], string.Join(" ", ((string)p["binding"]).Split(':').Select(x => x.ToLowerInvariant())))));
                     case "onmac":
                     {
                         // onmac PORT.B.B.B.B.B.B, the MAC in dotted decimal bytes.

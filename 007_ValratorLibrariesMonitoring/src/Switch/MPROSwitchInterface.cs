@@ -241,7 +241,7 @@ namespace Valrator.Libraries.Monitoring.Switch {
 					// Takes two characters right after "Port " as the port number, so "Port 3:
 					// ..." parses " 3"/"3:" via TryParse. The MAC address starts 3 characters
 					// later.
-					var portString = line.Substring(prefix.Length, 2);
+					var portString = line.Substring(prefix.Length, 2).TrimEnd(':');
 					var macString = line.Substring(prefix.Length+3);	// 3 = ": "
 
 					int portInt = 0;
@@ -361,9 +361,9 @@ namespace Valrator.Libraries.Monitoring.Switch {
 						if(int.TryParse(numberString, out number)) {
 							var info = new MPROSwitchPortInfo();
 							info.Number = number;
-							// The comparison is case-sensitive, so "enable" in lowercase does not
-							// match "Enable".
-							info.MacBindingEnabled = pair[1].Trim().StartsWith("Enable");
+							// The comparison ignores case, so "enable" in lowercase matches
+							// "Enable".
+							info.MacBindingEnabled = pair[1].Trim().StartsWith("Enable", StringComparison.OrdinalIgnoreCase);
 							if(info.MacBindingEnabled) {
 								// An enabled port is followed by an extra " mac :xx xx xx xx xx
 								// xx" line, so that line is consumed here. For example, "00 25 4c
