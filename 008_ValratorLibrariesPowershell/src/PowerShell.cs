@@ -138,6 +138,7 @@ namespace Valrator.Libraries.Powershell
                 this.instance.Streams.Debug.DataAdded += DataAddedHandler<DebugRecord>;
                 this.instance.Streams.Warning.DataAdded += DataAddedHandler<WarningRecord>;
 
+                this.instance.Commands.Clear();
                 switch (executionType)
                 {
                     case ExecutionType.Command:
@@ -161,9 +162,8 @@ namespace Valrator.Libraries.Powershell
                 {
                     foreach (DictionaryEntry parameter in executionLine.Parameters)
                     {
-                        // Keys and values are converted to strings, so typed values arrive as
-                        // text; a null value throws and lands in the catch below.
-                        this.instance.AddParameter(parameter.Key.ToString(), parameter.Value.ToString());
+                        // Keys are converted to strings; values are passed with their own types.
+                        this.instance.AddParameter(parameter.Key.ToString(), parameter.Value);
                     }
                 }
 

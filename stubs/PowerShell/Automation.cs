@@ -11,11 +11,6 @@ namespace System.Management.Automation
 {
     public sealed class PowerShell : IDisposable
     {
-        private string commandText;
-        private bool isScript;
-        private readonly List<object> arguments = new List<object>();
-        private readonly Dictionary<string, object> parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
-
         private PowerShell() { }
 
         public static PowerShell Create() { return new PowerShell(); }
@@ -26,29 +21,31 @@ namespace System.Management.Automation
 
         public bool HadErrors { get; private set; }
 
+        public PSCommand Commands { get; } = new PSCommand();
+
         public PowerShell AddCommand(string cmdlet)
         {
-            commandText = cmdlet;
-            isScript = false;
+            Commands.CommandText = cmdlet;
+            Commands.IsScript = false;
             return this;
         }
 
         public PowerShell AddScript(string script)
         {
-            commandText = script;
-            isScript = true;
+            Commands.CommandText = script;
+            Commands.IsScript = true;
             return this;
         }
 
         public PowerShell AddArgument(object value)
         {
-            arguments.Add(value);
+            Commands.Arguments.Add(value);
             return this;
         }
 
         public PowerShell AddParameter(string parameterName, object value)
         {
-            parameters[parameterName] = value;
+            Commands.Parameters[parameterName] = value;
             return this;
         }
 
@@ -58,7 +55,7 @@ namespace System.Management.Automation
             {
                 var output = new PSDataCollection<PSObject>();
                 var host = new ShellHost(Streams.Error);
-                var results = isScript ? host.RunScript(commandText) : host.RunCommand(commandText, arguments, parameters);
+                var results = Commands.IsScript ? host.RunScript(Commands.CommandText) : host.RunCommand(Commands.CommandText, Commands.Arguments, Commands.Parameters);
                 foreach (var result in results) { output.Add(result == null ? null : result as PSObject ?? new PSObject(result)); }
                 HadErrors = Streams.Error.Count > 0;
                 return output;
@@ -72,6 +69,23 @@ namespace System.Management.Automation
         }
 
         public void Dispose() { }
+    }
+
+    /// <summary>The pipeline's command with the arguments and parameters added to it.</summary>
+    public sealed class PSCommand
+    {
+        internal string CommandText;
+        internal bool IsScript;
+        internal readonly List<object> Arguments = new List<object>();
+        internal readonly Dictionary<string, object> Parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
+        public void Clear()
+        {
+            CommandText = null;
+            IsScript = false;
+            Arguments.Clear();
+            Parameters.Clear();
+        }
     }
 
     public sealed class PSDataStreams
