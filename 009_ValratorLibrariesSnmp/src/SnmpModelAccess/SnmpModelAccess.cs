@@ -209,7 +209,7 @@ namespace Valrator.Libraries.Snmp.SnmpModelAccess
 
                 var bytes = ((OctetString)variable.Data).GetRaw();
                 // Only the first byte is kept; it maps onto the LldpSysCap flag bits.
-                entryLookup[index].SysCapEnabled = bytes[0];
+                entryLookup[index].SysCapEnabled = bytes.Length > 0 ? bytes[0] : (byte)0;
             }
 
             neighborsTable.AddRange(entryLookup.Values);
