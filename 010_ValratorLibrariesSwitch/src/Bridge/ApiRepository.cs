@@ -197,7 +197,7 @@ namespace Valrator.Libraries.Switch.Bridge
 			//
 			// If we're returning an object and the bridge has returned one, convert and return it...
 			//
-			return JsonConvert.DeserializeObject<TResult>(result as string);
+			return JsonConvert.DeserializeObject<TResult>(result is byte[] ? Encoding.UTF8.GetString(result as byte[]) : result as string);
 		}
 		
 		
@@ -304,7 +304,7 @@ namespace Valrator.Libraries.Switch.Bridge
 			//
 			// If we're returning an object and the bridge has returned one, convert and return it...
 			//
-			return JsonConvert.DeserializeObject<TResult>(result as string);
+			return JsonConvert.DeserializeObject<TResult>(result is byte[] ? Encoding.UTF8.GetString(result as byte[]) : result as string);
 		}
 		
 		
