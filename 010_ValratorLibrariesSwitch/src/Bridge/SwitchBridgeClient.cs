@@ -1104,23 +1104,32 @@ namespace Valrator.Libraries.Switch.Bridge
                     }
                     if (envelope != null)
                     {
-                        byte[] iv = Convert.FromBase64String(envelope["iv"]);
-                        byte[] encryptedBytes = Convert.FromBase64String(envelope["encryptedMcpMessage"]);
-                        var cryptor = new AesCryptoServiceProvider();
-                        cryptor.Padding = PaddingMode.PKCS7;
-                        cryptor.Mode = CipherMode.CBC;
-                        cryptor.KeySize = 256;
-
-                        var decryptor = cryptor.CreateDecryptor(targetAesKey, iv);
-
-                        using (var ms = new MemoryStream())
+                        try
                         {
-                            using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Write))
+                            byte[] iv = Convert.FromBase64String(envelope["iv"]);
+                            byte[] encryptedBytes = Convert.FromBase64String(envelope["encryptedMcpMessage"]);
+                            var cryptor = new AesCryptoServiceProvider();
+                            cryptor.Padding = PaddingMode.PKCS7;
+                            cryptor.Mode = CipherMode.CBC;
+                            cryptor.KeySize = 256;
+
+                            var decryptor = cryptor.CreateDecryptor(targetAesKey, iv);
+
+                            using (var ms = new MemoryStream())
                             {
-                                cs.Write(encryptedBytes, 0, encryptedBytes.Length);
-                                cs.Close();
-                                result = ms.ToArray();
+                                using (var cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Write))
+                                {
+                                    cs.Write(encryptedBytes, 0, encryptedBytes.Length);
+                                    cs.Close();
+                                    result = ms.ToArray();
+                                }
                             }
+                        }
+                        catch (Exception e)
+                        {
+                            log.Log(LogLevel.Error, e, "Exception in decrypting encryption envelope");
+                            tcs.SetException(new SwitchCommandException("Unable to decode encryption envelope"));
+                            return;
                         }
                     }
                 }
