@@ -183,8 +183,11 @@ namespace Valrator.Libraries.Switch.Bridge
                                                 // block.
                                                 lock (_listeners)
                                                 {
-                                                    CloseAllListeners();
-                                                    CreateListeners();
+                                                    if (!_disposedValue)
+                                                    {
+                                                        CloseAllListeners();
+                                                        CreateListeners();
+                                                    }
                                                     // Cleared under the lock so the next address change
                                                     // can schedule a new refresh.
                                                     _refreshListenersTask = null;
@@ -264,7 +267,11 @@ namespace Valrator.Libraries.Switch.Bridge
                 if (disposing)
                 {
                     NetworkChange.NetworkAddressChanged -= AddressChangedCallback;
-                    CloseAllListeners();
+                    lock (_listeners)
+                    {
+                        _disposedValue = true;
+                        CloseAllListeners();
+                    }
                     _udpRelaySocket.Close();
                 }
 
