@@ -258,8 +258,8 @@ namespace Valrator.Libraries.Switch.Ssdp
             }
             catch (Exception e)
             {
+                // Nothing was received, so no packet is read below; the next receive is still armed.
                 _logger.Log(LogLevel.Error, e, "Unable to recieve Ssdp Packet.");
-                return;
             }
 
             try
@@ -421,6 +421,7 @@ namespace Valrator.Libraries.Switch.Ssdp
                 {
                     // Closing the sockets ends their pending receives.
                     CloseAllListeners();
+                    NetworkChange.NetworkAddressChanged -= AddressChangedCallback;
                 }
 
                 disposedValue = true;
