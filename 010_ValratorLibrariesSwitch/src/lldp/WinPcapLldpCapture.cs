@@ -102,7 +102,7 @@ namespace Valrator.Libraries.Switch.Lldp
                 arr = bytes;
                 ms.Write(arr, 0, arr.Length);
                 var friendlyName = dev.Interface.FriendlyName;
-                tlvDesc = IPAddress.HostToNetworkOrder(unchecked((short)((2 << 9) | (friendlyName.Length + 1)))); //type/length
+                tlvDesc = IPAddress.HostToNetworkOrder(unchecked((short)((2 << 9) | (Encoding.UTF8.GetByteCount(friendlyName) + 1)))); //type/length
                 arr = BitConverter.GetBytes(tlvDesc);                
                 ms.Write(arr, 0, arr.Length);
                 ms.WriteByte(5); // portId subtype
@@ -161,7 +161,9 @@ namespace Valrator.Libraries.Switch.Lldp
             {
                 device.OnPacketArrival -= new PacketArrivalEventHandler(OnPacketArrival);
                 device.StopCapture();
+                device.Close();
             }
+            _liveDevices.Clear();
             return true;
         }
 
@@ -172,6 +174,8 @@ namespace Valrator.Libraries.Switch.Lldp
         {
             if (!disposedValue)
             {
+                if (disposing)
+                    StopCapture();
                 disposedValue = true;
             }
         }
