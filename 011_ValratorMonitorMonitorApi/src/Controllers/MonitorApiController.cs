@@ -102,7 +102,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 				var parts = line.Split(',');
 				// Lines whose first field is not a date, such as headers or wrapped text, are
 				// skipped.
-				if (DateTime.TryParse(parts[0], out DateTime timestamp))
+				if (parts.Length >= 3 && DateTime.TryParse(parts[0], out DateTime timestamp))
 				{
 					var entry = new AlertLogEntryDto()
 					{
