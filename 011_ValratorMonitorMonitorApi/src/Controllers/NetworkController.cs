@@ -98,8 +98,15 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 				// the service reloads.
 				Task.Run(async () =>
 				{
-					await Task.Delay(TimeSpan.FromMilliseconds(200));
-					SetNetworkConfiguration(networkConfiguration);
+					try
+					{
+						await Task.Delay(TimeSpan.FromMilliseconds(200));
+						SetNetworkConfiguration(networkConfiguration);
+					}
+					catch (Exception ex)
+					{
+						_logger.Log(LogLevel.Critical, ex, $"Unable to set the network configuration: {networkConfiguration.AdapterName} :: {networkConfiguration.IPType} :: IP: {networkConfiguration.IPAddress}");
+					}
 
 					// Delay
 					await Task.Delay(TimeSpan.FromMilliseconds(1000));
@@ -123,7 +130,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 				.Select(nic =>
 				{
 					var ips = nic.IPAddress?.Split(',')
-						.Zip(nic.SubnetMask?.Split(','), (ip, sub) => new { IP = ip, Subnet = sub });
+						.Zip(nic.SubnetMask?.Split(',') ?? new string[nic.IPAddress.Split(',').Length], (ip, sub) => new { IP = ip, Subnet = sub });
 
 					var result = new NetworkConfiguration
 					{
@@ -210,7 +217,11 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 		/// </summary>
 		private static string EscapeScriptValue(string value)
 		{
-			return value?.Replace("'", "''");
+			return value?.Replace("'", "''")
+				.Replace("\u2018", "\u2018\u2018")
+				.Replace("\u2019", "\u2019\u2019")
+				.Replace("\u201A", "\u201A\u201A")
+				.Replace("\u201B", "\u201B\u201B");
 		}
 
 		private string GetStaticIPScript(NetworkConfiguration networkConfiguration)
