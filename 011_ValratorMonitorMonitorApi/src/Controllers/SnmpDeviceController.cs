@@ -73,7 +73,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
                     // a match.
                     var registeredDevice = registeredDevices.FirstOrDefault(s => s.MacAddress.Equals(device.MacAddress.ToString()));
 
-                    if (registeredDevice != null)
+                    if (registeredDevice != null && registeredDevice.IPAddress != null)
                     {
                         var address = System.Net.IPAddress.Parse(registeredDevice.IPAddress);
                         // Reports the local address of this appliance that corresponds to the
@@ -143,7 +143,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 
                     var registeredDevice = registeredDevices.FirstOrDefault(s => s.MacAddress.Equals(device.MacAddress.ToString()));
 
-                    // Unlike the LLDP loop, a registration with no stored IP is treated as not
+                    // As in the LLDP loop, a registration with no stored IP is treated as not
                     // registered here, because the IP cannot be parsed.
                     if (registeredDevice != null && registeredDevice.IPAddress != null)
                     {
