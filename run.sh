@@ -7,7 +7,7 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 export DOTNET_CLI_TELEMETRY_OPTOUT=1 DOTNET_NOLOGO=1
-AGENT_DIR=004_ValratorMonitorMonitorAgent
+AGENT_DIR=Valrator.Monitor.MonitorAgent
 AGENT=$AGENT_DIR/bin/Debug/net48/Valrator.Monitor.MonitorAgent.exe
 CLOUDSINK=stubs/CloudSinkServer/bin/Debug/net48/CloudSinkServer.exe
 SWITCH=stubs/SwitchServer/bin/Debug/net48/SwitchServer.exe

@@ -36,7 +36,7 @@ using SwitchModel = Valrator.Libraries.Switch.Model;
 namespace Valrator.Tests
 {
     /// <summary>
-    /// 007 services that watch the switch and the devices around it, against the switch and MPRO console
+    /// The Valrator.Libraries.Monitoring services that watch the switch and the devices around it, against the switch and MPRO console
     /// stand-ins on the ports tests/App.config names, Debian's snmpd and the SMBus register map.
     /// </summary>
     [Collection("AgentFiles")]
@@ -395,7 +395,7 @@ namespace Valrator.Tests
             }
         }
 
-        /// <summary>Debian's snmpd at 127.0.0.2:161 with a v2c community and a model the 009 MIBs know.</summary>
+        /// <summary>Debian's snmpd at 127.0.0.2:161 with a v2c community and a model the Valrator.Libraries.Snmp MIBs know.</summary>
         private sealed class SnmpAgent : IDisposable
         {
             public const string Community = "valrator";

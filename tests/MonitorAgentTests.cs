@@ -34,7 +34,7 @@ namespace Valrator.Tests
             // SSDP discovery would multicast its search from every adapter with multicast groups once the services start
             // (Mono lists none today); holding UDP port 1900 keeps its listeners from binding, so nothing leaves this machine.
             using (var ssdp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp))
-            using (var standIn = StartCloudSink(Path.Combine(root, "004_ValratorMonitorMonitorAgent", "cloudsink-run-seed.json")))
+            using (var standIn = StartCloudSink(Path.Combine(root, "Valrator.Monitor.MonitorAgent", "cloudsink-run-seed.json")))
             using (var client = new HttpClient(new HttpClientHandler { ServerCertificateCustomValidationCallback = (m, c, ch, e) => true }) { BaseAddress = new Uri("https://localhost:18128/") })
             {
                 ssdp.Bind(new IPEndPoint(IPAddress.Any, 1900));

@@ -35,7 +35,7 @@ using static Valrator.Tests.TestSupport;
 namespace Valrator.Tests
 {
     /// <summary>
-    /// The Monitor API (011) started as the agent starts it (WebApp.Start with the kernel of the program's modules and the
+    /// The Monitor API (Valrator.Monitor.MonitorApi) started as the agent starts it (WebApp.Start with the kernel of the program's modules and the
     /// reload callback in the builder properties) on a free loopback port, with AppState Running, the cloud/sink, switch
     /// and MPRO console stand-ins, NLog file targets (CRLF) in a temporary folder and the agent's files beside the tests
     /// (hence the "AgentFiles" collection).

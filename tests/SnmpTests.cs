@@ -82,7 +82,7 @@ namespace Valrator.Tests {
         }
     }
 
-    /// <summary> 009 Snmp: MIB names, model lookup by sysObjectID and per-model reads against a real agent. </summary>
+    /// <summary> Valrator.Libraries.Snmp: MIB names, model lookup by sysObjectID and per-model reads against a real agent. </summary>
     public class SnmpTests : IClassFixture<SnmpAgentFixture> {
         private readonly SnmpAgentFixture agent;
         private readonly OidReferenceService oidReference = new OidReferenceService(Logger.GetLogger(typeof(SnmpTests)));

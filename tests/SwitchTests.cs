@@ -47,7 +47,7 @@ namespace Valrator.Tests
         }
     }
 
-    /// <summary>010 Switch: the HTTP API clients, the bridge framing, LLDP parsing.</summary>
+    /// <summary>Valrator.Libraries.Switch: the HTTP API clients, the bridge framing, LLDP parsing.</summary>
     public class SwitchTests : IClassFixture<SwitchServerFixture>
     {
         private readonly SwitchServerFixture _fixture;

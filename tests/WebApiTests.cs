@@ -37,7 +37,7 @@ namespace Valrator.Tests
         public void Dispose() => Server.Dispose();
     }
 
-    /// <summary>The WebApi clients (001) against the cloud, sink, Cylance and reCAPTCHA stand-ins.</summary>
+    /// <summary>The WebApi clients (Valrator.Libraries.WebApi) against the cloud, sink, Cylance and reCAPTCHA stand-ins.</summary>
     public class WebApiTests : IClassFixture<CloudSinkFixture>
     {
         private readonly StandInServer _server;

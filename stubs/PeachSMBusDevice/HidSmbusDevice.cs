@@ -1,5 +1,5 @@
 // Stand-in for a device, not a library: the USB-to-SMBus bridge chip of the appliance and the devices on its bus.
-// On the hardware, 002's PeachSMBusBridge reaches the chip through the vendor's native HID-to-SMBus library; here it
+// On the hardware, Valrator.Libraries.PeachSMBus's PeachSMBusBridge reaches the chip through the vendor's native HID-to-SMBus library; here it
 // calls this class, which offers the chip's operations (count/open/close, addressed read, write, bus reset, GPIO) over
 // plain files. The directory named by the environment variable VALRATOR_SMBUS_DEVICE_DIR is the one attached bridge
 // (none when unset or missing). In it, one file per slave address (8-bit, as on the bus: "0xC0.json") maps each

@@ -1,6 +1,6 @@
 // Stand-in for Lextm.SharpSnmpLib.Messaging.Messenger (not served by NuGet here): the blocking Get and Walk
-// calls 007/009 make, over UDP. v2c messages carry a community (RFC 1901/1905); GetV3/WalkV3 (the
-// names 009 calls) go through the user-based security model in Usm.cs (RFC 3412/3414/3826).
+// calls Valrator.Libraries.Monitoring and Valrator.Libraries.Snmp make, over UDP. v2c messages carry a community (RFC 1901/1905); GetV3/WalkV3 (the
+// names Valrator.Libraries.Snmp calls) go through the user-based security model in Usm.cs (RFC 3412/3414/3826).
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,7 @@ using System.Linq;
 namespace Valrator.Libraries.CoreFramework
 {
     /// <summary>
-    /// String and enum helpers the hardware inventory (007 DeviceService and its RAID readers) uses.
+    /// String and enum helpers the hardware inventory (Valrator.Libraries.Monitoring's DeviceService and its RAID readers) uses.
     /// </summary>
     public static class InventoryExtensions
     {

@@ -3,7 +3,7 @@ using System;
 namespace Valrator.Libraries.CoreFramework
 {
     /// <summary>
-    /// Helpers the device watch services (007 SSDP discovery) use.
+    /// Helpers the device watch services (Valrator.Libraries.Monitoring's SSDP discovery) use.
     /// </summary>
     public static class DeviceWatchExtensions
     {
