@@ -15,7 +15,7 @@ namespace Valrator.Libraries.Monitoring.Services
 {
     public partial class DeviceService : UnitPipelineServiceBase, IDeviceService
     {
-        // GetWindowsDefenderProtection and NormalizeUri moved here unchanged from DeviceService.6.cs, whose
+        // GetWindowsDefenderProtection and NormalizeUri moved here unchanged from DeviceService.UnitInfo.cs, whose
         // remaining member (SetUnitInfo) belongs to another product and is left out of the build.
 
         /// <summary>
