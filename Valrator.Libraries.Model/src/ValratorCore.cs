@@ -139,17 +139,7 @@ namespace Valrator.Libraries.Model
                 // The list is new, so adding or removing streams on the copy leaves the source's
                 // list alone. The CameraStream objects inside are shared, though, so changing a
                 // stream through one camera shows through the other.
-                List<CameraStream> streams = camera.CameraStreams;
-                List<CameraStream> list;
-                if (streams == null)
-                {
-                    list = null;
-                }
-                else
-                {
-                    list = streams.ToList();
-                }
-                CameraStreams = list;
+                CameraStreams = camera.CameraStreams?.ToList();
             }
         }
 
@@ -710,20 +700,9 @@ namespace Valrator.Libraries.Model
                 SerialNumber = SerialNumber,
                 Firmware = Firmware
             };
-            Disk copy = disk;
-            List<SmartAttribute> smartData = SmartData;
-            List<SmartAttribute> list;
             // A null SmartData stays null in the copy rather than becoming an empty list. On
             // serialization it is then left out of the JSON entirely.
-            if (smartData == null)
-            {
-                list = null;
-            }
-            else
-            {
-                list = smartData.ToList();
-            }
-            copy.SmartData = list;
+            disk.SmartData = SmartData?.ToList();
             // The timestamps are nullable. A null value is copied as null and is also left out of
             // the JSON output.
             disk.CreateTimestamp = CreateTimestamp;
