@@ -123,7 +123,7 @@ namespace Valrator.Libraries.Monitoring.Services
 					};
 					var lastEntry = GetLastAuditEntry(ed.MacAddress, logProperties);
 					string? auditLog = null;
-					using (var client = new SwitchClient(new Uri($"https://{ed.IPAddress}:8443/"), "rma", HashEngine.HashSha256(_unitDataService.Unit.SerialNumber)))
+					using (var client = new SwitchClient(new Uri($"https://{ed.IPAddress}:{EndpointDefenderService.EndpointDefenderApiPort}/"), "rma", HashEngine.HashSha256(_unitDataService.Unit.SerialNumber)))
 						auditLog = await client.GetAuditLogsAsync(lastEntry, cancelToken);
 
 					var entries = ParseAuditEntries(auditLog!);

@@ -263,7 +263,7 @@ namespace Valrator.Libraries.Monitoring.Services
                 var endpointDefenderSwitch = targets.SingleOrDefault(x => PhysicalAddress.Parse(x.MacAddress).Equals(switchMW.Mac));
                 if (endpointDefenderSwitch != null)
                 {
-                    using (var client = new SwitchClient(new Uri($"https://{endpointDefenderSwitch.IPAddress}:8443/"), username, password))
+                    using (var client = new SwitchClient(new Uri($"https://{endpointDefenderSwitch.IPAddress}:{EndpointDefenderService.EndpointDefenderApiPort}/"), username, password))
                     {
                         try
                         {
@@ -345,7 +345,7 @@ namespace Valrator.Libraries.Monitoring.Services
 
             foreach (var target in targets)
             {
-                using (var client = new SwitchClient(new Uri($"https://{target.IPAddress}:8443/"), username, password))
+                using (var client = new SwitchClient(new Uri($"https://{target.IPAddress}:{EndpointDefenderService.EndpointDefenderApiPort}/"), username, password))
                 {
                     try
                     {

@@ -307,7 +307,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 				// The device admin API is reached over HTTPS on port 8443 at the resolved
 				// management address.
 				Uri authUri = new Uri(
-					$"https://{ipAddress}:8443/");
+					$"https://{ipAddress}:{EndpointDefenderService.EndpointDefenderApiPort}/");
 
 				using (AdminApiClient client = new AdminApiClient(
 					authUri,
@@ -403,7 +403,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 				}
 
 				Uri authUri = new Uri(
-					$"https://{ipAddress}:8443/");
+					$"https://{ipAddress}:{EndpointDefenderService.EndpointDefenderApiPort}/");
 
 				// The client authenticates with the old password, which is also sent in the body
 				// alongside the new one.
