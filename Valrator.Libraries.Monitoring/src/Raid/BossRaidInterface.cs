@@ -94,7 +94,7 @@ namespace Valrator.Libraries.Monitoring.Raid
             string[] parts = size.Split(' ');
             // The size must be "<number> <unit>". For example, "223.57 G" gives 223.57 × 1024³ ≈
             // 240,055,000,000 bytes.
-            double value = double.Parse(parts[0]);
+            double value = double.Parse(parts[0], System.Globalization.CultureInfo.InvariantCulture);
             string unit = parts[1];
 
             switch (unit)

@@ -473,12 +473,12 @@ namespace Valrator.Libraries.Monitoring.Switch {
 								// "Port 3: enabled, 55.4V, 119.0mA, 6.6W, No, AT, 1, feedback..."
 								var voltageString = parts[3].TrimEnd('V');
 								// Strips the unit from the current, so "119.0mA" becomes 119.0,
-								// which is in milliamps. The parse uses the current culture.
+								// which is in milliamps. The parse uses the invariant culture.
 								var currentString = parts[4].TrimEnd('m', 'A');
 								var powerString = parts[5].TrimEnd('W');
-								portInfo.PoEVoltage = double.Parse(voltageString);
-								portInfo.PoECurrent = double.Parse(currentString);
-								portInfo.PoEPower = double.Parse(powerString);
+								portInfo.PoEVoltage = double.Parse(voltageString, System.Globalization.CultureInfo.InvariantCulture);
+								portInfo.PoECurrent = double.Parse(currentString, System.Globalization.CultureInfo.InvariantCulture);
+								portInfo.PoEPower = double.Parse(powerString, System.Globalization.CultureInfo.InvariantCulture);
 								portInfo.PoEOverloaded = parts[6] != "No";	//	Expected: "No/disabled/unexpected..."
 								portInfo.PoEMode = parts[7];				//	Expected: "AT/unexpected..."
 								portInfo.PoEClass = int.Parse(parts[8]);	//	Expected: "0/1/2..."
