@@ -183,21 +183,21 @@ namespace Valrator.Libraries.Switch.Bridge
 			object result = await this.client.GetJsonObject(objectPath, jsonString).ConfigureAwait(false);
 
 			//
+			// A byte sequence from the bridge is UTF-8 text, so it is read as a string from here on...
+			//
+			if(result is byte[] bytes)
+				result = Encoding.UTF8.GetString(bytes);
+
+			//
 			// As it returns an object for sufficient variability, if we expect a string we'll return it...
 			//
 			if(typeof(TResult) == typeof(string) && result is string)
 				return (TResult)result;
 
 			//
-			// If we're returning a string but the bridge has returned a byte sequence, convert and return it...
-			//
-			if(typeof(TResult) == typeof(string) && result is byte[])
-				return (TResult)(object)Encoding.UTF8.GetString(result as byte[]);
-
-			//
 			// If we're returning an object and the bridge has returned one, convert and return it...
 			//
-			return JsonConvert.DeserializeObject<TResult>(result is byte[] ? Encoding.UTF8.GetString(result as byte[]) : result as string);
+			return JsonConvert.DeserializeObject<TResult>(result as string);
 		}
 		
 		
@@ -290,21 +290,21 @@ namespace Valrator.Libraries.Switch.Bridge
 			object result = await this.client.SetJsonObject(objectPath, jsonString).ConfigureAwait(false);
 
 			//
+			// A byte sequence from the bridge is UTF-8 text, so it is read as a string from here on...
+			//
+			if(result is byte[] bytes)
+				result = Encoding.UTF8.GetString(bytes);
+
+			//
 			// As it returns an object for sufficient variability, if we expect a string we'll return it...
 			//
 			if(typeof(TResult) == typeof(string) && result is string)
 				return (TResult)result;
 
 			//
-			// If we're returning a string but the bridge has returned a byte sequence, convert and return it...
-			//
-			if(typeof(TResult) == typeof(string) && result is byte[])
-				return (TResult)(object)Encoding.UTF8.GetString(result as byte[]);
-
-			//
 			// If we're returning an object and the bridge has returned one, convert and return it...
 			//
-			return JsonConvert.DeserializeObject<TResult>(result is byte[] ? Encoding.UTF8.GetString(result as byte[]) : result as string);
+			return JsonConvert.DeserializeObject<TResult>(result as string);
 		}
 		
 		
