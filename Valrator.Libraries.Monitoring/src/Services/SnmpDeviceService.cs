@@ -609,10 +609,11 @@ namespace Valrator.Libraries.Monitoring.Services
                     // The earlier entry is looked up by comparing EndpointDefenderKey with the
                     // key built from the root OID and MAC. When nothing matches, a placeholder is
                     // built from the registration data.
-                    SnmpDevice snmpDevice = oldUnit?.SnmpDevices?.FirstOrDefault(e => e.EndpointDefenderKey == $"{regEd.RootOid?.ToString()}-{regEd.MacAddress}")?.Clone();
+                    var endpointDefenderKey = $"{regEd.RootOid}-{regEd.MacAddress}";
+                    SnmpDevice snmpDevice = oldUnit?.SnmpDevices?.FirstOrDefault(e => e.EndpointDefenderKey == endpointDefenderKey)?.Clone();
                     snmpDevice ??= new SnmpDevice()
                     {
-                        EndpointDefenderKey = $"{regEd.RootOid?.ToString()}-{regEd.MacAddress}",
+                        EndpointDefenderKey = endpointDefenderKey,
                         Name = $"{regEd.Model} ({regEd.MacAddress})",
                         Manufacturer = regEd.Manufacturer,
                         ModelName = regEd.Model,
