@@ -23,7 +23,7 @@ full_length() {
 mkdir -p "$DIR"
 TMP="$(mktemp -d)"
 trap 'rm -rf "$TMP"' EXIT
-until [ -s "$TMP/key.pvk" ] && full_length "$TMP/key.pvk"; do
+until full_length "$TMP/key.pvk"; do
   openssl req -x509 -newkey rsa:2048 -nodes -sha256 -days 3650 -subj "/CN=$NAME" -addext "subjectAltName=$SAN" \
     -keyout "$TMP/key.pem" -out "$TMP/cert.pem" 2>/dev/null
   openssl rsa -in "$TMP/key.pem" -outform PVK -pvk-none -out "$TMP/key.pvk" 2>/dev/null
