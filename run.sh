@@ -15,7 +15,7 @@ MPRO=stubs/MproSwitch/bin/Debug/net48/MproSwitch.exe
 CLOUD_PORT=18200 SINK_PORT=18201 SWITCH_PORT=18180 MPRO_PORT=18181
 
 if [ ! -f "$AGENT" ] || [ ! -f "$CLOUDSINK" ] || [ ! -f "$SWITCH" ] || [ ! -f "$MPRO" ] ||
-   [ -n "$(find 0*_* stubs \( -name '*.cs' -o -name '*.csproj' -o -name '*.config' -o -name '*.json' \) \
+   [ -n "$(find Valrator.* stubs \( -name '*.cs' -o -name '*.csproj' -o -name '*.config' -o -name '*.json' \) \
            -not -path '*/bin/*' -not -path '*/obj/*' -newer "$AGENT" -print -quit)" ]; then
   for project in $AGENT_DIR/Valrator.Monitor.MonitorAgent.csproj stubs/CloudSinkServer/CloudSinkServer.csproj \
                  stubs/SwitchServer/SwitchServer.csproj stubs/MproSwitch/MproSwitch.csproj; do
