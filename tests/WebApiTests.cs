@@ -87,6 +87,9 @@ namespace Valrator.Tests
                 Assert.Equal(new long[] { 1, 2 }, data.Select(a => a.AccountId));
                 Assert.All(data, a => Assert.False(a.Subscription.IsPaid));
                 Assert.Equal("Warehouse", data[1].Locations.Single().Name);
+                // The web client's view of an account without a provider account clones too.
+                data[1].Stat = new AccountStat();
+                Assert.Equal("Demo Site", new AccountDto(data[1]).Clone().Name);
                 Assert.Equal("Demo Site", (await Read<Account>(accounts, accounts.GetAccountAsync(2))).Name);
                 Assert.Equal("Demo Integrator", (await Read<Account>(accounts, accounts.GetCurrentAccountAsync())).Name);
                 var token = options.AuthenticationToken.AccessToken;

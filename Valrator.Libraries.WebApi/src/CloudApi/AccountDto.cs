@@ -115,13 +115,13 @@ namespace Valrator.Libraries.WebApi.CloudApi
 
         /// <summary>
         /// Unlike the constructor, this also copies Instance, Database and the process fields.
-        /// PrimaryUser, ProviderAccount, Stat and Subscription are cloned without null checks, so
-        /// each must be set.
+        /// PrimaryUser, ProviderAccount, Stat, Subscription and the lists stay null when unset, as
+        /// they are after the constructor.
         /// </summary>
         public override Account Clone()
         {
             // The Locations and Tags lists are new lists holding the same elements, so adding to
-            // one clone's list leaves the source's list unchanged. A null list throws here.
+            // one clone's list leaves the source's list unchanged.
             return new AccountDto
             {
                 AccountId = AccountId,
@@ -147,12 +147,12 @@ namespace Valrator.Libraries.WebApi.CloudApi
                 Language = Language,
                 CreateTimestamp = CreateTimestamp,
                 UpdateTimestamp = UpdateTimestamp,
-                PrimaryUser = PrimaryUser.Clone(),
-                ProviderAccount = ProviderAccount.Clone(),
-                Stat = Stat.Clone(),
-                Subscription = Subscription.Clone(),
-                Locations = new System.Collections.Generic.List<Model.Location>(Locations),
-                Tags = new System.Collections.Generic.List<Model.Tag>(Tags),
+                PrimaryUser = PrimaryUser?.Clone(),
+                ProviderAccount = ProviderAccount?.Clone(),
+                Stat = Stat?.Clone(),
+                Subscription = Subscription?.Clone(),
+                Locations = Locations == null ? null : new System.Collections.Generic.List<Model.Location>(Locations),
+                Tags = Tags == null ? null : new System.Collections.Generic.List<Model.Tag>(Tags),
                 LogoUrl = LogoUrl,
                 FaviconUrl = FaviconUrl,
                 Location = Location,
