@@ -62,11 +62,11 @@ namespace Valrator.Libraries.WebApi.MonitorApi
                 return password;
             }
             // Stores the Base64 of the UTF-8 bytes, so the getter returns the encoded form, never
-            // the plain text: "abc" reads back as "YWJj". A null value throws here, and a value
+            // the plain text: "abc" reads back as "YWJj". A null value stays null, and a value
             // read back from JSON gets encoded a second time.
             set
             {
-                password = Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
+                password = value == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
 
             }
         }
