@@ -137,6 +137,7 @@ namespace Valrator.Tests
             var accountService = _kernel.Get<IAccountService>();
             accountService.SetActivation(new Activation { ActivationCode = "A-1", IsPendingProvisioning = true, ActivatedAccount = new Account { AccountId = 2, Name = "Demo Site" } });
             Assert.Contains("A-1", File.ReadAllText(AgentFile("Activation.json")));
+            Assert.Contains("\"isPendingProvisioning\"", File.ReadAllText(AgentFile("Activation.json")));
 
             var upd = await accountService.ProcessPipelineStepAsync(new UnitPipelineData { MonitoringSettings = new MonitoringSettings { ReportingEnabled = true } });
 

@@ -7,11 +7,7 @@ namespace Valrator.Libraries.Model
 	{
         [JsonProperty("activationCode")]
         public string ActivationCode { get; set; }
-        /// <summary>
-        /// The JSON name contains a trailing space, so only a key spelled exactly that way binds to
-        /// this property.
-        /// </summary>
-        [JsonProperty("isPendingProvisioning ")]
+        [JsonProperty("isPendingProvisioning")]
         public bool IsPendingProvisioning { get; set; }
         [JsonProperty("activatedAccount")]
         public Account ActivatedAccount { get; set; }
