@@ -133,8 +133,9 @@ namespace Valrator.Libraries.Monitoring.Raid
                     return RaidArrayStatus.Degraded;
             }
 
-            // Any status other than functional or degraded is reported as Normal.
-            return RaidArrayStatus.Normal;
+            // Any status other than functional or degraded, such as offline or failed, is a state
+            // this map does not name, so it is reported as Error.
+            return RaidArrayStatus.Error;
         }
 
         private RaidArrayType MapRaidArrayType(string raidType)
