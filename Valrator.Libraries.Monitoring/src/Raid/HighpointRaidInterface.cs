@@ -339,7 +339,7 @@ namespace Valrator.Libraries.Monitoring.Raid
             if (diskFlags.HasFlag(DEVICE_FLAGS.DEVICE_FLAG_UNINITIALIZED))
                 return DiskStatus.Unknown;
 
-            return DiskStatus.Unknown;
+            return DiskStatus.OK;
         }
 
         private RaidArrayType MapRaidArrayType(AT_TYPE raidLevel, AT_TYPE subRaidLevel)
