@@ -38,12 +38,12 @@ namespace Valrator.Libraries.Monitoring.Services
             _appStateService = appStateService ?? throw new ArgumentNullException(nameof(appStateService));
             _unitKeyService = unitKeyService ?? throw new ArgumentNullException(nameof(unitKeyService));
 
+            //initialize cache
+            discoveredDevices = new Dictionary<PhysicalAddress, LldpDiscoveredDevice>();
+
             //this service doesn't work on the FA3, ignore this class if its running on the FA3
             if (_unitKeyService.UnitType == UnitType.FlexAppliance3)
                 return;
-            
-            //initialize cache
-            discoveredDevices = new Dictionary<PhysicalAddress, LldpDiscoveredDevice>();
 
             var expireInterval = TimeSpan.FromMinutes(5);
 
