@@ -6,6 +6,8 @@ namespace Valrator.Libraries.PeachSMBus {
     /// <summary>
     /// The USB-to-SMBus bridge chip of the unit. Slave addresses are 8-bit (write form), as the eFuses and the
     /// backplane (0xC0) are addressed. A failed transfer resets the bus, counts the reset and throws IOException.
+    /// Each transfer holds the device, so transfers from several threads (the backplane poll, DeviceService, the
+    /// eFuses) do not interleave.
     /// </summary>
     public class PeachSMBusBridge : IDisposable {
         public const int HID_SMBUS_MAX_READ_RESPONSE_SIZE = 61;
@@ -79,34 +81,46 @@ namespace Valrator.Libraries.PeachSMBus {
         }
 
         public void Dispose() {
-            device.Close();
+            lock (device) {
+                device.Close();
+            }
         }
 
         /// <summary> Reads numBytesToRead bytes of a register into the start of buffer. </summary>
         public void readTelementryRegister(byte slaveAddress, byte register, ushort numBytesToRead, byte[] buffer) {
-            if (!device.AddressRead(slaveAddress, register, numBytesToRead, buffer)) {
-                resetBus($"Read of register 0x{register:X2} at SMBus address 0x{slaveAddress:X2} failed.");
+            lock (device) {
+                if (!device.AddressRead(slaveAddress, register, numBytesToRead, buffer)) {
+                    resetBus($"Read of register 0x{register:X2} at SMBus address 0x{slaveAddress:X2} failed.");
+                }
             }
         }
 
         /// <summary> Sends the first numBytesToWrite bytes of buffer: the register, then its data. </summary>
         public void writeData(byte slaveAddress, byte[] buffer, byte numBytesToWrite) {
-            if (!device.Write(slaveAddress, buffer, numBytesToWrite)) {
-                resetBus($"Write of register 0x{buffer[0]:X2} at SMBus address 0x{slaveAddress:X2} failed.");
+            lock (device) {
+                if (!device.Write(slaveAddress, buffer, numBytesToWrite)) {
+                    resetBus($"Write of register 0x{buffer[0]:X2} at SMBus address 0x{slaveAddress:X2} failed.");
+                }
             }
         }
 
         public void ReadGpioConfig(out byte direction, out byte mode, out byte function, out byte clkdiv) {
-            device.GetGpioConfig(out direction, out mode, out function, out clkdiv);
+            lock (device) {
+                device.GetGpioConfig(out direction, out mode, out function, out clkdiv);
+            }
         }
 
         public void WriteGpioConfig(byte direction, byte mode, byte function, byte clkdiv) {
-            device.SetGpioConfig(direction, mode, function, clkdiv);
+            lock (device) {
+                device.SetGpioConfig(direction, mode, function, clkdiv);
+            }
         }
 
         /// <summary> Only the latch bits set in latchMask are changed. </summary>
         public void WriteGpioLatches(byte value, byte latchMask) {
-            device.WriteLatch(value, latchMask);
+            lock (device) {
+                device.WriteLatch(value, latchMask);
+            }
         }
 
         private void resetBus(string message) {

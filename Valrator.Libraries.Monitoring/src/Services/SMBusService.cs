@@ -134,7 +134,7 @@ namespace Valrator.Libraries.Monitoring.Services
             }
 
             // Reached even when the wait times out, so callers may get an existing open bridge
-            // without holding the lock.
+            // without holding the lock; the bridge itself lets one transfer run at a time.
             if (_smbusBridge is null || _smbusBridge.IsClosed())
 			{
                 throw new InvalidOperationException("SMBusBridge device is not open.");
