@@ -96,15 +96,12 @@ namespace Valrator.Libraries.Switch.Bridge
 			return task;
 		}
 
-		/// <summary>
-		/// Sends its delete to "https/key", the same path as DeleteKey.
-		/// </summary>
 		public Task DeleteCA()
 		{
 			Task task;
 			try
 			{
-				task = base.DeleteJsonObject("https/key");
+				task = base.DeleteJsonObject("https/ca");
 			}
 			catch (Exception exception1)
 			{
