@@ -1,3 +1,4 @@
+using System;
 using Newtonsoft.Json;
 
 namespace Valrator.Libraries.Model
@@ -25,5 +26,8 @@ namespace Valrator.Libraries.Model
 
         [JsonProperty("location")]
         public string Location { get; set; }
+
+        [JsonProperty("registeredTimestamp")]
+        public DateTime RegisteredTimestamp { get; set; }
     }
 }

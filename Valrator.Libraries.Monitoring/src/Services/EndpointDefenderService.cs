@@ -127,7 +127,8 @@ namespace Valrator.Libraries.Monitoring.Services
                 Model = overview.System.Model,
                 Serial = overview.System.Serial,
                 MacAddress = IPUtility.CleanMac(overview.System.Mac)?.ToUpper(),
-                IPAddress = ipAddress
+                IPAddress = ipAddress,
+                RegisteredTimestamp = DateTime.UtcNow
             };
             var updated = _registeredEndpointDefenders.Where(ed => ed.MacAddress != registered.MacAddress).ToList();
             updated.Add(registered);

@@ -75,7 +75,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 						Name = ed.Name,
 						Location = ed.Location,
 						IsSwitch = false,
-						RegisteredTimestamp = DateTime.UtcNow
+						RegisteredTimestamp = ed.RegisteredTimestamp
 					};
 
 					// A registered device with no live data keeps its registration name and
