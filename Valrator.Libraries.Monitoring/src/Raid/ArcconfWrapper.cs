@@ -323,10 +323,12 @@ namespace Valrator.Libraries.Monitoring.Raid
             }
 
             var lines = result.Split(new string[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
-            // Success is inferred only from the controller count on the header line. No other
-            // output is checked.
+            // Success needs a controller on the header line and arcconf's closing "Command
+            // completed successfully." line.
             if (ParseControllerCount(lines.First()) == 0)
                 throw new InvalidOperationException("No controllers found.");
+            if (!lines.Last().StartsWith("Command completed successfully"))
+                throw new InvalidOperationException("Firmware update failed: " + lines.Last());
         }
 
         #endregion Public
