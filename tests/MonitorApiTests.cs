@@ -259,11 +259,11 @@ namespace Valrator.Tests
             _api.ConfigureNLog();
             var alert = Logger.GetLogger("Alert");
             alert.Log(LogLevel.Warning, "DiskHealth,Disk 2 failed");
-            alert.Log(LogLevel.Info, "PoeOverload,Switch port 3,Power limit reached");
+            alert.Log(LogLevel.Info, "PoeOverload,Switch port 3,Power limit reached, port shut off");
             using (var client = _api.Client())
             {
                 var logs = (JArray)((JObject)await Json(await client.GetAsync("api/alertlogs"))).GetValue("logs", StringComparison.OrdinalIgnoreCase);
-                Assert.Equal(new[] { "Disk 2 failed", "Power limit reached" }, logs.Skip(logs.Count - 2).Select(l => Value(l, "description")));
+                Assert.Equal(new[] { "Disk 2 failed", "Power limit reached, port shut off" }, logs.Skip(logs.Count - 2).Select(l => Value(l, "description")));
                 Assert.Equal("Switch port 3", Value(logs.Last(), "eventSource"));
 
                 var file = await client.GetAsync("api/alertlogs/download");

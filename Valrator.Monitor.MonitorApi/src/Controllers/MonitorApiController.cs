@@ -99,7 +99,8 @@ namespace Valrator.Monitor.MonitorApi.Controllers
 
 			foreach (var line in lines)
 			{
-				var parts = line.Split(',');
+				// At most four fields, so commas in the description stay in it.
+				var parts = line.Split(new[] { ',' }, 4);
 				// Lines whose first field is not a date, such as headers or wrapped text, are
 				// skipped.
 				if (parts.Length >= 3 && DateTime.TryParse(parts[0], out DateTime timestamp))
