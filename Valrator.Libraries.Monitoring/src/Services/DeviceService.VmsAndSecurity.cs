@@ -327,27 +327,27 @@ return $results
 						ProductState = i?.Properties["ProductState"]?.Value?.ToString(),
 						ProductTimestamp = i?.Properties["Timestamp"]?.Value?.ToString()
 					};
-					// ProductState is rendered as at least six hex digits; the middle byte is the
-					// protection state and the last byte the definition state. Example: 397568
-					// gives "061100", so protection "11" and definitions "00". A non-numeric or
-					// missing ProductState throws here and the catch drops every product,
-					// including those already added.
+					// ProductState is rendered as at least six hex digits; the first digit of the
+					// middle byte is the protection state and the last byte the definition state.
+					// Example: 397568 gives "061100", so protection "1" and definitions "00". A
+					// non-numeric or missing ProductState throws here and the catch drops every
+					// product, including those already added.
 					var hex = Convert.ToString(Convert.ToInt32(protection.ProductState), 16).PadLeft(6, '0');
-					var protectionStatus = hex.Substring(2, 2);
-					// Only the four listed byte values map to a status; any other value, for
-					// example "04", becomes Unknown.
+					var protectionStatus = hex.Substring(2, 1);
+					// Only the four listed state values map to a status; any other value, for
+					// example "4", becomes Unknown.
 					switch (protectionStatus)
 					{
-						case "00":
+						case "0":
 							protection.ProtectionStatus = MalwareProtectionStatus.Disabled;
 							break;
-						case "01":
+						case "1":
 							protection.ProtectionStatus = MalwareProtectionStatus.Enabled;
 							break;
-						case "10":
+						case "2":
 							protection.ProtectionStatus = MalwareProtectionStatus.Snoozed;
 							break;
-						case "11":
+						case "3":
 							protection.ProtectionStatus = MalwareProtectionStatus.Expired;
 							break;
 						default:
