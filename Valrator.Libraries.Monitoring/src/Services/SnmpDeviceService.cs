@@ -235,6 +235,16 @@ namespace Valrator.Libraries.Monitoring.Services
                 {
                     throw new ArgumentException("Unable to determine MAC address from ARP table for SNMP device.");
                 }
+                // Without an IP, the device's management address comes from LLDP discovery, then
+                // from SSDP, as the poll keeps it.
+                if (registerDto.IPAddress.IsNullOrEmpty())
+                {
+                    var mac = IPUtility.StringToMac(registerDto.MacAddress);
+                    var discovered = (BaseDiscoveredDevice)_lldpDiscoveryService.GetDiscoveredDevices().FirstOrDefault(d => mac.Equals(d.MacAddress))
+                        ?? _sdpDiscoveryService.GetCachedDevices().FirstOrDefault(d => mac.Equals(d.MacAddress));
+                    registerDto.IPAddress = discovered?.ManagementAddress?.ToString()
+                        ?? throw new ArgumentException("Unable to determine IP address from discovery for SNMP device.");
+                }
 
                 // This timestamp is saved as RegisteredTimestamp and is later used to rebuild the
                 // same entropy for decryption, so the two must stay equal.

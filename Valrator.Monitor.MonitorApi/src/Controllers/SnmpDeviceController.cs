@@ -325,6 +325,7 @@ namespace Valrator.Monitor.MonitorApi.Controllers
                     }
 
                     ipAddress = discoveredDevice.ManagementAddress;
+                    verifyCredentialsDto.IPAddress = $"{ipAddress}";
                 }
 
                 await _snmpDeviceService.VerifySnmpCredentialsAsync(verifyCredentialsDto);
