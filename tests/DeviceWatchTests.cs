@@ -230,7 +230,8 @@ namespace Valrator.Tests
             {
                 var unitKey = Double<IUnitKeyService>(new Dictionary<string, object> { ["UnitType"] = UnitType.Server, ["SerialNumber"] = UnitSerial });
                 var oids = new OidReferenceService(Log);
-                var service = new SnmpDeviceService(Log, unitKey, Settings(unitKey), Double<ILldpDiscoveryService>(new Dictionary<string, object> { ["GetDiscoveredDevices"] = new List<LldpDiscoveredDevice>() }),
+                var lldp = new List<LldpDiscoveredDevice> { new LldpDiscoveredDevice { MacAddress = PhysicalAddress.Parse("2460810A0B0D"), ManagementAddress = IPAddress.Parse("127.0.0.2") } };
+                var service = new SnmpDeviceService(Log, unitKey, Settings(unitKey), Double<ILldpDiscoveryService>(new Dictionary<string, object> { ["GetDiscoveredDevices"] = lldp }),
                     Double<ISsdpDiscoveryService>(new Dictionary<string, object> { ["GetCachedDevices"] = new List<SsdpDiscoveredDevice>() }), Double<ISnmpQueryService>(null), oids, Keep(new OuiLookupService(Log)));
                 var device = new SnmpRegisterDeviceDto { MacAddress = "2460810A0B0D", IPAddress = "127.0.0.2", SnmpVersion = "2", Credential1 = SnmpAgent.Community, Credential2 = "", Credential3 = "", Register = true };
 
@@ -254,6 +255,12 @@ namespace Valrator.Tests
                 await service.RegisterSnmpDeviceAsync(device);
                 Assert.Equal("Test switch/Unknown", string.Join("/", (await service.GetSnmpDevicesAsync(null, UnitSerial)).Select(d => $"{d.Name}/{d.Status}")));
                 await service.UnregisterSnmpDeviceAsync(device);
+
+                // A MAC alone: the address comes from LLDP discovery.
+                var macOnly = new SnmpRegisterDeviceDto { MacAddress = "2460810A0B0D", SnmpVersion = "2", Credential1 = SnmpAgent.Community, Credential2 = "", Credential3 = "", Register = true };
+                await service.RegisterSnmpDeviceAsync(macOnly);
+                Assert.Equal("127.0.0.2/sw1", $"{service.RegisteredSnmpDevices.Single().IPAddress}/{service.RegisteredSnmpDevices.Single().Name}");
+                await service.UnregisterSnmpDeviceAsync(macOnly);
             }
         }
 
@@ -277,6 +284,8 @@ namespace Valrator.Tests
             frames.Receive(new EthernetPacket(PhysicalAddress.Parse("2460810A0B0C"), PhysicalAddress.Parse("0180C200000E"), EthernetType.Lldp) { PayloadData = neighbour.Bytes });
             var found = lldp.GetDiscoveredDevices().Single();
             Assert.Equal("camera-7", found.SystemName);
+            // On an FA3 the service listens for nothing, and its cache stays empty.
+            Assert.Empty(Keep(new LldpDiscoveryService(Log, new AppStateService(), Double<IUnitKeyService>(new Dictionary<string, object> { ["UnitType"] = UnitType.FlexAppliance3 }))).GetDiscoveredDevices());
 
             var ssdp = Keep(new SsdpDiscoveryService(Log, new AppStateService(), unitKey));
             var listener = Keep(new HttpListener());
@@ -323,7 +332,9 @@ namespace Valrator.Tests
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => true;
             try
             {
+                var registering = DateTime.UtcNow;
                 await service.RegisterEndpointDefenderAsync(new RegisterDeviceDto { IPAddress = "127.0.0.3", Username = "admin", Password = "admin", Register = true });
+                Assert.InRange(service.RegisteredEndpointDefenders.Single().RegisteredTimestamp, registering, DateTime.UtcNow);
                 var configuration = new NetworkConfigurationDto { MacAddress = "26-60-81-AA-BB-01", IPAddress = "10.10.0.9", SubnetMask = "255.255.255.0", Gateway = "10.10.0.1", Dns1 = "10.10.0.1", Dns2 = "" };
 
                 Assert.True(await service.SetNetworkConfigurationAsync(configuration));

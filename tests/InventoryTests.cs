@@ -117,6 +117,27 @@ namespace Valrator.Tests
         }
 
         [Fact]
+        public async Task Snapshot_OfAWorkstation_ReadsTheAntivirusStateFromTheSecurityCenter()
+        {
+            // A workstation (ProductType 1) whose Security Center lists Defender on and up to date (productState 397568).
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wmi-data.json")));
+            data[@"root\cimv2"]["Win32_OperatingSystem"]["instances"][0]["ProductType"] = 1;
+            var file = AgentFile("wmi-workstation.json");
+            File.WriteAllText(file, data.ToString());
+            Environment.SetEnvironmentVariable("WMI_DATA_FILE", file);
+            try
+            {
+                var defender = (await _kernel.Get<IDeviceService>().GetUnitAsync(null, default)).MalwareProtections.Single();
+                Assert.Equal("Windows Defender/Enabled/Current", $"{defender.ProductName}/{defender.ProtectionStatus}/{defender.DefinitionStatus}");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("WMI_DATA_FILE", null);
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void Raid_ReadsTheArraysAndMemberDisksOfTheAdaptecAndBossControllers()
         {
             var device = _kernel.Get<IDeviceService>();
@@ -142,6 +163,9 @@ namespace Valrator.Tests
             Assert.Empty(disks.Single(d => d.SerialNumber == "WSD0AB13").SmartData);
             Assert.Equal(3, disks.Single(d => d.SerialNumber == "WSD0AB14").Bay);
             Assert.Equal(new[] { -1, -2 }, disks.Where(d => d.Type == DiskType.SATA).Select(d => d.Bay));
+
+            // A firmware image the controller does not take fails the update.
+            Assert.Throws<InvalidOperationException>(() => ArcconfWrapper.UpdateFirmware("controller.rom"));
         }
 
         [Fact]
@@ -154,6 +178,8 @@ namespace Valrator.Tests
             File.WriteAllText(state, File.ReadAllText(state)
                 .Replace("Status of Logical Device : Optimal", "Status of Logical Device : Degraded")
                 .Replace("State : Online\nReported Channel,Device(T:L) : 0,1(1:0)", "State : Failed\nReported Channel,Device(T:L) : 0,1(1:0)"));
+            var boss = Path.Combine(RaidToolsFolder, "mvsetup-state.txt");
+            File.WriteAllText(boss, File.ReadAllText(boss).Replace("status: functional", "status: offline"));
             var newUnit = await device.GetUnitAsync(oldUnit, default);
 
             Assert.Equal(DiskStatus.OK, oldUnit.Disks.Single(d => d.SerialNumber == "WSD0AB13").Status);
@@ -161,6 +187,7 @@ namespace Valrator.Tests
             Assert.Equal(DiskStatus.Failed, failed.Status);
             Assert.Equal("Failed", failed.StatusMessage);
             Assert.Equal(RaidArrayStatus.Degraded, newUnit.RaidArrays.Single(a => a.Name == "DATA").Status);
+            Assert.Equal(RaidArrayStatus.Error, newUnit.RaidArrays.Single(a => a.Name == "VD_0").Status);
             Assert.Equal(DiskStatus.OK, newUnit.Disks.Single(d => d.SerialNumber == "WSD0AB12").Status);
         }
 
